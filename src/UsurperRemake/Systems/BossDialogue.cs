@@ -1,5 +1,4 @@
 using UsurperRemake.BBS;
-using UsurperRemake.Utils;
 using UsurperRemake.UI;
 using UsurperRemake;
 

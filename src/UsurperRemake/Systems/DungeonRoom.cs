@@ -111,8 +111,8 @@ namespace UsurperRemake.Systems
         public string AtmosphereText { get; set; } = "";
 
         // Structure
-        public RoomType Type { get; set; } = RoomType.Normal;
-        public DungeonTheme Theme { get; set; } = DungeonTheme.Crypt;
+        public RoomType Type { get; set; } = RoomType.Chamber;
+        public DungeonTheme Theme { get; set; } = DungeonTheme.Catacombs;
         public Dictionary<Direction, RoomExit> Exits { get; set; } = new();
 
         // State tracking

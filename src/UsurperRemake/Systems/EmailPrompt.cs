@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using UsurperRemake.BBS;
-using UsurperRemake.Utils;
 using UsurperRemake.Systems;
 
 namespace UsurperRemake.Systems

@@ -5,7 +5,6 @@ using System.Text;
 using System.Threading.Tasks;
 using UsurperRemake.BBS;
 using UsurperRemake.Server;
-using UsurperRemake.Utils;
 using UsurperRemake.UI;
 
 namespace UsurperRemake.Systems;

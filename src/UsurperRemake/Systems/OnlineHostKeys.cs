@@ -49,7 +49,7 @@ sealed class OnlineHostKeyPolicy
     }
 
     internal static OnlineHostKeyPolicy ForGame() => new(
-        "play.game-server.example", 4000,
+        OfficialHostKeys.Host, OfficialHostKeys.Port,
         OfficialHostKeys.ByType, OnlineKnownHosts.DefaultPath);
 
     /// <summary>

@@ -1,4 +1,3 @@
-using UsurperRemake.Utils;
 using static UsurperRemake.Systems.ClassicBbs.BbsAnsiArt;
 
 namespace UsurperRemake.UI

@@ -1,0 +1,5 @@
+/// <summary>Lasting conditions on a character.</summary>
+public enum StatusEffect
+{
+    Poisoned,
+}

@@ -1,0 +1,16 @@
+namespace UsurperRemake.Systems;
+
+/// <summary>Boons the gods grant their followers.</summary>
+public static class GodBoonSystem
+{
+    /// <summary>Extra healing, in percent, for a follower of the god of light facing the undead.</summary>
+    public const int UndeadHealBonusPercent = 25;
+
+    /// <summary>Aurelion's followers heal more while a living undead stands against them.</summary>
+    public static long HealAgainstUndead(Character c, long heal, IEnumerable<Monster>? monsters = null)
+    {
+        if (GodRegistry.CanonName(c.WorshippedGod) != nameof(OldGodType.Aurelion)) return heal;
+        if (monsters == null || !monsters.Any(m => m.IsUndead && m.IsAlive)) return heal;
+        return heal + heal * UndeadHealBonusPercent / 100;
+    }
+}

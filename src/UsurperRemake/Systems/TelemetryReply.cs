@@ -1,0 +1,6 @@
+namespace UsurperRemake.Systems;
+
+/// <summary>What a telemetry upload got back.</summary>
+internal sealed class TelemetryReply
+{
+}

@@ -1,0 +1,7 @@
+// Stand-in for one connected player of the multi-user server, which this program does not
+// contain. No session is ever created.
+namespace UsurperRemake.Server;
+
+public class PlayerSession
+{
+}
