@@ -4,11 +4,12 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using UsurperRemake;
 using UsurperRemake.Systems;
-using UsurperRemake.Utils;
 using UsurperRemake.UI;
 using UsurperRemake.Locations;
 using UsurperRemake.Server;
 using UsurperRemake.BBS;
+
+namespace UsurperRemake.Locations;
 
 public abstract partial class BaseLocation
 {

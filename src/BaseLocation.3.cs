@@ -3,10 +3,14 @@ using UsurperRemake;
 using UsurperRemake.UI;
 using UsurperRemake.Systems;
 using UsurperRemake.BBS;
+using UsurperRemake.Items;
+using UsurperRemake.Procedural;
 using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+
+namespace UsurperRemake.Locations;
 
 /// <summary>
 /// Base class for all locations in the game with common methods and properties
@@ -14,9 +18,10 @@ using System.Threading.Tasks;
 public abstract partial class BaseLocation
 {
     /// <summary>
-    /// With no current player this is false, so output falls back to the visual layout.
+    /// Whether output goes to a screen reader: the session's flag or the player's own setting.
+    /// With neither, output falls back to the visual layout.
     /// </summary>
-    protected bool IsScreenReader => currentPlayer?.ScreenReaderMode ?? false;
+    protected bool IsScreenReader => UsurperRemake.Server.SessionContext.Current?.IsScreenReader == true || (currentPlayer?.ScreenReaderMode ?? false);
 
     /// <summary>
     /// Viewer for the whole active party's inventories, reachable from the Team menu.

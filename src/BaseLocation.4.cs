@@ -6,6 +6,8 @@ using UsurperRemake;
 using UsurperRemake.BBS;
 using UsurperRemake.Systems;
 
+namespace UsurperRemake.Locations;
+
 /// <summary>
 /// Base class for all locations in the game
 /// </summary>

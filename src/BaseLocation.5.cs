@@ -1,8 +1,9 @@
 using UsurperRemake;
 using UsurperRemake.UI;
 using UsurperRemake.Systems;
-using UsurperRemake.Utils;
 using UsurperRemake.BBS;
+
+namespace UsurperRemake.Locations;
 
 public abstract partial class BaseLocation
 {
@@ -85,7 +86,7 @@ public abstract partial class BaseLocation
     /// Display the NPC interaction menu. Adult children are recognized first,
     /// NPCs holding a grudge refuse to talk, and frightened NPCs flee from dreaded players.
     /// </summary>
-    private async Task ShowNPCInteractionMenu(NPC npc)
+    private async Task InteractWithNPC(NPC npc)
     {
         // The flag is set before the try block so that the finally block clears it on every exit
         // path. That includes the early returns for grudge and flight, as well as any exception.

@@ -3,10 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using UsurperRemake.Systems;
-using UsurperRemake.Utils;
 using UsurperRemake.BBS;
 using UsurperRemake.Locations;
 using UsurperRemake.Server;
+
+namespace UsurperRemake.Locations;
 
 /// <summary>
 /// Base class for all locations in the game

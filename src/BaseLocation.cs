@@ -1,5 +1,6 @@
 using UsurperRemake.Systems;
-using UsurperRemake.Utils;
+
+namespace UsurperRemake.Locations;
 
 /// <summary>
 /// Base class for all game locations/menus
@@ -59,12 +60,6 @@ public abstract partial class BaseLocation
         UsurperRemake.BBS.DoorMode.IsInDoorMode ||
         UsurperRemake.Server.SessionContext.Current?.ConnectionType == "BBS";
     
-    /// <summary>UX-1: Whether the current session is using a screen reader.
-    /// Locations branch on this to emit a single linear line stream instead of the
-    /// 80-col frame + side-by-side panel, which mangle the speech output.
-    /// The flag is snapshotted on <see cref="SessionContext"/> at login from
-    /// <c>IsScreenReaderActive</c> / <c>engine.ScreenReaderMode</c>.</summary>
-    protected bool IsScreenReader => UsurperRemake.Server.SessionContext.Current?.IsScreenReader == true;
 
     public GameLocation LocationId { get; protected set; }
     public string Name { get; protected set; } = "";
@@ -837,7 +832,7 @@ public abstract partial class BaseLocation
                 // always use the bracketed form.
                 if (IsScreenReader)
                 {
-                    WriteSRMenuOption(option.Key, option.Text, showBracket: true, cmdColor: "bright_yellow");
+                    WriteSRMenuOption(option.Key, option.Text, keyColor: "bright_yellow");
                 }
                 else
                 {

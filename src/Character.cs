@@ -14,8 +14,14 @@ public class Character
     public string Name2 { get; set; } = "";
     /// <summary>The name shown in the world; the alias when one is set.</summary>
     public string DisplayName => string.IsNullOrEmpty(Name2) ? Name1 : Name2;
+    /// <summary>The same name as Name2, as much code calls it.</summary>
+    [System.Text.Json.Serialization.JsonIgnore]
+    public string Name { get => Name2; set => Name2 = value; }
     public CharacterRace Race { get; set; }
     public CharacterClass Class { get; set; }
+    public string ClassName => GameConfig.GetLocalizedClassName(Class);
+    public CharacterSex Sex { get; set; }
+    public CharacterAI AI { get; set; }
     public int Level { get; set; } = 1;
     public long Experience { get; set; }
     public long Gold { get; set; }
@@ -48,11 +54,97 @@ public class Character
     public long BaseCharisma { get; set; }
     public long BaseStamina { get; set; }
 
+    /// <summary>Passing effects on stats, counted in while their turn has not come.</summary>
+    public List<Buff> Buffs { get; set; } = new();
+
     public bool IsAlive => HP > 0;
+    public bool IsManaClass => BaseMaxMana > 0;
+    public long CurrentCombatStamina { get; set; }
+    public long MaxCombatStamina { get; set; }
+
+    // Where the character is
+    /// <summary>The GameLocation the character is at, as a number, and that location's name.</summary>
+    public int Location { get; set; }
+    public string CurrentLocation { get; set; } = "";
+    public bool SafeHouseResting { get; set; }
+
+    // Standing in the world
+    public string Team { get; set; } = "";
+    /// <summary>The character's team holds the town's turf.</summary>
+    public bool CTurf { get; set; }
+    public bool King { get; set; }
+    public List<Character> RoyalMercenaries { get; set; } = new();
+    public bool IsImmortal { get; set; }
+    public int DaysInPrison { get; set; }
+    public bool IsArrestCombat { get; set; }
+    public long Chivalry { get; set; }
+    public long Darkness { get; set; }
+    /// <summary>Weight of murders on the conscience: rest heals less the heavier it is.</summary>
+    public int MurderWeight { get; set; }
+    public string SpouseName { get; set; } = "";
+    public bool IsMarried => !string.IsNullOrEmpty(SpouseName);
+    /// <summary>Ids of grown children who have recognised this character as their parent.</summary>
+    public List<string> RecognizedChildren { get; set; } = new();
+    /// <summary>Relationship with other characters by name: negative is hostile, positive friendly.</summary>
+    public Dictionary<string, int> Relationships { get; set; } = new();
+
+    // Body and mind
+    /// <summary>Peace of mind from 0 (collapse) to 100.</summary>
+    public int Mental { get; set; } = 100;
+    public int Fatigue { get; set; }
+    public int Poison { get; set; }
+    public int PoisonTurns { get; set; }
+    public int Antidotes { get; set; }
+    public int MaxAntidotes { get; set; } = 5;
+    public int GroggoShadowBlessingDex { get; set; }
+    public int PendingResurrectionGrants { get; set; }
+    public int Resurrections { get; set; }
+    public int MaxResurrections { get; set; }
+
+    // Progress
+    public int TrainingPoints { get; set; }
+    public long TurnCount { get; set; }
+    public DifficultyMode Difficulty { get; set; } = DifficultyMode.Normal;
+    public int NightmareStartLevel { get; set; }
+    public PlayerStatistics Statistics { get; set; } = new();
+    /// <summary>Hints and one-time scenes already shown.</summary>
+    public HashSet<string> HintsShown { get; set; } = new();
+
+    // Belongings
+    public List<Item> Inventory { get; set; } = new();
+    public const int MaxInventory = 40;
+    public bool IsInventoryFull => Inventory.Count >= MaxInventory;
+    /// <summary>The gear this character owns, and which of it is worn in each slot (slot -> gear id).</summary>
+    public List<Equipment> DynamicEquipment { get; set; } = new();
+    public Dictionary<int, int> EquippedItems { get; set; } = new();
+
+    // Party
+    public bool IsGroupedPlayer { get; set; }
+    public bool IsEcho { get; set; }
+    public bool IsCompanion { get; set; }
+    public CompanionId? CompanionId { get; set; }
+    /// <summary>Healing potions carried.</summary>
+    public int Healing { get; set; }
+
+    // Things waiting to be told, and things done
+    public HashSet<string> Achievements { get; set; } = new();
+    public List<string> PendingAchievements { get; set; } = new();
+    public List<string> PendingBetrayals { get; set; } = new();
+    public List<string> PendingSpouseLetters { get; set; } = new();
+    public List<Quest> Quests { get; set; } = new();
+    public HashSet<DreamSequence> DreamsExperienced { get; set; } = new();
+    /// <summary>Chapters heard of each townsperson's story, and the day the last was told.</summary>
+    public Dictionary<string, int> TownStoryProgress { get; set; } = new();
+    public Dictionary<string, int> TownStoryLastDay { get; set; } = new();
+    /// <summary>Comforts of mind already had today.</summary>
+    public MentalDailySource MentalSourcesToday { get; set; }
+    /// <summary>The god's boons changed; stats are recomputed at the next safe point.</summary>
+    public bool PendingBoonRecalc { get; set; }
 
     /// <summary>Conditions in force, with the rounds or days each has left.</summary>
     public Dictionary<StatusEffect, int> ActiveStatuses { get; set; } = new();
     public bool HasStatus(StatusEffect effect) => ActiveStatuses.ContainsKey(effect);
+    public void RemoveStatus(StatusEffect effect) => ActiveStatuses.Remove(effect);
 
     // Gods
     public string WorshippedGod { get; set; } = "";
@@ -74,16 +166,44 @@ public class Character
     // Settings kept with the character
     public bool ScreenReaderMode { get; set; }
     public bool WebMenuKeysNeedEnter { get; set; }
+    public bool CompactMode { get; set; }
+    public bool AutoLook { get; set; }
+    public bool AutoLevelUp { get; set; }
+    public int DateFormatPreference { get; set; }
 
-    /// <summary>Sets the current stats from the base values; HP and mana stay within their new maximums.</summary>
+    /// <summary>
+    /// Sets the current stats from the base values and the buffs still running (expired ones are
+    /// dropped); HP and mana stay within their new maximums.
+    /// </summary>
     public void RecalculateStats()
     {
-        MaxHP = BaseMaxHP; MaxMana = BaseMaxMana;
-        Strength = BaseStrength; Defence = BaseDefence; Dexterity = BaseDexterity; Agility = BaseAgility;
-        Constitution = BaseConstitution; Intelligence = BaseIntelligence; Wisdom = BaseWisdom;
-        Charisma = BaseCharisma; Stamina = BaseStamina;
+        Buffs.RemoveAll(b => b.ExpiresAtTurn <= TurnCount);
+        long Bonus(StatKind stat) => Buffs.Where(b => b.Stat == stat).Sum(b => (long)b.Amount);
+        MaxHP = BaseMaxHP + Bonus(StatKind.MaxHP); MaxMana = BaseMaxMana + Bonus(StatKind.MaxMana);
+        Strength = BaseStrength + Bonus(StatKind.Strength); Defence = BaseDefence + Bonus(StatKind.Defence);
+        Dexterity = BaseDexterity + Bonus(StatKind.Dexterity); Agility = BaseAgility + Bonus(StatKind.Agility);
+        Constitution = BaseConstitution + Bonus(StatKind.Constitution); Intelligence = BaseIntelligence + Bonus(StatKind.Intelligence);
+        Wisdom = BaseWisdom + Bonus(StatKind.Wisdom); Charisma = BaseCharisma + Bonus(StatKind.Charisma);
+        Stamina = BaseStamina + Bonus(StatKind.Stamina);
+        MaxCombatStamina = 20 + BaseStamina * 2;
+        CurrentCombatStamina = Math.Min(CurrentCombatStamina, MaxCombatStamina);
         HP = Math.Min(HP, MaxHP);
         Mana = Math.Min(Mana, MaxMana);
+    }
+
+    /// <summary>Adds a passing effect for some turns; an effect from the same source is replaced, not stacked.</summary>
+    public void AddBuff(string source, StatKind stat, int amount, int turns)
+    {
+        Buffs.RemoveAll(b => b.Source == source && b.Stat == stat);
+        Buffs.Add(new Buff(source, stat, amount, TurnCount + turns));
+        RecalculateStats();
+    }
+
+    /// <summary>A rest eases fatigue a little and wears off the shadow blessing.</summary>
+    public void OnRest()
+    {
+        Fatigue = Math.Max(0, Fatigue - 5);
+        GroggoShadowBlessingDex = 0;
     }
 
     /// <summary>

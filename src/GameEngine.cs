@@ -1,8 +1,38 @@
-/// <summary>The running game: the terminal and the player being played.</summary>
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using UsurperRemake.Locations;
+using UsurperRemake.Systems;
+
+/// <summary>The running game: the terminal, the player being played, and the notices waiting for them.</summary>
 public class GameEngine
 {
     public static GameEngine Instance { get; } = new();
 
+    /// <summary>News for the player, shown on the next location entry.</summary>
+    public static Queue<string> PendingNotifications { get; } = new();
+
     public TerminalEmulator? Terminal { get; set; }
     public Player? CurrentPlayer { get; set; }
+
+    /// <summary>The character has died for good; play ends.</summary>
+    public bool IsPermadeath { get; set; }
+
+    /// <summary>The game day this session is on.</summary>
+    public int SessionCurrentDay => DailySystemManager.Instance.CurrentDay;
+
+    public async Task SaveCurrentGame()
+    {
+        if (CurrentPlayer != null) await SaveSystem.Instance.SaveGame(CurrentPlayer);
+    }
+
+    /// <summary>Plays from the location the save holds (Main Street for a new character) until play ends.</summary>
+    public async Task RunGameAsync(Player player, TerminalEmulator terminal)
+    {
+        CurrentPlayer = player;
+        Terminal = terminal;
+        IsPermadeath = false;
+        // Saved however play ends, the input running out included.
+        try { await LocationManager.Instance.PlayAsync(player, terminal, (GameLocation)player.Location); }
+        finally { await SaveCurrentGame(); }
+    }
 }

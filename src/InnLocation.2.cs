@@ -1,7 +1,8 @@
 using UsurperRemake;
 using UsurperRemake.Systems;
 using UsurperRemake.BBS;
-using UsurperRemake.Utils;
+
+namespace UsurperRemake.Locations;
 
 /// <summary>
 /// The inn, with rumors, the bartender and a place to rest.

@@ -1,7 +1,8 @@
 using UsurperRemake.Systems;
 using UsurperRemake.BBS;
 using UsurperRemake.UI;
-using UsurperRemake.Utils;
+
+namespace UsurperRemake.Locations;
 
 /// <summary>
 /// "The Knife Edge" - Ancient Inn

@@ -1,11 +1,12 @@
 using UsurperRemake;
 using UsurperRemake.BBS;
+using UsurperRemake.Items;
 using UsurperRemake.Systems;
-using UsurperRemake.Constants;
-using UsurperRemake.Utils;
 using UsurperRemake.UI;
 using Spectre.Console;
 using System.Text.Json;
+
+namespace UsurperRemake.Locations;
 
 /// <summary>
 /// Inn location for Usurper - refactored to use BaseLocation for standardized output

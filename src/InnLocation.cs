@@ -1,11 +1,12 @@
 using UsurperRemake;
 using UsurperRemake.BBS;
 using UsurperRemake.Systems;
-using UsurperRemake.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+
+namespace UsurperRemake.Locations;
 
 
 /// <summary>
@@ -82,14 +83,6 @@ public partial class InnLocation : BaseLocation
         sethAble.CurrentLocation = "Inn";
 
         AddNPC(sethAble);
-    }
-
-    public override async Task EnterLocation(Character player, TerminalEmulator term)
-    {
-        await base.EnterLocation(player, term);
-
-        // Check for the Aldric companion teaser (one-time random event)
-        await CheckAldricBanditEvent();
     }
 
     /// <summary>

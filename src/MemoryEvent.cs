@@ -20,7 +20,8 @@ public enum MemoryType
     Religious,      // Divine/spiritual memory
     Political,      // Political event memory
     Weather,        // Weather/environment memory
-    Other
+    Other,
+    HeardGossip     // Heard talk about someone
 }
 
 /// <summary>

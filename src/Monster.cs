@@ -8,6 +8,11 @@ public class Monster
     public long HP { get; set; }
     public long MaxHP { get; set; }
     public long Strength { get; set; }
+    public long Defence { get; set; }
+    public long WeapPow { get; set; }
+    public long ArmPow { get; set; }
+    public string WeaponName { get; set; } = "";
+    public string ArmorName { get; set; } = "";
     public bool IsAlive => HP > 0;
     public bool IsUndead { get; set; }
 

@@ -3,6 +3,19 @@ using System.Collections.Generic;
 /// <summary>The character a person plays.</summary>
 public class Player : Character
 {
+    public bool IsMurderConvict { get; set; }
+    public int PrisonEscapes { get; set; }
+    public bool CellDoorOpen { get; set; }
+    /// <summary>Woke from a night's sleep; the morning screen is still to be shown.</summary>
+    public bool PendingAwakening { get; set; }
+
+    /// <summary>Death: the character falls where it stands, with nothing left.</summary>
+    public void Die()
+    {
+        HP = 0;
+        Gold = 0;
+    }
+
     // Starting values by class: strength, defence, dexterity, agility, constitution,
     // intelligence, wisdom, charisma, stamina, hit points, mana.
     private static readonly Dictionary<CharacterClass, int[]> ClassStart = new()
@@ -47,6 +60,8 @@ public class Player : Character
         p.RecalculateStats();
         p.HP = p.MaxHP;
         p.Mana = p.MaxMana;
+        p.CurrentCombatStamina = p.MaxCombatStamina;
+        p.Location = (int)GameLocation.MainStreet;
         return p;
     }
 }

@@ -11,4 +11,8 @@ public static class GmcpBridge
     internal static Action<string, object>? TestSink { get; set; }
 
     public static void EmitWebClient(string package, object payload) => TestSink?.Invoke(package, payload);
+
+    public static void EmitVitalsIfChanged(Character player) { }
+    public static void EmitStatusIfChanged(Character player) { }
+    public static void EmitSkillsList(Character player) { }
 }

@@ -4,4 +4,5 @@ namespace UsurperRemake.Server;
 
 public class PlayerSession
 {
+    public System.Collections.Concurrent.ConcurrentQueue<string> IncomingMessages { get; } = new();
 }

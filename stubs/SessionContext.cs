@@ -9,4 +9,7 @@ public class SessionContext
     public static bool IsActive => false;
 
     public GameEngine? Engine { get; set; }
+    public string Username { get; set; } = "";
+    public string ConnectionType { get; set; } = "";
+    public bool IsScreenReader { get; set; }
 }

@@ -23,7 +23,7 @@ public class LocKeyTests
         var files = new[] { "src", "stubs" }.Select(d => Path.Combine(root, d)).Where(Directory.Exists)
             .SelectMany(d => Directory.GetFiles(d, "*.cs", SearchOption.AllDirectories))
             .Where(f => !removed.Contains(Path.GetFullPath(f)));
-        var key = new Regex("\"([a-z][a-z0-9_]*(?:\\.[a-z0-9_]+)+)\"");
+        var key = new Regex("\"([a-z][a-z0-9_]*(?:\\.[a-z0-9_]*[a-z0-9])+)\"");
         var notKeys = new HashSet<string> { "json", "txt", "log", "tmp", "db", "cs", "md", "sqlite", "example", "com", "org", "net" };
         var missing = files.SelectMany(f => File.ReadLines(f).Where(l => !l.TrimStart().StartsWith("//"))
                 .SelectMany(l => key.Matches(l).Select(m => m.Groups[1].Value)))

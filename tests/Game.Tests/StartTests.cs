@@ -10,8 +10,9 @@ public class StartTests
     public async Task NewCharacterIsSavedAndContinueLoadsIt()
     {
         TestSupport.FreshSaves();
-        // splash, new, name, race 4 (Dwarf), class 1 (Warrior), quit
-        var (terminal, _) = TestSupport.Scripted("", "N", "Borin", "4", "1", "Q");
+        TestSupport.Quiet();
+        // splash, new, name, race 4 (Dwarf), class 1 (Warrior), the opening scene, quit Main Street, quit
+        var (terminal, _) = TestSupport.Scripted("", "N", "Borin", "4", "1", "", "Q", "Q");
         await Program.RunAsync(terminal);
 
         var saved = await SaveSystem.Instance.Backend.ReadGameData("Borin");
@@ -19,7 +20,7 @@ public class StartTests
         Assert.Equal(CharacterClass.Warrior, saved.Player.Class);
         Assert.True(saved.Player.HP > 0 && saved.Player.HP == saved.Player.MaxHP);
 
-        (terminal, var output) = TestSupport.Scripted("", "C", "Q");
+        (terminal, var output) = TestSupport.Scripted("", "C", "Q", "Q");
         GameEngine.Instance.CurrentPlayer = null;
         await Program.RunAsync(terminal);
         Assert.Equal("Borin", GameEngine.Instance.CurrentPlayer!.DisplayName);
@@ -30,7 +31,8 @@ public class StartTests
     public async Task EmptyNameIsRefusedAndAskedAgain()
     {
         TestSupport.FreshSaves();
-        var (terminal, output) = TestSupport.Scripted("", "N", "  ", "Ada", "1", "6", "Q");
+        TestSupport.Quiet();
+        var (terminal, output) = TestSupport.Scripted("", "N", "  ", "Ada", "1", "6", "", "Q", "Q");
         await Program.RunAsync(terminal);
 
         Assert.Contains(Loc.Get("creation.name_empty"), output.ToString());

@@ -1,5 +1,6 @@
 using System.Runtime.CompilerServices;
 using UsurperRemake.BBS;
+using UsurperRemake.Locations;
 using UsurperRemake.Systems;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -34,5 +35,51 @@ internal static class TestSupport
         var dir = Path.Combine(DataDir, "saves-" + Guid.NewGuid().ToString("N"));
         SaveSystem.Instance.Backend = new FileSaveBackend(dir);
         return dir;
+    }
+
+    /// <summary>Dice that never roll a chance event: every roll is the highest possible.</summary>
+    internal sealed class NeverRandom : Random
+    {
+        public override int Next(int maxValue) => Math.Max(0, maxValue - 1);
+        public override int Next(int minValue, int maxValue) => Math.Max(minValue, maxValue - 1);
+        public override double NextDouble() => 0.9999;
+    }
+
+    /// <summary>
+    /// A new world and a new level-1 human warrior, saved in a fresh folder, with every chance
+    /// event of the town switched off so a script meets only what it asks for.
+    /// </summary>
+    internal static Player NewGame(string name = "Tester")
+    {
+        FreshSaves();
+        SaveSystem.Restore(new SaveGameData());
+        Quiet();
+        var player = Player.CreateNew(name, CharacterRace.Human, CharacterClass.Warrior);
+        player.HintsShown.Add("opening_sequence");
+        GameEngine.Instance.CurrentPlayer = player;
+        GameEngine.Instance.IsPermadeath = false;
+        return player;
+    }
+
+    /// <summary>Switches off every chance event of the town.</summary>
+    internal static void Quiet()
+    {
+        var quiet = new NeverRandom();
+        BaseLocation.Chance = quiet;
+        StreetEncounterSystem.Instance.Random = quiet;
+        NPCPetitionSystem.Instance.Random = quiet;
+        StrangerEncounterSystem.Instance.Random = quiet;
+        TownNPCStorySystem.Instance.Random = quiet;
+        DreamSystem.Instance.Random = quiet;
+        WorldSimulator.Instance.Random = quiet;
+    }
+
+    /// <summary>Plays from a location with scripted input until play ends or the script runs out; returns the output.</summary>
+    internal static async Task<string> Play(Player player, GameLocation start, params string[] lines)
+    {
+        var (terminal, output) = Scripted(lines);
+        try { await LocationManager.Instance.PlayAsync(player, terminal, start); }
+        catch (EndOfStreamException) { }
+        return output.ToString();
     }
 }

@@ -1,6 +1,6 @@
 using UsurperRemake.BBS;
+using UsurperRemake.Items;
 using UsurperRemake.Systems;
-using UsurperRemake.Utils;
 using UsurperRemake.UI;
 using System.Linq;
 using System;
@@ -8,9 +8,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Text.Json;
 using Pacing = global::UsurperRemake.Pacing;
-using UsurperRemake.Reactive;
-using UsurperRemake.Systems.StreamingOutput;
-using UsurperRemake.Systems.OSPlatform;
 using UsurperRemake.Server;
 
 namespace UsurperRemake.Locations

@@ -1,10 +1,10 @@
 namespace UsurperRemake.Systems;
 
-public enum LogLevel { Debug, Info, Warning, Error }
-
 /// <summary>Appends diagnostic lines to debug.log in the data folder. Never throws.</summary>
 public class DebugLogger
 {
+    public enum LogLevel { Debug, Info, Warning, Error }
+
     public static DebugLogger Instance { get; } = new();
     private readonly object gate = new();
 

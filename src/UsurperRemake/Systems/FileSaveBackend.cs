@@ -21,7 +21,7 @@ public class FileSaveBackend : ISaveBackend
         var path = PathFor(key);
         if (!File.Exists(path)) return null;
         await using var stream = File.OpenRead(path);
-        return await JsonSerializer.DeserializeAsync<SaveGameData>(stream);
+        return await JsonSerializer.DeserializeAsync<SaveGameData>(stream, SaveSystem.JsonOptions);
     }
 
     public async Task WriteGameData(string key, SaveGameData data)
@@ -29,7 +29,7 @@ public class FileSaveBackend : ISaveBackend
         // Written beside the save and moved over it, so a failed write leaves the old save whole.
         var path = PathFor(key);
         var temp = path + ".tmp";
-        await File.WriteAllTextAsync(temp, JsonSerializer.Serialize(data));
+        await File.WriteAllTextAsync(temp, JsonSerializer.Serialize(data, SaveSystem.JsonOptions));
         File.Move(temp, path, true);
     }
 

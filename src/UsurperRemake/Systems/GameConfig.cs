@@ -16,6 +16,28 @@ public static class GameConfig
     public static string OnlineServerAddress { get; set; } = OfficialHostKeys.Host;
     public static int OnlineServerPort { get; set; } = OfficialHostKeys.Port;
 
+    /// <summary>The compact screen layout for small terminals.</summary>
+    public static bool CompactMode { get; set; }
+
+    /// <summary>Redraw the location after every action (multi-user server mode only).</summary>
+    public static bool AutoLook { get; set; }
+
+    /// <summary>Leaves out the character and monster art.</summary>
+    public static bool DisableCharacterMonsterArt { get; set; }
+
+    /// <summary>Running inside the desktop client; this program never does.</summary>
+    public static bool ElectronMode => false;
+
+    /// <summary>Experience needed to reach a level: 50 x (level - 1) x level, so level 2 takes 100.</summary>
+    public static long GetExperienceForLevel(int level) => 50L * (level - 1) * level;
+
+    /// <summary>A short date: day/month, or month/day with preference 1.</summary>
+    public static string FormatShortDate(DateTime date, int preference) => date.ToString(preference == 1 ? "MM/dd" : "dd/MM");
+
+    /// <summary>A name with its article: "a rookie guard", "an elite guard", or "the ..." when definite is false.</summary>
+    public static string ArticulateForLanguage(string name, bool indefinite)
+        => (indefinite ? ("aeiouAEIOU".Contains(name.FirstOrDefault()) ? "an " : "a ") : "the ") + name;
+
     /// <summary>A yes: Y or YES, any case.</summary>
     public static bool IsAffirmative(string? answer)
         => answer?.Trim().ToUpperInvariant() is "Y" or "YES";

@@ -38,6 +38,7 @@ public static class GodRegistry
         }
         if (!name.Equals(c.WorshippedGod, StringComparison.OrdinalIgnoreCase)) c.GodFavor = 0;
         c.WorshippedGod = name;
+        c.PendingBoonRecalc = true;
         return true;
     }
 }

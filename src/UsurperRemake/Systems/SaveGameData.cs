@@ -7,4 +7,7 @@ public class SaveGameData
     public DateTime SavedAt { get; set; }
     public Player? Player { get; set; }
     public int CurrentDay { get; set; } = 1;
+    public int MinuteOfDay { get; set; } = 8 * 60;
+    public List<NewsItem>? News { get; set; }
+    public StorySystemsData? StorySystems { get; set; }
 }

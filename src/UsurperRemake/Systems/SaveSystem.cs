@@ -1,3 +1,4 @@
+using System.Text.Json;
 using UsurperRemake.BBS;
 
 namespace UsurperRemake.Systems;
@@ -10,7 +11,15 @@ public class SaveSystem
 {
     public static SaveSystem Instance { get; } = new();
 
+    /// <summary>How saves are written: fields too, so tuples keep their values.</summary>
+    public static readonly JsonSerializerOptions JsonOptions = new() { IncludeFields = true };
+
+    /// <summary>Automatic saves come at most this often.</summary>
+    public static readonly TimeSpan AutoSaveInterval = TimeSpan.FromSeconds(30);
+
     public ISaveBackend Backend { get; set; } = new FileSaveBackend(Path.Combine(UserDataPaths.Get(), "saves"));
+
+    private DateTime lastAutoSave = DateTime.MinValue;
 
     /// <summary>The key a player is saved under: the account online, the character's name otherwise.</summary>
     public static string SaveKey(Character player) => DoorMode.IsOnlineMode ? DoorMode.OnlineUsername : player.Name1;
@@ -22,6 +31,15 @@ public class SaveSystem
             SavedAt = DateTime.UtcNow,
             Player = player,
             CurrentDay = DailySystemManager.Instance.CurrentDay,
+            MinuteOfDay = DailySystemManager.Instance.MinuteOfDay,
+            News = NewsSystem.Instance.Items,
+            StorySystems = new StorySystemsData
+            {
+                Companions = CompanionSystem.Instance.Companions,
+                DepartedCompanions = CompanionSystem.Instance.Departed,
+                Stranger = StrangerEncounterSystem.Instance,
+                Story = StoryProgressionSystem.Instance,
+            },
         });
     }
 
@@ -30,7 +48,33 @@ public class SaveSystem
     {
         var data = await Backend.ReadGameData(key);
         if (data?.Player == null) return null;
-        DailySystemManager.Instance.CurrentDay = data.CurrentDay;
+        Restore(data);
         return data.Player;
     }
+
+    /// <summary>Puts the world back as a save holds it; an empty save gives a new world.</summary>
+    public static void Restore(SaveGameData data)
+    {
+        DailySystemManager.Instance.CurrentDay = data.CurrentDay;
+        DailySystemManager.Instance.MinuteOfDay = data.MinuteOfDay;
+        NewsSystem.Instance.Items = data.News ?? new();
+        var story = data.StorySystems ?? new StorySystemsData { Companions = CompanionSystem.CreateRoster() };
+        CompanionSystem.Instance.Companions = story.Companions;
+        CompanionSystem.Instance.Departed = story.DepartedCompanions;
+        StrangerEncounterSystem.Instance = story.Stranger;
+        StoryProgressionSystem.Instance = story.Story;
+        NPCSpawnSystem.Instance.ActiveNPCs.Clear();
+        GameEngine.PendingNotifications.Clear();
+    }
+
+    /// <summary>Saves the player unless an automatic save was made only moments ago.</summary>
+    public async Task AutoSave(Character character)
+    {
+        if (character is not Player player || DateTime.UtcNow - lastAutoSave < AutoSaveInterval) return;
+        lastAutoSave = DateTime.UtcNow;
+        await SaveGame(player);
+    }
+
+    /// <summary>Lets the next automatic save happen at once.</summary>
+    public void ResetAutoSaveThrottle() => lastAutoSave = DateTime.MinValue;
 }

@@ -113,6 +113,8 @@ public enum GoalType
     Exploration,
     Social,
     Religious,
+    Combat,
+    Personal,
 }
 
 /// <summary>

@@ -1,0 +1,6 @@
+/// <summary>Who decides a character's actions.</summary>
+public enum CharacterAI
+{
+    Human,
+    Computer,
+}

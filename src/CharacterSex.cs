@@ -1,0 +1,5 @@
+public enum CharacterSex
+{
+    Male,
+    Female,
+}

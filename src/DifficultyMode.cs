@@ -1,0 +1,7 @@
+public enum DifficultyMode
+{
+    Easy,
+    Normal,
+    Hard,
+    Nightmare,
+}

@@ -1,0 +1,7 @@
+public enum SexualOrientation
+{
+    Straight,
+    Gay,
+    Bisexual,
+    Asexual,
+}

@@ -1,0 +1,58 @@
+using UsurperRemake.Systems;
+
+namespace UsurperRemake.Locations;
+
+/// <summary>
+/// The places this program has, how they connect, and the walk between them: the player
+/// enters a location and stays until it names the next one.
+/// </summary>
+public class LocationManager
+{
+    public static LocationManager Instance { get; } = new();
+
+    private readonly Dictionary<GameLocation, BaseLocation> locations = new();
+
+    public LocationManager()
+    {
+        foreach (var location in new BaseLocation[] { new MainStreetLocation(), new InnLocation(), new LevelMasterLocation() })
+            locations[location.LocationId] = location;
+    }
+
+    public BaseLocation? GetLocation(GameLocation id) => locations.GetValueOrDefault(id);
+
+    /// <summary>
+    /// A direct move: to an exit of the location, or to a place on Main Street from a location
+    /// that opens onto it.
+    /// </summary>
+    public bool CanNavigateTo(GameLocation from, GameLocation to)
+    {
+        var exits = GetLocation(from)?.PossibleExits ?? new List<GameLocation>();
+        return exits.Contains(to)
+            || (exits.Contains(GameLocation.MainStreet) && (GetLocation(GameLocation.MainStreet)?.PossibleExits.Contains(to) ?? false));
+    }
+
+    /// <summary>
+    /// Enters locations one after another until NoWhere. A destination with no screen here
+    /// falls back to Main Street; leaving a location without naming the next goes back to
+    /// Main Street, or ends play from Main Street itself.
+    /// </summary>
+    public async Task PlayAsync(Character player, TerminalEmulator terminal, GameLocation start)
+    {
+        var next = start;
+        while (next != GameLocation.NoWhere && !GameEngine.Instance.IsPermadeath)
+        {
+            var location = GetLocation(next) ?? locations[GameLocation.MainStreet];
+            // Arriving somewhere new is worth a save.
+            SaveSystem.Instance.ResetAutoSaveThrottle();
+            try
+            {
+                await location.EnterLocation(player, terminal);
+                next = location.LocationId == GameLocation.MainStreet ? GameLocation.NoWhere : GameLocation.MainStreet;
+            }
+            catch (LocationExitException exit)
+            {
+                next = exit.Destination;
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace UsurperRemake.Locations;
+
+/// <summary>The royal prison.</summary>
+public class PrisonLocation : BaseLocation
+{
+    public PrisonLocation() : base(GameLocation.Prison, "Prison", "")
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace UsurperRemake.Systems;
+
+public enum CompanionId
+{
+    Aldric,
+    Vex,
+    Lyris,
+    Mira,
+    Melodia,
+}

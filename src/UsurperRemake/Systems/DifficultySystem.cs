@@ -1,0 +1,19 @@
+namespace UsurperRemake.Systems;
+
+/// <summary>The chosen difficulty and how it is shown.</summary>
+public static class DifficultySystem
+{
+    public static DifficultyMode CurrentDifficulty { get; set; } = DifficultyMode.Normal;
+
+    public static string GetColor(DifficultyMode mode) => mode switch
+    {
+        DifficultyMode.Easy => "bright_green",
+        DifficultyMode.Normal => "white",
+        DifficultyMode.Hard => "yellow",
+        _ => "bright_red",
+    };
+
+    public static string GetLocalizedName(DifficultyMode mode) => Loc.Get($"difficulty.{mode.ToString().ToLowerInvariant()}");
+
+    public static string GetLocalizedDescription(DifficultyMode mode) => Loc.Get($"difficulty.{mode.ToString().ToLowerInvariant()}_desc");
+}

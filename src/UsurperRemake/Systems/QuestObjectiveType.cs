@@ -1,0 +1,7 @@
+namespace UsurperRemake.Systems;
+
+public enum QuestObjectiveType
+{
+    VisitLocation,
+    TalkToNPC,
+}

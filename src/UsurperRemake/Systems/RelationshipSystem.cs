@@ -1,0 +1,26 @@
+namespace UsurperRemake.Systems;
+
+/// <summary>How characters feel about each other: -100 (enemies) to 100 (devoted), 0 for strangers.</summary>
+public static class RelationshipSystem
+{
+    public static int GetRelationshipStatus(Character from, Character to)
+        => from.Relationships.TryGetValue(to.Name2, out int value) ? value : 0;
+
+    /// <summary>
+    /// Moves how <paramref name="from"/> feels about <paramref name="to"/> by amount in the given
+    /// direction (1 warmer, -1 colder). <paramref name="overrideLimits"/> lets a bond jump the
+    /// usual cap of 50 from a single source; <paramref name="silent"/> writes nothing to the log.
+    /// </summary>
+    public static void UpdateRelationship(Character from, Character to, int direction, int amount,
+        bool overrideLimits = false, bool silent = false)
+    {
+        int step = Math.Sign(direction) * Math.Abs(amount);
+        if (!overrideLimits) step = Math.Clamp(step, -50, 50);
+        from.Relationships[to.Name2] = Math.Clamp(GetRelationshipStatus(from, to) + step, -100, 100);
+        if (!silent) DebugLogger.Instance.LogInfo("RELATION", $"{from.DisplayName} -> {to.DisplayName}: {from.Relationships[to.Name2]}");
+    }
+
+    /// <summary>The NPC is married to, or the lover of, the named character.</summary>
+    public static bool IsMarriedOrLover(NPC npc, string name)
+        => name.Equals(npc.SpouseName, StringComparison.OrdinalIgnoreCase) || npc.Lovers.Contains(name, StringComparer.OrdinalIgnoreCase);
+}
