@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UsurperRemake.Systems;
 
 /// <summary>
@@ -40,6 +41,9 @@ public class Character
     public long Wisdom { get; set; }
     public long Charisma { get; set; }
     public long Stamina { get; set; }
+    /// <summary>Attack of the weapons and defence of the armour worn.</summary>
+    public long WeapPow { get; set; }
+    public long ArmPow { get; set; }
 
     // Values before equipment and effects
     public long BaseMaxHP { get; set; }
@@ -178,13 +182,21 @@ public class Character
     public void RecalculateStats()
     {
         Buffs.RemoveAll(b => b.ExpiresAtTurn <= TurnCount);
-        long Bonus(StatKind stat) => Buffs.Where(b => b.Stat == stat).Sum(b => (long)b.Amount);
+        var worn = EquippedItems.Values.Select(id => DynamicEquipment.FirstOrDefault(e => e.Id == id)).OfType<Equipment>().ToList();
+        long Bonus(StatKind stat) => Buffs.Where(b => b.Stat == stat).Sum(b => (long)b.Amount) + worn.Sum(e => (long)(stat switch
+        {
+            StatKind.Strength => e.Strength, StatKind.Defence => e.Defence, StatKind.Dexterity => e.Dexterity,
+            StatKind.Agility => e.Agility, StatKind.Wisdom => e.Wisdom, StatKind.Charisma => e.Charisma,
+            StatKind.Stamina => e.Stamina, StatKind.MaxHP => e.HP, StatKind.MaxMana => e.Mana, _ => 0,
+        }));
         MaxHP = BaseMaxHP + Bonus(StatKind.MaxHP); MaxMana = BaseMaxMana + Bonus(StatKind.MaxMana);
         Strength = BaseStrength + Bonus(StatKind.Strength); Defence = BaseDefence + Bonus(StatKind.Defence);
         Dexterity = BaseDexterity + Bonus(StatKind.Dexterity); Agility = BaseAgility + Bonus(StatKind.Agility);
         Constitution = BaseConstitution + Bonus(StatKind.Constitution); Intelligence = BaseIntelligence + Bonus(StatKind.Intelligence);
         Wisdom = BaseWisdom + Bonus(StatKind.Wisdom); Charisma = BaseCharisma + Bonus(StatKind.Charisma);
         Stamina = BaseStamina + Bonus(StatKind.Stamina);
+        WeapPow = worn.Sum(e => (long)e.Attack);
+        ArmPow = worn.Sum(e => (long)e.Armor);
         MaxCombatStamina = 20 + BaseStamina * 2;
         CurrentCombatStamina = Math.Min(CurrentCombatStamina, MaxCombatStamina);
         HP = Math.Min(HP, MaxHP);

@@ -31,8 +31,12 @@ public class GameEngine
         CurrentPlayer = player;
         Terminal = terminal;
         IsPermadeath = false;
-        // Saved however play ends, the input running out included.
+        // Saved however play ends, the input running out included; a character dead for good leaves no save.
         try { await LocationManager.Instance.PlayAsync(player, terminal, (GameLocation)player.Location); }
-        finally { await SaveCurrentGame(); }
+        finally
+        {
+            if (IsPermadeath) await SaveSystem.Instance.Backend.DeleteGameData(SaveSystem.SaveKey(player));
+            else await SaveCurrentGame();
+        }
     }
 }

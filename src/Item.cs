@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 
 /// <summary>An object a character carries: gear, food, drink, potions, trinkets.</summary>
+[System.Text.Json.Serialization.JsonDerivedType(typeof(Item), "item")]
+[System.Text.Json.Serialization.JsonDerivedType(typeof(Equipment), "equipment")]
 public class Item
 {
     public string Name { get; set; } = "";

@@ -9,11 +9,11 @@ public class Player : Character
     /// <summary>Woke from a night's sleep; the morning screen is still to be shown.</summary>
     public bool PendingAwakening { get; set; }
 
-    /// <summary>Death: the character falls where it stands, with nothing left.</summary>
+    /// <summary>Death for good: the character's story ends and its save goes with it.</summary>
     public void Die()
     {
         HP = 0;
-        Gold = 0;
+        GameEngine.Instance.IsPermadeath = true;
     }
 
     // Starting values by class: strength, defence, dexterity, agility, constitution,

@@ -45,6 +45,14 @@ internal static class TestSupport
         public override double NextDouble() => 0.9999;
     }
 
+    /// <summary>Dice that always roll the lowest: every blow is the weakest, every chance comes true.</summary>
+    internal sealed class ZeroRandom : Random
+    {
+        public override int Next(int maxValue) => 0;
+        public override int Next(int minValue, int maxValue) => minValue;
+        public override double NextDouble() => 0;
+    }
+
     /// <summary>
     /// A new world and a new level-1 human warrior, saved in a fresh folder, with every chance
     /// event of the town switched off so a script meets only what it asks for.
@@ -68,10 +76,11 @@ internal static class TestSupport
         BaseLocation.Chance = quiet;
         StreetEncounterSystem.Instance.Random = quiet;
         NPCPetitionSystem.Instance.Random = quiet;
-        StrangerEncounterSystem.Instance.Random = quiet;
+        StrangerEncounterSystem.Random = quiet;
         TownNPCStorySystem.Instance.Random = quiet;
         DreamSystem.Instance.Random = quiet;
         WorldSimulator.Instance.Random = quiet;
+        CombatEngine.Dice = new ZeroRandom();
     }
 
     /// <summary>Plays from a location with scripted input until play ends or the script runs out; returns the output.</summary>

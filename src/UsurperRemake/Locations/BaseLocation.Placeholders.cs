@@ -21,10 +21,6 @@ public abstract partial class BaseLocation
     protected Task HandleSettingsCommand(string args) => throw new NotImplementedException("Player screens and the global commands");
     protected Task UseQuickPotion() => throw new NotImplementedException("Player screens and the global commands");
 
-    protected Task ChallengeNPC(NPC npc) => throw new NotImplementedException("Combat: fights, defeat and the Temple, Seth Able, attacking NPCs and prison");
-    protected Task AttackNPC(NPC npc) => throw new NotImplementedException("Combat: fights, defeat and the Temple, Seth Able, attacking NPCs and prison");
-    protected Task DemandTribute(NPC npc) => throw new NotImplementedException("Combat: fights, defeat and the Temple, Seth Able, attacking NPCs and prison");
-
     protected Task ManageCompanionCharacterEquipment(Character companion) => throw new NotImplementedException("The Inn's remaining activities and the companions");
 
     protected Task ShowMailbox() => throw new NotImplementedException("Online mode: a shared database, bounties, auctions, sleepers, mail, trade, chat, the world boss and account email");

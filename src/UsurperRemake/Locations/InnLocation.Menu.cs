@@ -10,10 +10,20 @@ public partial class InnLocation
     public const int DrinkPrice = 5;
     /// <summary>How long a drink's courage lasts, in turns.</summary>
     public const int AleBuffTurns = 20;
+    /// <summary>Seth Able fights at most this often in a day.</summary>
+    public const int MaxSethFightsPerDay = 2;
 
-    /// <summary>The Aldric scene can come as the player walks in, before the Inn is drawn.</summary>
+    /// <summary>
+    /// On a new day Seth Able is back at his table; and the Aldric scene can come as the
+    /// player walks in, before the Inn is drawn.
+    /// </summary>
     protected override async Task LocationLoop()
     {
+        if (lastSethFightDay != DailySystemManager.Instance.CurrentDay)
+        {
+            sethAbleAvailable = true;
+            sethFightsToday = 0;
+        }
         await CheckAldricBanditEvent();
         await base.LocationLoop();
     }
@@ -72,7 +82,47 @@ public partial class InnLocation
     /// <summary>The name of a companion's part in a fight.</summary>
     internal static string RoleName(CombatRole role) => Loc.Get($"companion.role_{role.ToString().ToLowerInvariant()}");
 
-    private Task ChallengeSethAble() => throw new NotImplementedException("Combat: fights, defeat and the Temple, Seth Able, attacking NPCs and prison");
+    /// <summary>
+    /// A fight with Seth Able, twice a day at most. Beaten, he sleeps it off until tomorrow
+    /// and the winner takes his purse and a name in the news; the loser wakes at the Temple.
+    /// </summary>
+    private async Task ChallengeSethAble()
+    {
+        if (sethAble == null) return;
+        if (!sethAbleAvailable || sethFightsToday >= MaxSethFightsPerDay)
+        {
+            gms.WriteLine(Loc.Get(sethAbleAvailable ? "inn.seth_enough_today" : "inn.seth_sleeping"), "gray");
+            await gms.PressAnyKey();
+            return;
+        }
+        gms.WriteLine(Loc.Get("inn.seth_warning", sethAble.Level), "red");
+        if (!await gms.AskYesNoAsync(Loc.Get("inn.seth_confirm"))) return;
+        lastSethFightDay = DailySystemManager.Instance.CurrentDay;
+        sethFightsToday++;
+        sethAble.HP = sethAble.MaxHP;
+        var result = await new CombatEngine(gms).PlayerVsPlayer(currentPlayer, sethAble);
+        if (result.Outcome == CombatOutcome.Victory)
+        {
+            long purse = sethAble.Gold / 10, exp = sethAble.Level * 100L;
+            currentPlayer.Gold += purse;
+            currentPlayer.Experience += exp;
+            sethAbleAvailable = false;
+            NewsSystem.Instance.Newsy(Loc.Get("inn.seth_news_beaten", currentPlayer.DisplayName));
+            gms.WriteLine(Loc.Get("inn.seth_beaten", purse, exp), "bright_green");
+            await gms.PressAnyKey();
+        }
+        else if (result.ShouldReturnToTemple)
+        {
+            gms.WriteLine(Loc.Get("inn.seth_won"), "red");
+            await gms.PressAnyKey();
+            await NavigateToLocation(GameLocation.Temple);
+        }
+        else
+        {
+            gms.WriteLine(Loc.Get("inn.seth_fled"), "yellow");
+            await gms.PressAnyKey();
+        }
+    }
     private Task PlayDrinkingGame() => throw new NotImplementedException("The Inn's remaining activities and the companions");
     private Task OrderFood() => throw new NotImplementedException("The Inn's remaining activities and the companions");
     private Task Gamble() => throw new NotImplementedException("The Inn's remaining activities and the companions");

@@ -8,13 +8,17 @@ namespace UsurperRemake.Locations;
 /// </summary>
 public class LocationManager
 {
-    public static LocationManager Instance { get; } = new();
+    public static LocationManager Instance { get; private set; } = new();
+
+    /// <summary>Fresh locations for a world loaded or begun anew.</summary>
+    internal static void Reset() => Instance = new();
 
     private readonly Dictionary<GameLocation, BaseLocation> locations = new();
 
     public LocationManager()
     {
-        foreach (var location in new BaseLocation[] { new MainStreetLocation(), new InnLocation(), new LevelMasterLocation() })
+        foreach (var location in new BaseLocation[] { new MainStreetLocation(), new InnLocation(), new LevelMasterLocation(),
+            new TempleLocation(), new PrisonLocation(), new PrisonWalkLocation() })
             locations[location.LocationId] = location;
     }
 
@@ -34,7 +38,8 @@ public class LocationManager
     /// <summary>
     /// Enters locations one after another until NoWhere. A destination with no screen here
     /// falls back to Main Street; leaving a location without naming the next goes back to
-    /// Main Street, or ends play from Main Street itself.
+    /// Main Street, or ends play from Main Street itself. One who leaves a location beaten
+    /// wakes at the Temple.
     /// </summary>
     public async Task PlayAsync(Character player, TerminalEmulator terminal, GameLocation start)
     {
@@ -47,7 +52,8 @@ public class LocationManager
             try
             {
                 await location.EnterLocation(player, terminal);
-                next = location.LocationId == GameLocation.MainStreet ? GameLocation.NoWhere : GameLocation.MainStreet;
+                next = !player.IsAlive ? GameLocation.Temple
+                    : location.LocationId == GameLocation.MainStreet ? GameLocation.NoWhere : GameLocation.MainStreet;
             }
             catch (LocationExitException exit)
             {

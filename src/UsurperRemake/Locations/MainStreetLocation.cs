@@ -13,7 +13,7 @@ public class MainStreetLocation : BaseLocation
 
     protected override void SetupLocation()
     {
-        PossibleExits = new List<GameLocation> { GameLocation.TheInn, GameLocation.Master };
+        PossibleExits = new List<GameLocation> { GameLocation.TheInn, GameLocation.Master, GameLocation.Temple };
     }
 
     /// <summary>
@@ -33,6 +33,7 @@ public class MainStreetLocation : BaseLocation
         ShowNPCsInLocation();
         WriteSRMenuOption("I", Loc.Get("main_street.inn"));
         WriteSRMenuOption("L", Loc.Get("main_street.level_master"));
+        WriteSRMenuOption("T", Loc.Get("main_street.temple"));
         WriteSRMenuOption("S", Loc.Get("menu.action.status"));
         WriteSRMenuOption("Q", Loc.Get("main_street.quit"));
         ShowBBSFooter();
@@ -41,7 +42,7 @@ public class MainStreetLocation : BaseLocation
             new WebMenuGroup
             {
                 Label = Loc.Get("main_street.header"),
-                Items = new() { ("I", Loc.Get("main_street.inn"), true), ("L", Loc.Get("main_street.level_master"), true),
+                Items = new() { ("I", Loc.Get("main_street.inn"), true), ("L", Loc.Get("main_street.level_master"), true), ("T", Loc.Get("main_street.temple"), true),
                     ("S", Loc.Get("menu.action.status"), true), ("Q", Loc.Get("main_street.quit"), true) },
             },
         });
@@ -58,6 +59,9 @@ public class MainStreetLocation : BaseLocation
                 return true;
             case "L":
                 await NavigateToLocation(GameLocation.Master);
+                return true;
+            case "T":
+                await NavigateToLocation(GameLocation.Temple);
                 return true;
             case "S":
                 await ShowStatus();

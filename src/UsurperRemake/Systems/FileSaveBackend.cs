@@ -33,6 +33,12 @@ public class FileSaveBackend : ISaveBackend
         File.Move(temp, path, true);
     }
 
+    public Task DeleteGameData(string key)
+    {
+        File.Delete(PathFor(key));
+        return Task.CompletedTask;
+    }
+
     public List<string> ListSaves()
         => new DirectoryInfo(folder).GetFiles("*.json").OrderByDescending(f => f.LastWriteTimeUtc)
             .Select(f => Path.GetFileNameWithoutExtension(f.Name)).ToList();

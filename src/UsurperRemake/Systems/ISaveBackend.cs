@@ -5,6 +5,7 @@ public interface ISaveBackend
 {
     Task<SaveGameData?> ReadGameData(string key);
     Task WriteGameData(string key, SaveGameData data);
+    Task DeleteGameData(string key);
     /// <summary>The keys of the saves kept, most recently written first.</summary>
     List<string> ListSaves();
 }

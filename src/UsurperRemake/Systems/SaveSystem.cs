@@ -65,6 +65,7 @@ public class SaveSystem
         StoryProgressionSystem.Instance = story.Story;
         NPCSpawnSystem.Instance.ActiveNPCs.Clear();
         GameEngine.PendingNotifications.Clear();
+        UsurperRemake.Locations.LocationManager.Reset();
     }
 
     /// <summary>Saves the player unless an automatic save was made only moments ago.</summary>

@@ -20,7 +20,7 @@ public class StrangerEncounterSystem
     public List<ScriptedEncounterType> QueuedScriptedEncounters { get; set; } = new();
     public List<StrangerResponseType> Responses { get; set; } = new();
 
-    internal Random Random { get; set; } = new();
+    internal static Random Random { get; set; } = new();
 
     public void OnPlayerAction(string location, Character player) => LastLocation = location;
 
