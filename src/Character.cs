@@ -203,6 +203,42 @@ public class Character
         Mana = Math.Min(Mana, MaxMana);
     }
 
+    /// <summary>The gear worn in one place (slot = the ObjType of the gear), or null.</summary>
+    public Equipment? GetEquipped(int slot)
+        => EquippedItems.TryGetValue(slot, out int id) ? DynamicEquipment.FirstOrDefault(e => e.Id == id) : null;
+
+    /// <summary>
+    /// Wears gear out of the owner's pack (the owner is this character, or the player who
+    /// outfits a companion; the owner's DynamicEquipment holds what either wears). What was worn
+    /// in that place goes back to the pack. Refused for a class that may not wear it or a level too low.
+    /// </summary>
+    public bool Equip(Equipment gear, Character owner)
+    {
+        if (gear.ClassRestrictions.Count > 0 && !gear.ClassRestrictions.Contains(Class) || gear.MinLevel > Level) return false;
+        int slot = (int)gear.Type;
+        if (EquippedItems.ContainsKey(slot)) Unequip(slot, owner);
+        owner.Inventory.Remove(gear);
+        if (gear.Id == 0) gear.Id = owner.DynamicEquipment.Select(e => e.Id).DefaultIfEmpty(0).Max() + 1;
+        owner.DynamicEquipment.Add(gear);
+        EquippedItems[slot] = gear.Id;
+        RecalculateStats();
+        return true;
+    }
+
+    /// <summary>Takes off what is worn in a place and puts it back in the owner's pack.</summary>
+    public bool Unequip(int slot, Character owner)
+    {
+        if (!EquippedItems.Remove(slot, out int id)) return false;
+        var gear = owner.DynamicEquipment.FirstOrDefault(e => e.Id == id);
+        if (gear != null)
+        {
+            owner.DynamicEquipment.Remove(gear);
+            owner.Inventory.Add(gear);
+        }
+        RecalculateStats();
+        return true;
+    }
+
     /// <summary>Adds a passing effect for some turns; an effect from the same source is replaced, not stacked.</summary>
     public void AddBuff(string source, StatKind stat, int amount, int turns)
     {

@@ -58,7 +58,10 @@ public class CombatEngine
         return await Finish(player, result);
     }
 
-    /// <summary>A fight against another character, who fights with its own stats; no spoils are paid here.</summary>
+    /// <summary>
+    /// A fight against another character, who fights with its own stats; no spoils are paid
+    /// here. Offline the active companions fight along; between online players it is one on one.
+    /// </summary>
     public async Task<CombatResult> PlayerVsPlayer(Character attacker, Character defender, bool isAttackerOnline = false, bool isDefenderOnline = false)
     {
         var mirror = new Monster
@@ -66,7 +69,8 @@ public class CombatEngine
             Name = defender.DisplayName, IsProperName = true, Level = defender.Level, HP = defender.HP, MaxHP = defender.MaxHP,
             Strength = defender.Strength, Defence = defender.Defence, WeapPow = defender.WeapPow, ArmPow = defender.ArmPow,
         };
-        var result = await Fight(attacker, new List<Monster> { mirror }, new List<Character>(), true, false);
+        var party = isAttackerOnline ? new List<Character>() : CompanionSystem.Instance.GetCompanionsAsCharacters();
+        var result = await Fight(attacker, new List<Monster> { mirror }, party, true, false);
         defender.HP = Math.Max(0, mirror.HP);
         return await Finish(attacker, result);
     }
@@ -121,7 +125,7 @@ public class CombatEngine
                     Strike(player, target);
                 }
                 foreach (var mate in party.Where(t => t.IsAlive))
-                    TeammateActs(mate, player, monsters);
+                    TeammateActs(mate, player, monsters, round);
             }
             if (monsters.All(m => !m.IsAlive))
             {
@@ -182,8 +186,11 @@ public class CombatEngine
         terminal.WriteLine(Loc.Get("combat.potion_drunk", player.HP - before, player.Healing), "bright_green");
     }
 
-    /// <summary>A healer mends a badly hurt player; everyone else attacks the first monster standing.</summary>
-    private void TeammateActs(Character mate, Character player, List<Monster> monsters)
+    /// <summary>
+    /// A healer mends a badly hurt player; everyone else attacks the first monster standing.
+    /// Every third round a companion uses its best ability it is allowed, for half again the blow.
+    /// </summary>
+    private void TeammateActs(Character mate, Character player, List<Monster> monsters, int round)
     {
         bool healer = mate.CompanionId is { } id && CompanionSystem.Instance.GetCompanion(id)?.CombatRole == CombatRole.Healer;
         if (healer && player.HP * 2 < player.MaxHP && mate.Mana >= 10)
@@ -195,7 +202,19 @@ public class CombatEngine
             return;
         }
         var target = monsters.FirstOrDefault(m => m.IsAlive);
-        if (target != null) Strike(mate, target);
+        if (target == null) return;
+        var companion = mate.CompanionId is { } cid ? CompanionSystem.Instance.GetCompanion(cid) : null;
+        var ability = companion == null || round % 3 != 0 ? null : ClassAbilitySystem.GetAvailableAbilities(mate)
+            .Where(a => !companion.DisabledAbilities.Contains(a.Id)).OrderByDescending(a => a.Level).FirstOrDefault();
+        if (ability == null)
+        {
+            Strike(mate, target);
+            return;
+        }
+        long damage = Damage(mate.Strength, mate.WeapPow, target.Defence, target.ArmPow) * 3 / 2;
+        target.HP = Math.Max(0, target.HP - damage);
+        terminal.WriteLine(Loc.Get("combat.ally_ability", mate.DisplayName, ability.DisplayName, MonsterNames.Display(target), damage), "bright_cyan");
+        if (!target.IsAlive) terminal.WriteLine(Loc.Get("combat.slain", MonsterNames.Display(target)), "bright_green");
     }
 
     /// <summary>A monster's turn: an elite may frenzy or mend an ally; otherwise it strikes someone of the party.</summary>

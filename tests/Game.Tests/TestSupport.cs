@@ -53,6 +53,15 @@ internal static class TestSupport
         public override double NextDouble() => 0;
     }
 
+    /// <summary>Dice that roll the given values in turn (each kept below the roll's maximum).</summary>
+    internal sealed class SequenceRandom(params int[] values) : Random
+    {
+        private int next;
+        public override int Next(int maxValue) => Math.Min(values[next++ % values.Length], Math.Max(0, maxValue - 1));
+        public override int Next(int minValue, int maxValue) => minValue + Next(maxValue - minValue);
+        public override double NextDouble() => 0;
+    }
+
     /// <summary>
     /// A new world and a new level-1 human warrior, saved in a fresh folder, with every chance
     /// event of the town switched off so a script meets only what it asks for.
@@ -81,6 +90,7 @@ internal static class TestSupport
         DreamSystem.Instance.Random = quiet;
         WorldSimulator.Instance.Random = quiet;
         CombatEngine.Dice = new ZeroRandom();
+        InnLocation.Dice = new ZeroRandom();
     }
 
     /// <summary>Plays from a location with scripted input until play ends or the script runs out; returns the output.</summary>

@@ -21,8 +21,6 @@ public abstract partial class BaseLocation
     protected Task HandleSettingsCommand(string args) => throw new NotImplementedException("Player screens and the global commands");
     protected Task UseQuickPotion() => throw new NotImplementedException("Player screens and the global commands");
 
-    protected Task ManageCompanionCharacterEquipment(Character companion) => throw new NotImplementedException("The Inn's remaining activities and the companions");
-
     protected Task ShowMailbox() => throw new NotImplementedException("Online mode: a shared database, bounties, auctions, sleepers, mail, trade, chat, the world boss and account email");
     protected Task ShowTradeMenu() => throw new NotImplementedException("Online mode: a shared database, bounties, auctions, sleepers, mail, trade, chat, the world boss and account email");
     private string BountyHeader() => throw new NotImplementedException("Online mode: a shared database, bounties, auctions, sleepers, mail, trade, chat, the world boss and account email");

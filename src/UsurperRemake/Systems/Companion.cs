@@ -38,6 +38,8 @@ public class Companion
     /// <summary>Gear worn, slot -> gear id, as on a character.</summary>
     public Dictionary<int, int> EquippedItems { get; set; } = new();
     public List<CompanionEvent> History { get; set; } = new();
+    /// <summary>Abilities the player has told the companion not to use.</summary>
+    public HashSet<string> DisabledAbilities { get; set; } = new();
     /// <summary>How many lines of low-loyalty talk the companion has (companion.{id}.hint_N).</summary>
     public int DialogueHintCount { get; set; } = 3;
 

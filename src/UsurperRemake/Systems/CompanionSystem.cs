@@ -81,18 +81,30 @@ public class CompanionSystem
         var s = c.BaseStats;
         var ch = new Character
         {
-            Name1 = c.Name, Name2 = c.Name, Level = c.Level, IsCompanion = true, CompanionId = c.Id,
+            Name1 = c.Name, Name2 = c.Name, Level = c.Level, IsCompanion = true, CompanionId = c.Id, Class = ClassFor(c),
             BaseStrength = s.Attack + c.Level, BaseDefence = s.Defense + c.Level, BaseDexterity = s.Speed, BaseAgility = s.Speed,
             BaseIntelligence = s.MagicPower, BaseWisdom = s.HealingPower, BaseCharisma = 10,
             BaseConstitution = 10 + c.Level, BaseStamina = 10 + c.Level, BaseMaxHP = c.MaxHP, BaseMaxMana = s.MagicPower * 5,
             Healing = c.Potions,
         };
+        // The gear companions wear is kept among the player's own.
+        ch.DynamicEquipment = GameEngine.Instance.CurrentPlayer?.DynamicEquipment ?? new();
         foreach (var kvp in c.EquippedItems) ch.EquippedItems[kvp.Key] = kvp.Value;
         ch.RecalculateStats();
         ch.HP = c.HP;
         ch.Mana = ch.MaxMana;
         return ch;
     }
+
+    /// <summary>The class whose abilities a companion fights with, by role (Lyris fights as a ranger).</summary>
+    public static CharacterClass ClassFor(Companion c) => c.Id == CompanionId.Lyris ? CharacterClass.Ranger : c.CombatRole switch
+    {
+        CombatRole.Tank => CharacterClass.Warrior,
+        CombatRole.Healer => CharacterClass.Cleric,
+        CombatRole.Damage => CharacterClass.Assassin,
+        CombatRole.Bard => CharacterClass.Bard,
+        _ => CharacterClass.Ranger,
+    };
 
     public void ModifyLoyalty(CompanionId id, int amount, string reason)
     {
