@@ -120,6 +120,10 @@ public class Character
     public bool IsInventoryFull => Inventory.Count >= MaxInventory;
     /// <summary>The gear this character owns, and which of it is worn in each slot (slot -> gear id).</summary>
     public List<Equipment> DynamicEquipment { get; set; } = new();
+    /// <summary>Crafting materials carried, by material id.</summary>
+    public Dictionary<string, int> Materials { get; set; } = new();
+    /// <summary>Herbs carried, by kind (healing, calming, antidote).</summary>
+    public Dictionary<string, int> Herbs { get; set; } = new();
     public Dictionary<int, int> EquippedItems { get; set; } = new();
 
     // Party
@@ -173,6 +177,12 @@ public class Character
     public bool CompactMode { get; set; }
     public bool AutoLook { get; set; }
     public bool AutoLevelUp { get; set; }
+    /// <summary>Draw the floor map in every dungeon room.</summary>
+    public bool DungeonAutoMap { get; set; }
+    /// <summary>Leave out character and monster art.</summary>
+    public bool DisableArt { get; set; }
+    /// <summary>Potions heal at least a fifth of the drinker's health.</summary>
+    public bool ScaledPotions { get; set; } = true;
     public int DateFormatPreference { get; set; }
 
     /// <summary>
@@ -238,6 +248,8 @@ public class Character
         RecalculateStats();
         return true;
     }
+
+    public void AddMaterial(string id) => Materials[id] = Materials.GetValueOrDefault(id) + 1;
 
     /// <summary>Adds a passing effect for some turns; an effect from the same source is replaced, not stacked.</summary>
     public void AddBuff(string source, StatKind stat, int amount, int turns)

@@ -141,7 +141,9 @@ public class CombatEngine
                 player.HP = 0;
                 terminal.WriteLine(Loc.Get("combat.defeat"), "bright_red");
                 result.Outcome = CombatOutcome.PlayerDied;
-                result.ShouldReturnToTemple = true;
+                // In Nightmare a defeat is death for good; otherwise the beaten wake at the Temple.
+                if (player.Difficulty == DifficultyMode.Nightmare && player is Player doomed) doomed.Die();
+                else result.ShouldReturnToTemple = true;
                 SyncCompanions(party);
                 return result;
             }
@@ -234,7 +236,8 @@ public class CombatEngine
             var targets = party.Where(t => t.IsAlive).Prepend(player).Where(t => t.IsAlive).ToList();
             if (targets.Count == 0) return;
             var target = targets[Dice.Next(targets.Count)];
-            long damage = EliteAffixes.CommandedDamage(m, group, Damage(m.Strength, m.WeapPow, target.Defence, target.ArmPow));
+            long damage = EliteAffixes.CommandedDamage(m, group, Damage(m.Strength, m.WeapPow, target.Defence, target.ArmPow))
+                * DifficultySystem.MonsterDamagePercent(player.Difficulty) / 100;
             if (target == player && DivineWrathPct > 0) damage += damage * DivineWrathPct / 100;
             target.HP = Math.Max(0, target.HP - damage);
             terminal.WriteLine(Loc.Get("combat.monster_hits", m.Name, target.DisplayName, damage), "red");

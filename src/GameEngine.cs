@@ -31,6 +31,12 @@ public class GameEngine
         CurrentPlayer = player;
         Terminal = terminal;
         IsPermadeath = false;
+        // The settings kept with the character govern the whole game while it plays.
+        GameConfig.ScreenReaderMode = player.ScreenReaderMode;
+        GameConfig.CompactMode = player.CompactMode;
+        GameConfig.DisableCharacterMonsterArt = player.DisableArt;
+        GameConfig.ScaledPotionsEnabled = player.ScaledPotions;
+        DifficultySystem.CurrentDifficulty = player.Difficulty;
         // Saved however play ends, the input running out included; a character dead for good leaves no save.
         try { await LocationManager.Instance.PlayAsync(player, terminal, (GameLocation)player.Location); }
         finally

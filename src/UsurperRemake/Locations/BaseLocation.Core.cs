@@ -234,7 +234,7 @@ public abstract partial class BaseLocation
             new ChromeRun("gray", desc + new string(' ', Math.Max(0, 78 - command.Length - desc.Length))), new ChromeRun("bright_cyan", "║") });
     }
 
-    protected void HelpCmdRow3(string command, string alias, string description) => HelpBoxRow($"  {command,-12}{alias,-8}", description);
+    protected void HelpCmdRow3(string command, string alias, string description) => HelpBoxRow($"  {command,-12}{alias,-9}", description);
     protected void HelpCmdRow2(string command, string description) => HelpBoxRow($"  {command,-20}", description);
     protected void HelpCmdRow3Plain(string commandWithArgs, string description) => HelpBoxRow($"  {commandWithArgs,-24}", description);
     protected void HelpKeyRow(string key, string description) => HelpBoxRow($"    {key,-16}", description);

@@ -5,6 +5,15 @@ public static class DifficultySystem
 {
     public static DifficultyMode CurrentDifficulty { get; set; } = DifficultyMode.Normal;
 
+    /// <summary>Damage the monsters deal, in percent of the usual, by difficulty.</summary>
+    public static int MonsterDamagePercent(DifficultyMode mode) => mode switch
+    {
+        DifficultyMode.Easy => 75,
+        DifficultyMode.Hard => 125,
+        DifficultyMode.Nightmare => 150,
+        _ => 100,
+    };
+
     public static string GetColor(DifficultyMode mode) => mode switch
     {
         DifficultyMode.Easy => "bright_green",

@@ -34,6 +34,16 @@ public static class GameConfig
     /// <summary>A short date: day/month, or month/day with preference 1.</summary>
     public static string FormatShortDate(DateTime date, int preference) => date.ToString(preference == 1 ? "MM/dd" : "dd/MM");
 
+    /// <summary>The crafting materials of the dungeon, by the floors where each is found.</summary>
+    public static readonly CraftingMaterial[] Materials =
+    {
+        new("iron_ore", "gray", 1, 15), new("moonsilver", "bright_white", 10, 35), new("shadow_silk", "magenta", 25, 55),
+        new("ember_stone", "bright_red", 45, 75), new("starmetal", "bright_cyan", 65, 90), new("void_crystal", "bright_magenta", 85, 100),
+    };
+
+    public static List<CraftingMaterial> GetMaterialsForFloor(int floor)
+        => Materials.Where(m => floor >= m.FromFloor && floor <= m.ToFloor).ToList();
+
     /// <summary>A name with its article: "a rookie guard", "an elite guard", or "the ..." when definite is false.</summary>
     public static string ArticulateForLanguage(string name, bool indefinite)
         => (indefinite ? ("aeiouAEIOU".Contains(name.FirstOrDefault()) ? "an " : "a ") : "the ") + name;
