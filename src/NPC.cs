@@ -21,6 +21,8 @@ public class NPC : Character
     public Faction? NPCFaction { get; set; }
     public NPCBrain Brain { get; set; } = new();
     public List<string> Lovers { get; set; } = new();
+    /// <summary>The game day this NPC was born, for the player's children.</summary>
+    public int BornOnDay { get; set; }
     /// <summary>Names of this NPC's parents.</summary>
     public List<string> Parents { get; set; } = new();
     /// <summary>Characters who wronged this NPC's family.</summary>

@@ -90,6 +90,8 @@ internal static class TestSupport
         DreamSystem.Instance.Random = quiet;
         WorldSimulator.Instance.Random = quiet;
         CombatEngine.Dice = new ZeroRandom();
+        VisualNovelDialogueSystem.Random = quiet;
+        FamilySystem.Random = quiet;
         InnLocation.Dice = new ZeroRandom();
     }
 

@@ -59,6 +59,12 @@ public abstract partial class BaseLocation
         foreach (var kin in NPCSpawnSystem.Instance.ActiveNPCs.Where(n => n.Parents.Contains(npc.Name2) || npc.Parents.Contains(n.Name2) || n.SpouseName == npc.Name2))
             kin.FamilyGrudges.Add(currentPlayer.Name2);
         NewsSystem.Instance.Newsy(Loc.Get("base.news_murder", npc.Name2));
+        foreach (var witness in GetLiveNPCsAtLocation())
+            witness.Brain.Memory.Remember(new MemoryEvent
+            {
+                Type = MemoryType.Observation, Timestamp = DateTime.Now, InvolvedCharacter = currentPlayer.Name2, Location = Name,
+                Description = Loc.Get("memory.saw_murder", currentPlayer.DisplayName, npc.Name2), EmotionalImpact = -0.8f, Importance = 1f,
+            });
         await CommitMurderAndArrest(currentPlayer, npc);
     }
 

@@ -84,6 +84,16 @@ public class DailySystemManager
         PendingDailyResetDisplay = true;
         player.MentalSourcesToday = MentalDailySource.None;
         CompanionSystem.Instance.OnNewDay();
+        FamilySystem.Instance.OnNewDay(player);
+        SendSpouseLetter(player);
+    }
+
+    /// <summary>A spouse writes now and then, wherever the player is.</summary>
+    private static void SendSpouseLetter(Character player)
+    {
+        // Letters come every third day.
+        if (player.IsMarried && NPCSpawnSystem.Instance.GetNPCByName(player.SpouseName) is { IsDead: false } && Instance.CurrentDay % 3 == 0)
+            player.PendingSpouseLetters.Add(Loc.Get($"mail.letter_{Instance.CurrentDay / 3 % 3}"));
     }
 
     public async Task DisplayDailyResetMessage()

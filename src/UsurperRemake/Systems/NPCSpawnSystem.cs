@@ -46,6 +46,9 @@ public class NPCSpawnSystem
             npc.Mana = npc.MaxMana;
             ActiveNPCs.Add(npc);
         }
+        // Two pairs of townspeople are already sweet on each other.
+        foreach (var (a, b) in new[] { ("Brom Ironhand", "Kessa Duskwind"), ("Hobb Cartwright", "Nella Fenwick") })
+            GetNPCByName(a)!.Relationships[b] = GetNPCByName(b)!.Relationships[a] = WorldSimulator.MarriageBond - 2;
         return Task.CompletedTask;
     }
 

@@ -9,6 +9,24 @@ public static class QuestSystem
     public static void OnNPCTalkedTo(Character player, string npcName)
         => Advance(player, QuestObjectiveType.TalkToNPC, npcName);
 
+    /// <summary>
+    /// An errand a townsperson offers: carry word to another townsperson, paid by the giver's
+    /// level. One errand per giver at a time; null when there is no one to carry word to.
+    /// </summary>
+    public static Quest? OfferErrand(Character player, NPC giver)
+    {
+        string id = "errand_" + giver.ID;
+        if (player.Quests.Any(q => q.Id == id && q.Status == QuestStatus.Active)) return null;
+        var others = NPCSpawnSystem.Instance.ActiveNPCs.Where(n => n != giver && n.IsAlive && !n.IsDead && !n.IsSpecialNPC).ToList();
+        if (others.Count == 0) return null;
+        var target = others[Math.Abs(HashCode.Combine(giver.ID, DailySystemManager.Instance.CurrentDay)) % others.Count];
+        return new Quest
+        {
+            Id = id, Title = Loc.Get("quest.errand_title", giver.Name2, target.Name2), RewardGold = 20 + giver.Level * 10, RewardExperience = 25 + giver.Level * 15,
+            Objectives = { new QuestObjective { Type = QuestObjectiveType.TalkToNPC, Target = target.Name2 } },
+        };
+    }
+
     /// <summary>Moves every matching objective on; a quest with all objectives met is completed and paid.</summary>
     private static void Advance(Character player, QuestObjectiveType type, string target)
     {

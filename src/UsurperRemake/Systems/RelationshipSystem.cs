@@ -17,6 +17,14 @@ public static class RelationshipSystem
         int step = Math.Sign(direction) * Math.Abs(amount);
         if (!overrideLimits) step = Math.Clamp(step, -50, 50);
         from.Relationships[to.Name2] = Math.Clamp(GetRelationshipStatus(from, to) + step, -100, 100);
+        // A townsperson remembers how the player treated them.
+        if (from is NPC npc && to is Player)
+            npc.Brain.Memory.Remember(new MemoryEvent
+            {
+                Type = MemoryType.Interaction, Timestamp = DateTime.Now, InvolvedCharacter = to.Name2, Location = npc.CurrentLocation,
+                Description = Loc.Get(step >= 0 ? "memory.treated_well" : "memory.treated_badly", to.DisplayName),
+                EmotionalImpact = Math.Clamp(step / 50f, -1f, 1f), Importance = Math.Min(1f, Math.Abs(step) / 50f),
+            });
         if (!silent) DebugLogger.Instance.LogInfo("RELATION", $"{from.DisplayName} -> {to.DisplayName}: {from.Relationships[to.Name2]}");
     }
 

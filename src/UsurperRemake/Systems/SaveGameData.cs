@@ -10,4 +10,9 @@ public class SaveGameData
     public int MinuteOfDay { get; set; } = 8 * 60;
     public List<NewsItem>? News { get; set; }
     public StorySystemsData? StorySystems { get; set; }
+    /// <summary>The townspeople as they are now; empty in a new world, which brings the classic ones.</summary>
+    public List<NPC>? NPCs { get; set; }
+    public List<NPCMarriageData>? Marriages { get; set; }
+    public List<NPC>? GrowingChildren { get; set; }
+    public Dictionary<string, List<(string For, string Text)>>? DyingMessages { get; set; }
 }

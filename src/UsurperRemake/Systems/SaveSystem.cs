@@ -33,6 +33,10 @@ public class SaveSystem
             CurrentDay = DailySystemManager.Instance.CurrentDay,
             MinuteOfDay = DailySystemManager.Instance.MinuteOfDay,
             News = NewsSystem.Instance.Items,
+            NPCs = NPCSpawnSystem.Instance.ActiveNPCs,
+            Marriages = NPCMarriageRegistry.Instance.GetAllMarriages(),
+            GrowingChildren = FamilySystem.Instance.Children,
+            DyingMessages = NPCPetitionSystem.DyingMessages,
             StorySystems = new StorySystemsData
             {
                 Companions = CompanionSystem.Instance.Companions,
@@ -63,7 +67,10 @@ public class SaveSystem
         CompanionSystem.Instance.Departed = story.DepartedCompanions;
         StrangerEncounterSystem.Instance = story.Stranger;
         StoryProgressionSystem.Instance = story.Story;
-        NPCSpawnSystem.Instance.ActiveNPCs.Clear();
+        NPCSpawnSystem.Instance.ActiveNPCs = data.NPCs ?? new();
+        NPCMarriageRegistry.Instance.RestoreMarriages(data.Marriages ?? new());
+        FamilySystem.Instance.Children = data.GrowingChildren ?? new();
+        NPCPetitionSystem.DyingMessages = new(data.DyingMessages ?? new(), StringComparer.OrdinalIgnoreCase);
         GameEngine.PendingNotifications.Clear();
         UsurperRemake.Locations.LocationManager.Reset();
     }
