@@ -11,6 +11,8 @@ using UsurperRemake.Systems;
 public class Character
 {
     // Identity
+    /// <summary>A stable id for characters the world keeps track of (townspeople); empty for others.</summary>
+    public string ID { get; set; } = "";
     public string Name1 { get; set; } = "";
     public string Name2 { get; set; } = "";
     /// <summary>The name shown in the world; the alias when one is set.</summary>
@@ -131,8 +133,45 @@ public class Character
     public bool IsEcho { get; set; }
     public bool IsCompanion { get; set; }
     public CompanionId? CompanionId { get; set; }
-    /// <summary>Healing potions carried.</summary>
+    /// <summary>Healing potions carried, and how many can be carried.</summary>
     public int Healing { get; set; }
+    public int MaxPotions => 5 + Level / 2;
+    public int ManaPotions { get; set; }
+    public int MaxManaPotions => IsManaClass ? 5 + Level / 2 : 0;
+    /// <summary>A follower told to wait in a room while the rest of the party goes on.</summary>
+    public bool IsWaiting { get; set; }
+    public bool IsPet { get; set; }
+    public bool IsMercenary { get; set; }
+    public string MercenaryName { get; set; } = "";
+    /// <summary>For a character standing in for another player: its account, its save, and its terminal.</summary>
+    public string GroupPlayerUsername { get; set; } = "";
+    public string EchoSaveKey { get; set; } = "";
+    [System.Text.Json.Serialization.JsonIgnore] public TerminalEmulator? RemoteTerminal { get; set; }
+    /// <summary>How each follower has been told to fight, by follower.</summary>
+    public Dictionary<string, TeammateStance> TeammateStances { get; set; } = new();
+    /// <summary>The animal companion, if any.</summary>
+    public Pet? ActivePet { get; set; }
+
+    // The dungeon
+    public int LastDungeonFloor { get; set; } = 1;
+    public Dictionary<int, DungeonFloorState> DungeonFloorStates { get; set; } = new();
+    /// <summary>Seal and secret floors the character has fully conquered.</summary>
+    public HashSet<int> ClearedSpecialFloors { get; set; } = new();
+    public HashSet<string> DiscoveredFeatureIds { get; set; } = new();
+    /// <summary>Monsters slain.</summary>
+    public long MKills { get; set; }
+    public int Fights { get; set; }
+    public int PFights { get; set; }
+    public int WillowDraughts { get; set; }
+    public bool MarshToadAntidoteClaimedToday { get; set; }
+    /// <summary>Rested well: a bonus that lasts some fights.</summary>
+    public int WellRestedCombats { get; set; }
+    public float WellRestedBonus { get; set; }
+    /// <summary>A dungeon settlement's boon (type 5 eases trap damage), for some fights.</summary>
+    public bool HasSettlementBuff => SettlementBuffType != 0 && SettlementBuffCombats > 0;
+    public int SettlementBuffType { get; set; }
+    public float SettlementBuffValue { get; set; }
+    public int SettlementBuffCombats { get; set; }
 
     // Things waiting to be told, and things done
     public HashSet<string> Achievements { get; set; } = new();
@@ -247,6 +286,43 @@ public class Character
         }
         RecalculateStats();
         return true;
+    }
+
+    public bool HasActivePet(string species) => ActivePet?.Species == species;
+    public Pet? GetActivePet() => ActivePet;
+
+    /// <summary>A stat raised for good (from a shrine, a discovery); the source is kept for nothing but the log.</summary>
+    public void GrantPermanentStat(StatKind stat, int amount, string? source, bool announce)
+    {
+        switch (stat)
+        {
+            case StatKind.Strength: BaseStrength += amount; break;
+            case StatKind.Defence: BaseDefence += amount; break;
+            case StatKind.Dexterity: BaseDexterity += amount; break;
+            case StatKind.Agility: BaseAgility += amount; break;
+            case StatKind.Constitution: BaseConstitution += amount; break;
+            case StatKind.Intelligence: BaseIntelligence += amount; break;
+            case StatKind.Wisdom: BaseWisdom += amount; break;
+            case StatKind.Charisma: BaseCharisma += amount; break;
+            case StatKind.Stamina: BaseStamina += amount; break;
+            case StatKind.MaxHP: BaseMaxHP += amount; break;
+            case StatKind.MaxMana: BaseMaxMana += amount; break;
+        }
+        RecalculateStats();
+        if (announce) DebugLogger.Instance.LogInfo("STATS", $"{DisplayName}: {stat} +{amount} ({source})");
+    }
+
+    /// <summary>A hardy character shrugs off poison now and then: constitution in 100.</summary>
+    public bool TryResistPoison() => Random.Shared.Next(100) < Math.Min(50, Constitution);
+
+    /// <summary>A fight ends any waiting in a room.</summary>
+    public void UnhookFromCurrentDungeon() => IsWaiting = false;
+
+    /// <summary>A won dungeon fight: the kills count on the floor and the character's record.</summary>
+    public void FinishDungeonFight(DungeonFloor floor, int floorLevel, int kills)
+    {
+        floor.MonstersKilled += kills;
+        LastDungeonFloor = floorLevel;
     }
 
     public void AddMaterial(string id) => Materials[id] = Materials.GetValueOrDefault(id) + 1;

@@ -48,6 +48,7 @@ public class CombatEngine
             player.Experience += exp;
             player.Gold += gold;
             terminal.WriteLine(Loc.Get("combat.victory_rewards", exp, gold), "bright_yellow");
+            foreach (var m in monsters) QuestSystem.OnMonsterKilled(player, m);
             if (Dice.Next(100) < LootChance && !player.IsInventoryFull)
             {
                 var loot = LootGenerator.GenerateDungeonLoot(monsters.Max(m => m.Level), player.Class);

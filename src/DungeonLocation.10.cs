@@ -3,6 +3,8 @@ using UsurperRemake.Utils;
 using UsurperRemake.Data;
 using static UsurperRemake.Systems.GameConfig;
 
+namespace UsurperRemake.Locations;
+
 /// <summary>
 /// Special Encounters, Puzzles, and Treasure
 /// </summary>

@@ -2,6 +2,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using UsurperRemake.Systems;
 
+namespace UsurperRemake.Locations;
+
 public partial class DungeonLocation : BaseLocation
 {
 	private async Task MainLoop(Character player, TerminalEmulator term)
@@ -58,7 +60,7 @@ public partial class DungeonLocation : BaseLocation
 			// A missing story system or god-state map counts as zero non-dormant gods, so The
 			// Revelation is not queued.
 			int broken = StoryProgressionSystem.Instance?.OldGodStates?
-				.Count(g => g.Value.Status != OldGodStatus.Dormant) ?? 0;
+				.Count(g => g.Value.Status != GodStatus.Dormant) ?? 0;
 			if (player.Level >= 55 && encSystemRev.EncountersHad >= 5 && broken >= 2 &&
 			    !encSystemRev.CompletedScriptedEncounters.Contains(ScriptedEncounterType.TheRevelation))
 			{

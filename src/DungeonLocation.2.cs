@@ -4,7 +4,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using UsurperRemake;
 using UsurperRemake.Systems;
+using UsurperRemake.Procedural;
 using UsurperRemake.UI;
+
+namespace UsurperRemake.Locations;
 
 public partial class DungeonLocation : BaseLocation
 {
@@ -433,7 +436,7 @@ public partial class DungeonLocation : BaseLocation
                 // before sharing.
                 long bossBonus = currentDungeonLevel * 500 + dungeonRandom.Next(1000);
                 long bossBonusExp = currentDungeonLevel * 300;
-                var (shareGold, shareExp) = AwardDungeonReward(bossBonusExp, bossBonus, "dungeon.reward_src_boss_defeated", true);
+                var (shareExp, shareGold) = AwardDungeonReward(bossBonusExp, bossBonus, "dungeon.reward_src_boss_defeated", true);
                 if (teammates.Count > 0)
                 {
                     gms.WriteLine(Loc.Get("dungeon.boss_bonus_share", bossBonus, bossBonusExp, shareExp, shareGold));

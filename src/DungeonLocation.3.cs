@@ -8,6 +8,8 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
+namespace UsurperRemake.Locations;
+
 /// <summary>
 /// Dungeon Location for Usurper Reborn
 /// Contains the dungeon exploration and combat encounters
@@ -478,7 +480,7 @@ public partial class DungeonLocation : BaseLocation
                 await MysteryEventEncounter();
                 break;
             case DungeonEventType.Riddle:
-                await RiddleGateEncounter();
+                await RiddleEncounter(player);
                 break;
             case DungeonEventType.LoreDiscovery:
                 await LoreLibraryEncounter();

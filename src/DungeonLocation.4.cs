@@ -2,12 +2,15 @@ using UsurperRemake;
 using UsurperRemake.BBS;
 using UsurperRemake.Server;
 using UsurperRemake.Systems;
+using UsurperRemake.Procedural;
 using Spectre.Console;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
+
+namespace UsurperRemake.Locations;
 
 /// <summary>
 /// Procedural Dungeon Location implementation

@@ -1,5 +1,8 @@
 using UsurperRemake.Systems;
+using UsurperRemake.Procedural;
 using UsurperRemake.Locations;
+
+namespace UsurperRemake.Locations;
 
 /// <summary>
 /// Modern Dungeon Location System

@@ -2,6 +2,8 @@ using System;
 using System.Threading.Tasks;
 using UsurperRemake.Systems;
 
+namespace UsurperRemake.Locations;
+
 public partial class DungeonLocation : BaseLocation
 {
     /// <summary>

@@ -8,6 +8,8 @@ using UsurperRemake.Systems;
 using UsurperRemake.UI;
 using UsurperRemake.Items;
 
+namespace UsurperRemake.Locations;
+
 /// <summary>
 /// Dungeon location - handles random encounters, monster generation, and special events.
 /// This is the core content of the game where players fight monsters and find loot.
@@ -135,15 +137,15 @@ public partial class DungeonLocation : BaseLocation
                 await Pacing.Wait(1500); // Dramatic beat before the spirit appears
 
                 // Every stat is derived from the floor number, so the spirit scales with depth. On
-                // floor 10 it has hpOverride 30, strengthOverride 30 and level 40.
+                // floor 10 it carries 40 gold, gives 30 experience and has armour 30.
                 var spirit = Monster.CreateMonster(
                     currentDungeonLevel + 5, "Vengeful Spirit",
                     currentDungeonLevel * 12, currentDungeonLevel * 4, 0,
-                    cry: Loc.Get("dungeon.cry.sacrilege"),
-                    isUndead: false, isMagicUser: false,
+                    sayings: Loc.Get("dungeon.cry.sacrilege"),
+                    isUndead: false, isEvil: false,
                     weaponName: Loc.Get("dungeon.gear.spectral_claws"), armorName: Loc.Get("dungeon.gear.ethereal_form"),
-                    hasPoison: false, hasGold: false,
-                    level: currentDungeonLevel * 4, hpOverride: currentDungeonLevel * 3, strengthOverride: currentDungeonLevel * 3);
+                    hasMagic: false, hasDefBonus: false,
+                    gold: currentDungeonLevel * 4, experience: currentDungeonLevel * 3, armPow: currentDungeonLevel * 3);
                 spirit.IsMiniBoss = true;
                 var combatEngine = new CombatEngine(gms);
                 var spiritResult = await combatEngine.PlayerVsMonster(player, spirit, teammates: teammates, offerMonkEncounter: true, isDungeonFight: false);
@@ -187,7 +189,7 @@ public partial class DungeonLocation : BaseLocation
             return false;
 
         gms.ClearScreen();
-        WriteBoxHeader(Loc.Get("dungeon.forgotten_shrine"), "bright_magenta", boxWidth: 66);
+        WriteBoxHeader(Loc.Get("dungeon.forgotten_shrine"), "bright_magenta", width: 66);
         gms.WriteLine("");
 
         // Setting / flavor
@@ -235,9 +237,9 @@ public partial class DungeonLocation : BaseLocation
         gms.SetColor("bright_yellow");
         if (IsScreenReader)
         {
-            WriteSRMenuOption("R", Loc.Get("dungeon.ask_join"), color: "bright_yellow");
-            WriteSRMenuOption("T", Loc.Get("dungeon.talk_more"), color: "bright_yellow");
-            WriteSRMenuOption("L", Loc.Get("dungeon.leave_prayers"), color: "bright_yellow");
+            WriteSRMenuOption("R", Loc.Get("dungeon.ask_join"), keyColor: "bright_yellow");
+            WriteSRMenuOption("T", Loc.Get("dungeon.talk_more"), keyColor: "bright_yellow");
+            WriteSRMenuOption("L", Loc.Get("dungeon.leave_prayers"), keyColor: "bright_yellow");
         }
         else
         {
@@ -591,7 +593,7 @@ public partial class DungeonLocation : BaseLocation
     {
         var player = GetCurrentPlayer();
         gms.ClearScreen();
-        WriteBoxHeader(Loc.Get("dungeon.merchant"), "green", boxWidth: 55);
+        WriteBoxHeader(Loc.Get("dungeon.merchant"), "green", width: 55);
         gms.WriteLine("");
         gms.SetColor("white");
         gms.WriteLine(Loc.Get("dungeon.merchant_appears"));

@@ -6,6 +6,8 @@ using UsurperRemake.Systems;
 using UsurperRemake.Server;
 using UsurperRemake.UI;
 
+namespace UsurperRemake.Locations;
+
 /// <summary>
 /// Dungeon location: procedurally generated floors, encounters, merchants and party management.
 /// </summary>
@@ -30,5 +32,5 @@ public partial class DungeonLocation : BaseLocation
 
     // Maximum dungeon level scales with the game's maximum player level:
     // base 50 + (MaxLevel-100)*0.3. Live reads only; no save field.
-    private int maxDungeonLevel => 50 + Math.Max(0, LevelMaster.MaxLevel - 100) * 3 / 10;
+    private int maxDungeonLevel => 50 + Math.Max(0, LevelMasterLocation.MaxLevel - 100) * 3 / 10;
 }

@@ -7,6 +7,8 @@ using UsurperRemake.Systems;
 using UsurperRemake.UI;
 using UsurperRemake.Utils;
 
+namespace UsurperRemake.Locations;
+
 public partial class DungeonLocation : BaseLocation
 {
     /// <summary>

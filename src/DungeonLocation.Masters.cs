@@ -3,6 +3,10 @@ using UsurperRemake;
 using UsurperRemake.UI;
 using UsurperRemake.Utils;
 using UsurperRemake.Systems;
+using UsurperRemake.Procedural;
+using UsurperRemake.Items;
+
+namespace UsurperRemake.Locations;
 
 /// <summary>
 /// DungeonLocation partial: Masters (merchant UI/rare-item generation/witch doctor/floor navigation/companions)

@@ -9,8 +9,9 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using UsurperRemake.BBS;
 using UsurperRemake.Data;
-using UsurperRemake.Systems.ANSI;
 using LocKey = UsurperRemake.Systems.Loc;
+
+namespace UsurperRemake.Locations;
 
 /// <summary>
 /// Dungeon NPCs methods extracted from DungeonLocation.cs

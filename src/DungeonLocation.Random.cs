@@ -5,6 +5,8 @@ using UsurperRemake.Utils;
 using System.Collections.Concurrent;
 using System.Threading.Channels;
 
+namespace UsurperRemake.Locations;
+
 public partial class DungeonLocation
 {
     // ==================================================================================

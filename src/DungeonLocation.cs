@@ -10,6 +10,8 @@ using UsurperRemake.Data;
 using UsurperRemake.Procedural;
 using UsurperRemake;
 
+namespace UsurperRemake.Locations;
+
 public partial class DungeonLocation : BaseLocation
 {
     /// <summary>

@@ -17,6 +17,20 @@ public class GameEngine
     /// <summary>The character has died for good; play ends.</summary>
     public bool IsPermadeath { get; set; }
 
+    /// <summary>An ending started a New Game+ or an ascension; play leaves the dungeon for it.</summary>
+    public bool PendingNewGamePlus { get; set; }
+    public bool PendingImmortalAscension { get; set; }
+
+    /// <summary>The dungeon party kept between visits: NPC ids and other players' save keys.</summary>
+    public List<string> DungeonPartyNPCIds { get; private set; } = new();
+    public List<string> DungeonPartyPlayerNames { get; private set; } = new();
+
+    public void SetDungeonPartyNPCs(List<string> npcIds) => DungeonPartyNPCIds = npcIds;
+    public void SetDungeonPartyPlayers(List<string> playerNames) => DungeonPartyPlayerNames = playerNames;
+
+    /// <summary>The key a character's save, and its echoes in others' parties, are known by.</summary>
+    public static string InheritanceKey(Character player) => SaveSystem.SaveKey(player).ToLowerInvariant();
+
     /// <summary>The game day this session is on.</summary>
     public int SessionCurrentDay => DailySystemManager.Instance.CurrentDay;
 

@@ -31,7 +31,8 @@ public class Monster
     public string MonsterColor { get; set; } = "red";
     /// <summary>What it cries when the fight begins; empty when it does not speak.</summary>
     public string Phrase { get; set; } = "";
-    public bool CanSpeak => Phrase.Length > 0 || PhraseInLanguage != null;
+    public bool CanSpeak { get => canSpeak || Phrase.Length > 0 || PhraseInLanguage != null; set => canSpeak = value; }
+    private bool canSpeak;
     public Func<string>? PhraseInLanguage { get; set; }
 
     // Elite monsters carry affixes (EliteAffixes) and their per-fight state.

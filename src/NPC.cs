@@ -5,7 +5,6 @@ using UsurperRemake.Systems;
 /// <summary>A character the game plays: townspeople, the bartender's regulars, rivals.</summary>
 public class NPC : Character
 {
-    public string ID { get; set; } = "";
     public bool IsDead { get; set; }
     /// <summary>A scripted character (Seth Able) rather than a townsperson.</summary>
     public bool IsSpecialNPC { get; set; }
@@ -29,6 +28,8 @@ public class NPC : Character
     public List<string> FamilyGrudges { get; set; } = new();
 
     public NPC() { }
+
+    public void UpdateLocation(string location) => CurrentLocation = location;
 
     public NPC(string name, string script, CharacterClass cls, int level)
     {

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 /// <summary>Counts of what a character has done, for the status screen and achievements.</summary>
@@ -14,6 +15,20 @@ public class PlayerStatistics
         LocationsVisited.Add(location);
     }
 
+    public int DeepestDungeonLevel { get; set; }
+    public int SecretsFound { get; set; }
+    public int ChestsOpened { get; set; }
+    /// <summary>The most gold held at once.</summary>
+    public long MostGold { get; set; }
+    public long GoldSpent { get; set; }
+    public int Purchases { get; set; }
+
     public void RecordConversation() => Conversations++;
+    public void RecordDungeonLevel(int level) => DeepestDungeonLevel = Math.Max(DeepestDungeonLevel, level);
+    public void RecordSecretFound() => SecretsFound++;
+    public void RecordChestOpened() => ChestsOpened++;
+    public void RecordGoldChange(long goldNow) => MostGold = Math.Max(MostGold, goldNow);
+    public void RecordGoldSpent(long amount) => GoldSpent += amount;
+    public void RecordPurchase(long price) => Purchases++;
     public void RecordNPCInteraction() => NPCInteractions++;
 }

@@ -16,4 +16,6 @@ public static class ElectronBridge
     public static void EmitStats(params object[] stats) { }
     public static void EmitMenu(List<MenuItemData> items) { }
     public static void EmitNPCs(List<string> names) { }
+    public static void Emit(string type, object payload) { }
+    public static void EmitPressAnyKey() { }
 }

@@ -15,4 +15,5 @@ public static class GmcpBridge
     public static void EmitVitalsIfChanged(Character player) { }
     public static void EmitStatusIfChanged(Character player) { }
     public static void EmitSkillsList(Character player) { }
+    public static void EmitVitalsToFollower(Character follower) { }
 }

@@ -5,4 +5,7 @@ namespace UsurperRemake.Server;
 public class PlayerSession
 {
     public System.Collections.Concurrent.ConcurrentQueue<string> IncomingMessages { get; } = new();
+    public SessionContext? Context { get; set; }
+
+    public void EnqueueMessage(string message) => IncomingMessages.Enqueue(message);
 }

@@ -12,4 +12,5 @@ public class SessionContext
     public string Username { get; set; } = "";
     public string ConnectionType { get; set; } = "";
     public bool IsScreenReader { get; set; }
+    public string Language { get; set; } = "en";
 }

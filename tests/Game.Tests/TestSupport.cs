@@ -93,6 +93,8 @@ internal static class TestSupport
         VisualNovelDialogueSystem.Random = quiet;
         FamilySystem.Random = quiet;
         InnLocation.Dice = new ZeroRandom();
+        RareEncounters.Random = quiet;
+        ((DungeonLocation)LocationManager.Instance.GetLocation(GameLocation.Dungeons)!).Dice = quiet;
     }
 
     /// <summary>Plays from a location with scripted input until play ends or the script runs out; returns the output.</summary>

@@ -198,7 +198,7 @@ public abstract partial class BaseLocation
     }
 
     /// <summary>A story meeting with the stranger, answered like any other.</summary>
-    private Task DisplayScriptedStrangerEncounter(StrangerEncounter encounter) => DisplayStrangerEncounter(encounter);
+    protected Task DisplayScriptedStrangerEncounter(StrangerEncounter encounter) => DisplayStrangerEncounter(encounter);
 
     /// <summary>A memorable townsperson tells the next chapter of their story.</summary>
     private async Task DisplayTownNPCEncounter(TownNPCEncounter encounter, TownNPCStage stage, string npcName)

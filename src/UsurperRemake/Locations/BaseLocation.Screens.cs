@@ -128,7 +128,7 @@ public abstract partial class BaseLocation
         {
             gms.WriteLine("  " + Loc.Get("quests.title", q.Title, q.RewardGold, q.RewardExperience), "bright_yellow");
             foreach (var o in q.Objectives)
-                gms.WriteLine("    " + Loc.Get("quests.objective", Loc.Get($"quests.kind_{o.Type.ToString().ToLowerInvariant()}", o.Target), o.Progress, o.Required),
+                gms.WriteLine("    " + Loc.Get("quests.objective", o.GetDisplayDescription(), o.CurrentProgress, o.RequiredProgress),
                     o.IsComplete ? "green" : "white");
         }
         await gms.PressAnyKey();

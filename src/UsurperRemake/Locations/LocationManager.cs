@@ -13,12 +13,19 @@ public class LocationManager
     /// <summary>Fresh locations for a world loaded or begun anew.</summary>
     internal static void Reset() => Instance = new();
 
+    public static LocationManager? Existing => Instance;
+
+    private GameLocation current = GameLocation.NoWhere;
+
+    /// <summary>The location being played.</summary>
+    public GameLocation GetCurrentLocation() => current;
+
     private readonly Dictionary<GameLocation, BaseLocation> locations = new();
 
     public LocationManager()
     {
         foreach (var location in new BaseLocation[] { new MainStreetLocation(), new InnLocation(), new LevelMasterLocation(),
-            new TempleLocation(), new PrisonLocation(), new PrisonWalkLocation() })
+            new TempleLocation(), new PrisonLocation(), new PrisonWalkLocation(), new DungeonLocation() })
             locations[location.LocationId] = location;
     }
 
@@ -47,6 +54,7 @@ public class LocationManager
         while (next != GameLocation.NoWhere && !GameEngine.Instance.IsPermadeath)
         {
             var location = GetLocation(next) ?? locations[GameLocation.MainStreet];
+            current = location.LocationId;
             // Arriving somewhere new is worth a save.
             SaveSystem.Instance.ResetAutoSaveThrottle();
             try

@@ -13,7 +13,7 @@ public class MainStreetLocation : BaseLocation
 
     protected override void SetupLocation()
     {
-        PossibleExits = new List<GameLocation> { GameLocation.TheInn, GameLocation.Master, GameLocation.Temple };
+        PossibleExits = new List<GameLocation> { GameLocation.TheInn, GameLocation.Master, GameLocation.Temple, GameLocation.Dungeons };
     }
 
     /// <summary>
@@ -34,6 +34,7 @@ public class MainStreetLocation : BaseLocation
         WriteSRMenuOption("I", Loc.Get("main_street.inn"));
         WriteSRMenuOption("L", Loc.Get("main_street.level_master"));
         WriteSRMenuOption("T", Loc.Get("main_street.temple"));
+        WriteSRMenuOption("D", Loc.Get("main_street.dungeon"));
         WriteSRMenuOption("S", Loc.Get("menu.action.status"));
         WriteSRMenuOption("Q", Loc.Get("main_street.quit"));
         ShowBBSFooter();
@@ -43,7 +44,7 @@ public class MainStreetLocation : BaseLocation
             {
                 Label = Loc.Get("main_street.header"),
                 Items = new() { ("I", Loc.Get("main_street.inn"), true), ("L", Loc.Get("main_street.level_master"), true), ("T", Loc.Get("main_street.temple"), true),
-                    ("S", Loc.Get("menu.action.status"), true), ("Q", Loc.Get("main_street.quit"), true) },
+                    ("D", Loc.Get("main_street.dungeon"), true), ("S", Loc.Get("menu.action.status"), true), ("Q", Loc.Get("main_street.quit"), true) },
             },
         });
     }
@@ -62,6 +63,9 @@ public class MainStreetLocation : BaseLocation
                 return true;
             case "T":
                 await NavigateToLocation(GameLocation.Temple);
+                return true;
+            case "D":
+                await NavigateToLocation(GameLocation.Dungeons);
                 return true;
             case "S":
                 await ShowStatus();

@@ -76,6 +76,19 @@ public class CompanionSystem
     public List<Character> GetCompanionsAsCharacters()
         => Companions.Where(c => c.IsActive && c.IsRecruited && c.IsAlive).Select(ToCharacter).ToList();
 
+    /// <summary>Experience for one companion by name; it rises a level each time it has enough.</summary>
+    public void AwardSpecificCompanionXP(string name, long xp, TerminalEmulator terminal)
+    {
+        var companion = Companions.FirstOrDefault(c => c.Name == name && c.IsRecruited && !c.IsDead);
+        if (companion == null || xp <= 0) return;
+        companion.Experience += xp;
+        while (companion.Experience >= GameConfig.GetExperienceForLevel(companion.Level + 1))
+        {
+            companion.Level++;
+            terminal.WriteLine("  " + Loc.Get("companion.level_up", companion.Name, companion.Level), "bright_green");
+        }
+    }
+
     private static Character ToCharacter(Companion c)
     {
         var s = c.BaseStats;

@@ -22,4 +22,6 @@ public class DebugLogger
     public void LogInfo(string category, string message) => Log(LogLevel.Info, category, message);
     public void LogWarning(string category, string message) => Log(LogLevel.Warning, category, message);
     public void LogError(string category, string message) => Log(LogLevel.Error, category, message);
+    public void LogDungeonFloorChange(string playerName, int fromFloor, int toFloor)
+        => LogInfo("DUNGEON", $"{playerName}: floor {fromFloor} -> {toFloor}");
 }

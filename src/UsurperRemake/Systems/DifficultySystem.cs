@@ -14,6 +14,9 @@ public static class DifficultySystem
         _ => 100,
     };
 
+    /// <summary>Experience earned, in percent of the usual, by difficulty: harder foes teach more.</summary>
+    public static long ApplyExperienceMultiplier(long xp) => xp * MonsterDamagePercent(CurrentDifficulty) / 100;
+
     public static string GetColor(DifficultyMode mode) => mode switch
     {
         DifficultyMode.Easy => "bright_green",

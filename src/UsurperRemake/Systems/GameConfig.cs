@@ -44,9 +44,27 @@ public static class GameConfig
     public static List<CraftingMaterial> GetMaterialsForFloor(int floor)
         => Materials.Where(m => floor >= m.FromFloor && floor <= m.ToFloor).ToList();
 
-    /// <summary>A name with its article: "a rookie guard", "an elite guard", or "the ..." when definite is false.</summary>
-    public static string ArticulateForLanguage(string name, bool indefinite)
-        => (indefinite ? ("aeiouAEIOU".Contains(name.FirstOrDefault()) ? "an " : "a ") : "the ") + name;
+    /// <summary>A name with its article: "a rookie guard", "an elite guard", or "the ..." when indefinite is false; capitalized to start a sentence.</summary>
+    public static string ArticulateForLanguage(string name, bool indefinite = true, bool capitalize = false)
+    {
+        string article = indefinite ? GetIndefiniteArticle(name, false) : "the";
+        return (capitalize ? CapitalizeFirst(article) : article) + " " + name;
+    }
+
+    /// <summary>"a" or "an" for the name; "A"/"An" when it starts a sentence.</summary>
+    public static string GetIndefiniteArticle(string name, bool capitalize)
+    {
+        string article = "aeiouAEIOU".Contains(name.FirstOrDefault()) ? "an" : "a";
+        return capitalize ? CapitalizeFirst(article) : article;
+    }
+
+    public static string CapitalizeFirst(string text) => text.Length == 0 ? text : char.ToUpperInvariant(text[0]) + text[1..];
+
+    /// <summary>The deepest floor of the dungeon.</summary>
+    public const int MaxDungeonLevel = 100;
+
+    /// <summary>What a healing potion costs at a level: 30 gold and 5 more a level.</summary>
+    public static long GetHealingPotionCost(int level) => 30 + 5L * level;
 
     /// <summary>A yes: Y or YES, any case.</summary>
     public static bool IsAffirmative(string? answer)

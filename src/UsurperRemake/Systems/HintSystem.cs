@@ -5,6 +5,8 @@ public class HintSystem
 {
     public static HintSystem Instance { get; } = new();
 
+    public static List<string> WordWrap(string text, int width) => UsurperRemake.UI.UIHelper.WordWrap(text, width, 0);
+
     /// <summary>Shows a hint the first time it applies; false when it was shown before.</summary>
     public bool TryShowHint(string id, TerminalEmulator terminal, Character player)
     {

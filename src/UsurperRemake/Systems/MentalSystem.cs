@@ -26,6 +26,16 @@ public static class MentalSystem
         return c.Mental;
     }
 
+    /// <summary>The highest peace of mind the character can reach.</summary>
+    public static int GetCap(Character c) => Max;
+
+    /// <summary>Drinks one willow draught, a quarter of the way back to calm; returns the new value.</summary>
+    public static int DrinkWillowDraught(Character c)
+    {
+        c.WillowDraughts--;
+        return Change(c, Max / 4);
+    }
+
     /// <summary>A comfort that counts once a day; returns the new value.</summary>
     private static int Daily(Character c, MentalDailySource source, int amount)
     {

@@ -9,4 +9,8 @@ public class Quest
     public List<QuestObjective> Objectives { get; set; } = new();
     public long RewardGold { get; set; }
     public long RewardExperience { get; set; }
+
+    public string GetDisplayTitle() => Title;
+
+    public string GetTargetDescription() => string.Join(", ", Objectives.Select(o => o.GetDisplayDescription()));
 }

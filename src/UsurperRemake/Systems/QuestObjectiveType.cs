@@ -4,4 +4,7 @@ public enum QuestObjectiveType
 {
     VisitLocation,
     TalkToNPC,
+    SlayTarget,
+    ReachFloor,
+    ClearFloor,
 }

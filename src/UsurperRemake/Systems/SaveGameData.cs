@@ -15,4 +15,7 @@ public class SaveGameData
     public List<NPCMarriageData>? Marriages { get; set; }
     public List<NPC>? GrowingChildren { get; set; }
     public Dictionary<string, List<(string For, string Text)>>? DyingMessages { get; set; }
+    /// <summary>The dungeon party kept between visits: NPC ids and other players' save keys.</summary>
+    public List<string>? DungeonPartyNPCIds { get; set; }
+    public List<string>? DungeonPartyPlayerNames { get; set; }
 }

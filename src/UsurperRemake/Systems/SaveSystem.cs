@@ -26,6 +26,7 @@ public class SaveSystem
 
     public async Task SaveGame(Player player)
     {
+        UsurperRemake.Locations.DungeonLocation.FlushActiveFloorForSave(player);
         await Backend.WriteGameData(SaveKey(player), new SaveGameData
         {
             SavedAt = DateTime.UtcNow,
@@ -37,6 +38,8 @@ public class SaveSystem
             Marriages = NPCMarriageRegistry.Instance.GetAllMarriages(),
             GrowingChildren = FamilySystem.Instance.Children,
             DyingMessages = NPCPetitionSystem.DyingMessages,
+            DungeonPartyNPCIds = GameEngine.Instance.DungeonPartyNPCIds,
+            DungeonPartyPlayerNames = GameEngine.Instance.DungeonPartyPlayerNames,
             StorySystems = new StorySystemsData
             {
                 Companions = CompanionSystem.Instance.Companions,
@@ -71,6 +74,8 @@ public class SaveSystem
         NPCMarriageRegistry.Instance.RestoreMarriages(data.Marriages ?? new());
         FamilySystem.Instance.Children = data.GrowingChildren ?? new();
         NPCPetitionSystem.DyingMessages = new(data.DyingMessages ?? new(), StringComparer.OrdinalIgnoreCase);
+        GameEngine.Instance.SetDungeonPartyNPCs(data.DungeonPartyNPCIds ?? new());
+        GameEngine.Instance.SetDungeonPartyPlayers(data.DungeonPartyPlayerNames ?? new());
         GameEngine.PendingNotifications.Clear();
         UsurperRemake.Locations.LocationManager.Reset();
     }

@@ -7,4 +7,5 @@ namespace UsurperRemake.Systems;
 public static class TeamHQBonus
 {
     public static long ApplyPotionHeal(Character c, long heal) => heal;
+    public static long ApplyXP(Character c, long xp) => xp;
 }
