@@ -45,6 +45,7 @@ public class GameEngine
         CurrentPlayer = player;
         Terminal = terminal;
         IsPermadeath = false;
+        PendingNewGamePlus = PendingImmortalAscension = false;
         // The settings kept with the character govern the whole game while it plays.
         GameConfig.ScreenReaderMode = player.ScreenReaderMode;
         GameConfig.CompactMode = player.CompactMode;

@@ -11,22 +11,6 @@ public class DungeonTests
         $"{r.Id}:{r.Type}:{r.HasMonsters}{r.HasTreasure}{r.HasTrap}{r.EventType}{r.IsBossRoom}{r.HasStairsDown}:" +
         string.Join(",", r.Exits.Select(e => $"{e.Key}>{e.Value.TargetRoomId}{e.Value.IsHidden}"))));
 
-    /// <summary>The moves (N, S, E, W) from the entrance to a room through open passages.</summary>
-    private static List<string> PathTo(DungeonFloor floor, string roomId)
-    {
-        var previous = new Dictionary<string, (string From, string Move)> { [floor.EntranceRoomId] = ("", "") };
-        var queue = new Queue<string>(new[] { floor.EntranceRoomId });
-        while (queue.Count > 0)
-        {
-            var id = queue.Dequeue();
-            foreach (var (direction, exit) in floor.GetRoom(id).Exits.Where(e => !e.Value.IsHidden))
-                if (previous.TryAdd(exit.TargetRoomId, (id, direction.ToString()[..1]))) queue.Enqueue(exit.TargetRoomId);
-        }
-        var path = new List<string>();
-        for (var id = roomId; id != floor.EntranceRoomId; id = previous[id].From) path.Insert(0, previous[id].Move);
-        return path;
-    }
-
     /// <summary>A first floor the player has already swept, but for one room: every room explored, cleared and its trap sprung.</summary>
     private static DungeonFloor SweptFirstFloor(Character player, string unvisited = "")
     {
@@ -47,7 +31,7 @@ public class DungeonTests
         {
             var floor = DungeonGenerator.GenerateFloor(level);
             Assert.Equal(Layout(floor), Layout(DungeonGenerator.GenerateFloor(level)));
-            Assert.All(floor.Rooms, r => PathTo(floor, r.Id));
+            Assert.All(floor.Rooms, r => DungeonWalk.PathTo(floor, r.Id));
             Assert.Single(floor.Rooms, r => r.IsBossRoom);
             Assert.Single(floor.Rooms, r => r.HasStairsDown);
             Assert.All(floor.Rooms.SelectMany(r => r.Exits.Values), e => Assert.NotNull(floor.GetRoom(e.TargetRoomId)));
@@ -64,7 +48,7 @@ public class DungeonTests
         player.HP = player.MaxHP;
         var target = DungeonGenerator.GenerateFloor(1).Rooms.First(r => r.HasMonsters && !r.IsBossRoom && !r.HasTrap && !r.HasEvent);
         var floor = SweptFirstFloor(player, target.Id);
-        var path = PathTo(floor, target.Id);
+        var path = DungeonWalk.PathTo(floor, target.Id);
         var fight = Enumerable.Repeat("A", 30);
         await TestSupport.Play(player, GameLocation.Dungeons, new[] { "", "E" }.Concat(path).Concat(fight).Concat(new[] { "Q", "Q", "Y" }).ToArray());
 
@@ -79,7 +63,7 @@ public class DungeonTests
     {
         var player = TestSupport.NewGame();
         var floor = SweptFirstFloor(player);
-        var path = PathTo(floor, floor.Rooms.First(r => r.HasTreasure).Id);
+        var path = DungeonWalk.PathTo(floor, floor.Rooms.First(r => r.HasTreasure).Id);
         string[] script = new[] { "", "E" }.Concat(path).Concat(new[] { "G", "", "Q", "Q", "Y" }).ToArray();
         await TestSupport.Play(player, GameLocation.Dungeons, script);
         long goldAfterFirst = player.Gold;
@@ -93,7 +77,7 @@ public class DungeonTests
     {
         var player = TestSupport.NewGame();
         var floor = SweptFirstFloor(player);
-        var path = PathTo(floor, floor.StairsDownRoomId);
+        var path = DungeonWalk.PathTo(floor, floor.StairsDownRoomId);
         await TestSupport.Play(player, GameLocation.Dungeons, new[] { "", "E" }.Concat(path).Concat(new[] { "D", "", "" }).ToArray());
         Assert.Equal(2, player.LastDungeonFloor);
         Assert.True(player.DungeonFloorStates.ContainsKey(2));

@@ -1,6 +1,7 @@
 using System.Runtime.CompilerServices;
 using UsurperRemake.BBS;
 using UsurperRemake.Locations;
+using UsurperRemake.Procedural;
 using UsurperRemake.Systems;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -105,4 +106,54 @@ internal static class TestSupport
         catch (EndOfStreamException) { }
         return output.ToString();
     }
+}
+
+/// <summary>Scripted walks through the generated dungeon floors.</summary>
+internal static class DungeonWalk
+{
+    /// <summary>The moves (N, S, E, W) from a floor's entrance to a room through open passages.</summary>
+    internal static List<string> PathTo(DungeonFloor floor, string roomId)
+    {
+        var previous = new Dictionary<string, (string From, string Move)> { [floor.EntranceRoomId] = ("", "") };
+        var queue = new Queue<string>(new[] { floor.EntranceRoomId });
+        while (queue.Count > 0)
+        {
+            var id = queue.Dequeue();
+            foreach (var (direction, exit) in floor.GetRoom(id).Exits.Where(e => !e.Value.IsHidden))
+                if (previous.TryAdd(exit.TargetRoomId, (id, direction.ToString()[..1]))) queue.Enqueue(exit.TargetRoomId);
+        }
+        var path = new List<string>();
+        for (var id = roomId; id != floor.EntranceRoomId; id = previous[id].From) path.Insert(0, previous[id].Move);
+        return path;
+    }
+
+    /// <summary>
+    /// A level-30 player standing before the first floor (of the upper 24) whose room matches,
+    /// with that floor swept (the room itself unvisited, and still held by its monsters when a
+    /// fight is wanted) and its arrival story already told; returns the moves there.
+    /// </summary>
+    internal static (Player Player, DungeonFloor Floor, DungeonRoom Room, List<string> Path) ReadyFor(Func<DungeonRoom, bool> match, bool fight = false)
+    {
+        var player = TestSupport.NewGame();
+        player.Level = 30;
+        player.BaseStrength = player.BaseDefence = 200;
+        player.BaseMaxHP = 2000;
+        player.RecalculateStats();
+        player.HP = player.MaxHP;
+        player.Gold = 5000;
+        var (floor, room) = Enumerable.Range(1, 24).Select(DungeonGenerator.GenerateFloor)
+            .SelectMany(f => f.Rooms.Where(match).Select(r => (f, r))).First();
+        player.LastDungeonFloor = floor.Level;
+        StoryProgressionSystem.Instance.SetStoryFlag($"dungeon_floor_{floor.Level}_visited", true);
+        player.DungeonFloorStates[floor.Level] = new DungeonFloorState
+        {
+            FloorLevel = floor.Level, LastVisitedAt = DateTime.Now, BossDefeated = !fight,
+            RoomStates = floor.Rooms.ToDictionary(r => r.Id, r => new DungeonRoomState
+                { RoomId = r.Id, IsExplored = r != room, IsCleared = r != room || !fight, TrapTriggered = true }),
+        };
+        return (player, floor, room, PathTo(floor, room.Id));
+    }
+
+    internal static string[] Script(List<string> path, params string[] inRoom)
+        => new[] { "", "E" }.Concat(path).Concat(inRoom).Concat(new[] { "", "", "", "Q", "Q", "Y" }).ToArray();
 }

@@ -15,6 +15,9 @@ public partial class DungeonLocation
     private static readonly Dictionary<string, RecurringDuelist> _playerDuelists = new();
     private const int MaxPlayerDuelists = 500;
 
+    /// <summary>A world loaded or begun anew has no rivals until its save brings them.</summary>
+    internal static void ForgetDuelists() => _playerDuelists.Clear();
+
     private static readonly string[] ThemeNameKeys =
     {
         "dungeon.theme_catacombs", "dungeon.theme_sewers", "dungeon.theme_caverns", "dungeon.theme_ruins",
@@ -192,10 +195,16 @@ public partial class DungeonLocation
 
     /// <summary>
     /// The floor boss of an old god's floor guards the god's artifact once the god no longer
-    /// holds it: defeated, saved or allied.
+    /// holds it: defeated, saved or allied; the 90th floor's boss guards the Sunforged Blade.
     /// </summary>
     private async Task CheckArtifactDrop(Character player, int floor)
     {
+        // The Sunforged Blade that saves Aurelion lies with the floor boss of the 90th floor once his quest is taken.
+        if (floor == 90 && StoryProgressionSystem.Instance.HasStoryFlag("aurelion_save_quest") && ArtifactSystem.Instance.Collect(ArtifactType.SunforgedBlade))
+        {
+            gms.WriteLine(Loc.Get("dungeon.artifact_found", new Artifact(ArtifactType.SunforgedBlade).LocName()), "bright_magenta");
+            return;
+        }
         var god = OldGodsData.GetAllOldGods().FirstOrDefault(g => g.DungeonFloor == floor);
         if (god == null || ArtifactSystem.Instance.HasArtifact(god.ArtifactDropped)) return;
         if (!StoryProgressionSystem.Instance.OldGodStates.TryGetValue(god.Type, out var state)
@@ -246,10 +255,14 @@ public partial class DungeonLocation
 
     /// <summary>
     /// A companion's personal quest ends in the depths: with the companion in the party, ten
-    /// floors below the level at which they join, the matter is settled.
+    /// floors below the level at which they join, the matter is settled. The floors whose
+    /// guidance speaks of a hard choice (25 and 65) put it to the player while it is open.
     /// </summary>
     private async Task CheckQuestDependentFloorEvents(Character player, TerminalEmulator term)
     {
+        string? paradox = currentDungeonLevel switch { 25 => "possessed_child", 65 => "velouras_cure", _ => null };
+        if (paradox != null && MoralParadoxSystem.Instance.IsParadoxAvailable(paradox, player))
+            await MoralParadoxSystem.Instance.PresentParadox(paradox, player, term);
         foreach (var c in CompanionSystem.Instance.GetRecruitedCompanions()
                      .Where(c => c.IsActive && c.PersonalQuestStarted && !c.PersonalQuestCompleted && c.RecruitLevel + 10 == currentDungeonLevel).ToList())
         {

@@ -13,7 +13,7 @@ public partial class DungeonLocation : BaseLocation
 {
     /// <summary>Floors where an old god waits, and floors where a seal lies.</summary>
     private static readonly int[] OldGodFloors = { 25, 40, 55, 70, 85, 95, 100 };
-    private static readonly int[] SealFloors = { 15, 30, 45, 60, 80, 99 };
+    internal static readonly int[] SealFloors = { 15, 30, 45, 60, 80, 99 };
     /// <summary>Floors with a hidden, stronger guardian.</summary>
     internal static readonly int[] SecretBossFloors = { 20, 50, 75, 90 };
 
@@ -262,6 +262,7 @@ public partial class DungeonLocation : BaseLocation
         PushRoomToFollowers(target);
         EmitWebMapForRoom();
         if (target.HasTrap && !target.TrapTriggered) await TriggerTrap(target);
+        await TryDiscoverSeal(currentPlayer, target);
         if (firstVisit && target.HasMonsters && !target.IsCleared && !await TryFightPlacedTarget(target))
             await FightRoomMonsters(target, isAmbush: dungeonRandom.Next(100) < 15);
     }

@@ -48,9 +48,13 @@ public class TempleLocation : BaseLocation
         WriteSRMenuOption("P", Loc.Get("temple.pray"));
         WriteSRMenuOption("W", Loc.Get("temple.worship"));
         WriteSRMenuOption("D", Loc.Get("temple.desecrate"));
+        if (AurelionWaits) WriteSRMenuOption("A", Loc.Get("temple.aurelion"));
         WriteSRMenuOption("R", Loc.Get("temple.return"));
         ShowBBSFooter();
     }
+
+    /// <summary>Aurelion, spared in the deep, waits here for the one who will save him.</summary>
+    private static bool AurelionWaits => StoryProgressionSystem.Instance.OldGodStates[OldGodType.Aurelion].Status == GodStatus.Awakened;
 
     protected override async Task<bool> ProcessChoice(string choice)
     {
@@ -61,6 +65,11 @@ public class TempleLocation : BaseLocation
             case "P": await Pray(); break;
             case "W": await Worship(); break;
             case "D": await Desecrate(); break;
+            case "A" when AurelionWaits:
+                var saved = await OldGodBossSystem.Instance.CompleteSaveQuest(currentPlayer, OldGodType.Aurelion, gms);
+                await OldGodBossSystem.Instance.RecordOutcome(saved, currentPlayer, gms);
+                await gms.PressAnyKey();
+                break;
             case "R":
                 await NavigateToLocation(GameLocation.MainStreet);
                 return true;

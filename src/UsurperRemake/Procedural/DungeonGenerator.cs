@@ -47,6 +47,8 @@ public static class DungeonGenerator
     public static DungeonFloor GenerateFloor(int level)
     {
         var random = new Random(level * 7919 + 13);
+        var discoveryRandom = new Random(level);
+        var discoveries = DiscoveryCatalog.All.Where(d => d.MinFloor <= level).ToList();
         var floor = new DungeonFloor { Level = level, Theme = ThemeFor(level), DangerLevel = level };
         var cells = new Dictionary<(int X, int Y), DungeonRoom>();
         var positions = new List<(int X, int Y)>();
@@ -115,8 +117,20 @@ public static class DungeonGenerator
             if (random.Next(100) < 30)
             {
                 var feature = FeatureKinds[random.Next(FeatureKinds.Length)];
-                room.Features.Add(new RoomFeature(Loc.Get(feature.NameKey), Loc.Get(feature.DescKey), feature.Interaction));
+                var roomFeature = new RoomFeature(Loc.Get(feature.NameKey), Loc.Get(feature.DescKey), feature.Interaction);
+                // A third of the features hold one of the named discoveries that suit the floor.
+                if (discoveryRandom.Next(3) == 0) roomFeature.DiscoveryId = discoveries[discoveryRandom.Next(discoveries.Count)].Id;
+                room.Features.Add(roomFeature);
             }
+        }
+
+        // A seal floor keeps its seal in a shrine, a library, a vault or a meditation chamber.
+        if (DungeonLocation.SealFloors.Contains(level))
+        {
+            var sealTypes = new[] { RoomType.Shrine, RoomType.LoreLibrary, RoomType.SecretVault, RoomType.MeditationChamber };
+            var sealRoom = byDistance.FirstOrDefault(r => sealTypes.Contains(r.Type)) ?? byDistance[2];
+            if (!sealTypes.Contains(sealRoom.Type)) (sealRoom.Type, sealRoom.Name, sealRoom.Description) = (RoomType.Shrine, Loc.Get("dungeon.room_shrine"), Loc.Get("dungeon.room_shrine_desc"));
+            floor.SealRoomId = sealRoom.Id;
         }
 
         // A secret boss waits on its floors, in a room of its own.

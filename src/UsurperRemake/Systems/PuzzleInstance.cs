@@ -10,7 +10,7 @@ public class PuzzleInstance
     public int AttemptsRemaining { get; set; } = 3;
     /// <summary>Health lost on failure, in percent of MaxHP.</summary>
     public int FailureDamagePercent { get; set; } = 10;
-    /// <summary>The answer: the lever or plate order, the symbols, or the word.</summary>
+    /// <summary>The answer: the lever or plate order, or the symbols to set or recall.</summary>
     public List<string> Solution { get; set; } = new();
     public List<string> AvailableChoices { get; set; } = new();
     public int TargetNumber { get; set; }

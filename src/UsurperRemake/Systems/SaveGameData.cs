@@ -18,4 +18,6 @@ public class SaveGameData
     /// <summary>The dungeon party kept between visits: NPC ids and other players' save keys.</summary>
     public List<string>? DungeonPartyNPCIds { get; set; }
     public List<string>? DungeonPartyPlayerNames { get; set; }
+    /// <summary>The player's recurring rival of the dungeon: name, weapon, level, meetings, wins, losses, insulted, dead.</summary>
+    public (string, string, int, int, int, int, bool, bool)? Duelist { get; set; }
 }

@@ -40,12 +40,15 @@ public class SaveSystem
             DyingMessages = NPCPetitionSystem.DyingMessages,
             DungeonPartyNPCIds = GameEngine.Instance.DungeonPartyNPCIds,
             DungeonPartyPlayerNames = GameEngine.Instance.DungeonPartyPlayerNames,
+            Duelist = UsurperRemake.Locations.DungeonLocation.GetRecurringDuelist(player.ID ?? player.Name),
             StorySystems = new StorySystemsData
             {
                 Companions = CompanionSystem.Instance.Companions,
                 DepartedCompanions = CompanionSystem.Instance.Departed,
                 Stranger = StrangerEncounterSystem.Instance,
                 Story = StoryProgressionSystem.Instance,
+                Ocean = OceanPhilosophySystem.Instance,
+                Amnesia = AmnesiaSystem.Instance,
             },
         });
     }
@@ -70,6 +73,11 @@ public class SaveSystem
         CompanionSystem.Instance.Departed = story.DepartedCompanions;
         StrangerEncounterSystem.Instance = story.Stranger;
         StoryProgressionSystem.Instance = story.Story;
+        OceanPhilosophySystem.Instance = story.Ocean;
+        AmnesiaSystem.Instance = story.Amnesia;
+        UsurperRemake.Locations.DungeonLocation.ForgetDuelists();
+        if (data.Duelist is { } d && data.Player != null)
+            UsurperRemake.Locations.DungeonLocation.RestoreRecurringDuelist(data.Player.ID ?? data.Player.Name, d.Item1, d.Item2, d.Item3, d.Item4, d.Item5, d.Item6, d.Item7, d.Item8);
         NPCSpawnSystem.Instance.ActiveNPCs = data.NPCs ?? new();
         NPCMarriageRegistry.Instance.RestoreMarriages(data.Marriages ?? new());
         FamilySystem.Instance.Children = data.GrowingChildren ?? new();
