@@ -33,6 +33,7 @@ internal static class TestSupport
     /// <summary>Fresh single-player saves in a new folder under the temporary data folder.</summary>
     internal static string FreshSaves()
     {
+        Offline();
         var dir = Path.Combine(DataDir, "saves-" + Guid.NewGuid().ToString("N"));
         SaveSystem.Instance.Backend = new FileSaveBackend(dir);
         return dir;
@@ -74,6 +75,40 @@ internal static class TestSupport
         Quiet();
         var player = Player.CreateNew(name, CharacterRace.Human, CharacterClass.Warrior);
         player.HintsShown.Add("opening_sequence");
+        GameEngine.Instance.CurrentPlayer = player;
+        GameEngine.Instance.IsPermadeath = false;
+        return player;
+    }
+
+    /// <summary>Back to single player: online mode, its presence and its chat stopped.</summary>
+    internal static void Offline()
+    {
+        if (OnlineStateManager.IsActive) OnlineStateManager.Instance.Stop();
+        OnlineChatSystem.Instance.Stop();
+        DoorMode.IsOnlineMode = false;
+        DoorMode.OnlineUsername = "";
+    }
+
+    /// <summary>A new shared database file for online players.</summary>
+    internal static string OnlineDatabase() => Path.Combine(DataDir, "online-" + Guid.NewGuid().ToString("N") + ".db");
+
+    /// <summary>
+    /// This process becomes an online player on the shared database, as the start makes one:
+    /// the saved character, or the first time a new human warrior named after the account,
+    /// with the town's chance events switched off.
+    /// </summary>
+    internal static async Task<Player> AsOnline(string user, string database)
+    {
+        UsurperRemake.Program.StartOnline(user, database);
+        var player = await SaveSystem.Instance.LoadGame(user);
+        if (player == null)
+        {
+            SaveSystem.Restore(new SaveGameData());
+            player = Player.CreateNew(user, CharacterRace.Human, CharacterClass.Warrior);
+            player.HintsShown.Add("opening_sequence");
+            await SaveSystem.Instance.SaveGame(player);
+        }
+        Quiet();
         GameEngine.Instance.CurrentPlayer = player;
         GameEngine.Instance.IsPermadeath = false;
         return player;

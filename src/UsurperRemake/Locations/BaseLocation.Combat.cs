@@ -30,6 +30,20 @@ public abstract partial class BaseLocation
         await gms.PressAnyKey();
     }
 
+    /// <summary>A slain NPC: the purse taken, the murderer's name darkened, the family's grudge and the news.</summary>
+    protected void RecordMurder(NPC npc)
+    {
+        npc.IsDead = true;
+        currentPlayer.Gold += npc.Gold;
+        gms.WriteLine(Loc.Get("base.attack_killed", npc.Name2, npc.Gold), "red");
+        npc.Gold = 0;
+        currentPlayer.MurderWeight++;
+        AlignmentSystem.Instance.ChangeAlignment(currentPlayer, 100, false, "murder");
+        foreach (var kin in NPCSpawnSystem.Instance.ActiveNPCs.Where(n => n.Parents.Contains(npc.Name2) || npc.Parents.Contains(n.Name2) || n.SpouseName == npc.Name2))
+            kin.FamilyGrudges.Add(currentPlayer.Name2);
+        NewsSystem.Instance.Newsy(Loc.Get("base.news_murder", npc.Name2));
+    }
+
     /// <summary>
     /// An attack to kill. The slain NPC's purse is taken, the family will not forget, and the
     /// royal guard comes for the murderer. A beaten attacker wakes at the Temple.
@@ -50,15 +64,7 @@ public abstract partial class BaseLocation
             await gms.PressAnyKey();
             return;
         }
-        npc.IsDead = true;
-        currentPlayer.Gold += npc.Gold;
-        gms.WriteLine(Loc.Get("base.attack_killed", npc.Name2, npc.Gold), "red");
-        npc.Gold = 0;
-        currentPlayer.MurderWeight++;
-        AlignmentSystem.Instance.ChangeAlignment(currentPlayer, 100, false, "murder");
-        foreach (var kin in NPCSpawnSystem.Instance.ActiveNPCs.Where(n => n.Parents.Contains(npc.Name2) || npc.Parents.Contains(n.Name2) || n.SpouseName == npc.Name2))
-            kin.FamilyGrudges.Add(currentPlayer.Name2);
-        NewsSystem.Instance.Newsy(Loc.Get("base.news_murder", npc.Name2));
+        RecordMurder(npc);
         foreach (var witness in GetLiveNPCsAtLocation())
             witness.Brain.Memory.Remember(new MemoryEvent
             {

@@ -132,14 +132,6 @@ public partial class InnLocation
         }
     }
 
-    private Task RentRoomAndLogOut() => throw new NotImplementedException("Online mode: a shared database, bounties, auctions, sleepers, mail, trade, chat, the world boss and account email");
-    private Task AttackInnSleepingNPC(string npcName) => throw new NotImplementedException("Online mode: a shared database, bounties, auctions, sleepers, mail, trade, chat, the world boss and account email");
-    private static IEnumerable<string> SleeperRows(int number, string label) => throw new NotImplementedException("Online mode: a shared database, bounties, auctions, sleepers, mail, trade, chat, the world boss and account email");
-    private static List<(string Type, string? StoredName, int Hp, int MaxHp)> ParseAttackGuards(string guardsJson) => throw new NotImplementedException("Online mode: a shared database, bounties, auctions, sleepers, mail, trade, chat, the world boss and account email");
-    private static string GuardName(string type, string? storedName) => throw new NotImplementedException("Online mode: a shared database, bounties, auctions, sleepers, mail, trade, chat, the world boss and account email");
-    private static string AttackedGuardsJson(List<(string Type, string? StoredName, int Hp, int MaxHp)> guards) => throw new NotImplementedException("Online mode: a shared database, bounties, auctions, sleepers, mail, trade, chat, the world boss and account email");
-    private static string SleepMurderMail(string lang, string murderer, long gold, string? item, string? family) => throw new NotImplementedException("Online mode: a shared database, bounties, auctions, sleepers, mail, trade, chat, the world boss and account email");
-
     /// <summary>
     /// A drinking match against a patron: the hardier drinker (constitution and stamina against
     /// the patron's level, each with a roll) takes both fees.

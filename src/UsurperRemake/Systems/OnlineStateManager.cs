@@ -1,6 +1,11 @@
+using UsurperRemake.BBS;
+
 namespace UsurperRemake.Systems;
 
-/// <summary>Online mode's shared presence and state.</summary>
+/// <summary>
+/// Online mode's shared presence and state: where each online player is, the news every
+/// player reads, and the player's own state written where the others see it.
+/// </summary>
 public class OnlineStateManager
 {
     public static OnlineStateManager Instance { get; } = new();
@@ -8,9 +13,46 @@ public class OnlineStateManager
     /// <summary>Running only in online mode, once started.</summary>
     public static bool IsActive { get; private set; }
 
-    public string OnlineKey => throw new NotImplementedException("Online mode: a shared database, bounties, auctions, sleepers, mail, trade, chat, the world boss and account email");
-    public void UpdateLocation(string location) => throw new NotImplementedException("Online mode: a shared database, bounties, auctions, sleepers, mail, trade, chat, the world boss and account email");
-    public Task<List<OnlinePlayerInfo>> GetOnlinePlayers() => throw new NotImplementedException("Online mode: a shared database, bounties, auctions, sleepers, mail, trade, chat, the world boss and account email");
-    public Task SaveAllSharedState() => throw new NotImplementedException("Online mode: a shared database, bounties, auctions, sleepers, mail, trade, chat, the world boss and account email");
-    public void AddNews(string text, string category) => throw new NotImplementedException("Online mode: a shared database, bounties, auctions, sleepers, mail, trade, chat, the world boss and account email");
+    /// <summary>Players seen this recently count as online.</summary>
+    public static readonly TimeSpan OnlineWindow = TimeSpan.FromMinutes(10);
+
+    private SqlSaveBackend? backend;
+    private long lastNewsId;
+
+    /// <summary>Starts online mode for this process's player on the shared database; older news is not replayed.</summary>
+    public void Start(SqlSaveBackend database)
+    {
+        backend = database;
+        lastNewsId = database.GetNewsAfter(0).Select(n => n.Id).DefaultIfEmpty(0).Max();
+        IsActive = true;
+    }
+
+    public void Stop()
+    {
+        backend?.ClearPresence(OnlineKey);
+        IsActive = false;
+    }
+
+    /// <summary>The player's key among the online players: the account name, lower case.</summary>
+    public string OnlineKey => DoorMode.OnlineUsername.ToLowerInvariant();
+
+    /// <summary>Records where the player is, and brings in the news the others have made since.</summary>
+    public void UpdateLocation(string location)
+    {
+        if (backend == null) return;
+        backend.SetPresence(OnlineKey, GameEngine.Instance.CurrentPlayer?.DisplayName ?? DoorMode.OnlineUsername, location);
+        foreach (var (id, text) in backend.GetNewsAfter(lastNewsId))
+        {
+            NewsSystem.Instance.Newsy(text);
+            lastNewsId = id;
+        }
+    }
+
+    public Task<List<OnlinePlayerInfo>> GetOnlinePlayers() => Task.FromResult(backend?.GetPresentPlayers(OnlineWindow) ?? new());
+
+    /// <summary>Writes the player's state where the other players read it: the save in the shared database.</summary>
+    public Task SaveAllSharedState() => GameEngine.Instance.SaveCurrentGame();
+
+    /// <summary>News every online player reads, the player too, from the next place they go.</summary>
+    public void AddNews(string text, string category) => backend?.AddNews(text, category);
 }

@@ -111,5 +111,12 @@ public class WorldSimulator
     }
 
     public static List<string> GetSleepingNPCsAt(string place)
-        => throw new NotImplementedException("Online mode: a shared database, bounties, auctions, sleepers, mail, trade, chat, the world boss and account email");
+    {
+        // Only at night; a sleeper's place is named short ("inn"), a townsperson's in full ("The Inn").
+        if (DailySystemManager.TimePeriod(DailySystemManager.Instance.MinuteOfDay) != "night") return new();
+        return NPCSpawnSystem.Instance.ActiveNPCs
+            .Where(n => n.IsAlive && !n.IsDead && !n.IsSpecialNPC
+                && (n.CurrentLocation.Equals(place, StringComparison.OrdinalIgnoreCase) || n.CurrentLocation.Equals("The " + place, StringComparison.OrdinalIgnoreCase)))
+            .Select(n => n.Name2).ToList();
+    }
 }
