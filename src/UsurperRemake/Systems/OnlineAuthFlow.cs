@@ -603,7 +603,10 @@ internal sealed class OnlineAuthFlow
     /// <summary>Open a fresh session after a refused attempt; false when none could be had.</summary>
     private async Task<bool> ReconnectAsync()
     {
-        var fresh = await reconnect();
+        // The spent session is closed first; a dial that fails counts as no session.
+        Transport.Dispose();
+        IOnlineAuthTransport fresh;
+        try { fresh = await reconnect(); } catch { fresh = null; }
         // Waits for a key so the failure just written stays readable before the flow ends.
         if (fresh == null) {
             await terminal.PressAnyKey(null);

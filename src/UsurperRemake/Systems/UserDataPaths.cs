@@ -12,7 +12,7 @@ public static class UserDataPaths
     {
         string? dir = Environment.GetEnvironmentVariable(EnvironmentVariable);
         if (string.IsNullOrWhiteSpace(dir))
-            dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "text-rpg");
+            dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "text-rpg");
         Directory.CreateDirectory(dir);
         return dir;
     }
