@@ -47,6 +47,8 @@ public class CombatEngine
             long exp = monsters.Sum(m => m.Experience), gold = monsters.Sum(m => m.Gold);
             player.Experience += exp;
             player.Gold += gold;
+            // A victory leaves every monster slain by the player's side.
+            player.MKills += monsters.Count;
             terminal.WriteLine(Loc.Get("combat.victory_rewards", exp, gold), "bright_yellow");
             foreach (var m in monsters) QuestSystem.OnMonsterKilled(player, m);
             if (Dice.Next(100) < LootChance && !player.IsInventoryFull)

@@ -369,6 +369,28 @@ public partial class DungeonLocation : BaseLocation
         await gms.PressAnyKey();
     }
     
+    /// <summary>
+    /// Takes the party to the floor a portal opens on, as the stairs do: the floor left is saved,
+    /// the new one restored or laid out, and its arrival (camp state, seal state, first-visit
+    /// story) runs. The party stands at the new floor's overview. A portal that leads to the
+    /// floor already here leaves the player where they stand.
+    /// </summary>
+    private async Task ArriveByPortal(Character player, int level)
+    {
+        if (level == currentDungeonLevel)
+            return;
+        SaveFloorState(player);
+        var result = GenerateOrRestoreFloor(player, level);
+        // The floor is assigned before the level, as on the stairs.
+        currentFloor = result.Floor;
+        currentDungeonLevel = level;
+        roomsExploredThisFloor = result.WasRestored ? currentFloor.Rooms.Count(r => r.IsExplored) : 0;
+        hasCampedThisFloor = result.RestedOnThisFloor;
+        consecutiveMonsterRooms = 0;
+        inRoomMode = false;
+        await CheckFloorStoryEvents(player, gms);
+    }
+
     private async Task MysteriousPortalEncounter()
     {
         gms.SetColor("blue");
@@ -417,6 +439,7 @@ public partial class DungeonLocation : BaseLocation
 
                 // The new floor is set only after the check passes. Player location and
                 // LastDungeonFloor are then updated to match it.
+                await ArriveByPortal(player, newFloor);
                 currentDungeonLevel = newFloor;
                 if (player != null)
                 {
@@ -439,6 +462,7 @@ public partial class DungeonLocation : BaseLocation
                 gms.WriteLine(UsurperRemake.Systems.Loc.Get("dungeon.portal_carries_upward"));
                 gms.WriteLine(UsurperRemake.Systems.Loc.Get("dungeon.portal_emerge_floor", newFloor));
 
+                await ArriveByPortal(player, newFloor);
                 currentDungeonLevel = newFloor;
                 if (player != null)
                 {

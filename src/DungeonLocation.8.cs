@@ -31,6 +31,6 @@ public partial class DungeonLocation : BaseLocation
     private int currentDungeonLevel = 1;
 
     // Maximum dungeon level scales with the game's maximum player level:
-    // base 50 + (MaxLevel-100)*0.3. Live reads only; no save field.
-    private int maxDungeonLevel => 50 + Math.Max(0, LevelMasterLocation.MaxLevel - 100) * 3 / 10;
+    // base 100 (the last floor, reached at the level cap) + (MaxLevel-100)*0.3. Live reads only; no save field.
+    private int maxDungeonLevel => GameConfig.MaxDungeonLevel + Math.Max(0, LevelMasterLocation.MaxLevel - 100) * 3 / 10;
 }

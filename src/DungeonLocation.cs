@@ -200,8 +200,9 @@ public partial class DungeonLocation : BaseLocation
                 var entranceRoom = currentFloor.GetCurrentRoom();
                 if (entranceRoom != null)
                 {
+                    if (!entranceRoom.IsExplored)
+                        roomsExploredThisFloor++;
                     entranceRoom.IsExplored = true;
-                    roomsExploredThisFloor++;
                     // Empty entrance = already cleared, so exits are always available
                     if (!entranceRoom.HasMonsters)
                         entranceRoom.IsCleared = true;

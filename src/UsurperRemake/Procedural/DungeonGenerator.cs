@@ -133,6 +133,14 @@ public static class DungeonGenerator
             floor.SealRoomId = sealRoom.Id;
         }
 
+        // Lyris waits at a shrine on the fifteenth floor (MysteriousShrine); the seal's room holds it.
+        if (level == 15)
+        {
+            var shrine = floor.GetRoom(floor.SealRoomId);
+            shrine.HasEvent = true;
+            shrine.EventType = DungeonEventType.Shrine;
+        }
+
         // A secret boss waits on its floors, in a room of its own.
         if (DungeonLocation.SecretBossFloors.Contains(level))
         {

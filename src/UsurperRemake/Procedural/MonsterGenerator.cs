@@ -15,7 +15,7 @@ public static class MonsterGenerator
         ("Demon", false, "bright_red", 50), ("Abyssal Horror", false, "bright_red", 70),
     };
 
-    private static readonly string[] Affixes = { EliteAffixes.Frenzied, EliteAffixes.Venomous, EliteAffixes.Commanding, EliteAffixes.Mending };
+    private static readonly string[] Affixes = { EliteAffixes.Frenzied, EliteAffixes.Venomous, EliteAffixes.Commanding, EliteAffixes.Mending, EliteAffixes.Swift };
 
     /// <summary>Monsters grow fiercer on the floors leading to an old god's prison: up to +50% within five floors.</summary>
     public static double OldGodApproachScale(int floor)
