@@ -25,6 +25,9 @@ public class CombatEngine
     /// <summary>An angry god's wrath: extra damage, in percent, that the player takes.</summary>
     public int DivineWrathPct { get; set; }
 
+    /// <summary>A duel to first blood: a defeat only knocks the player down, on every difficulty.</summary>
+    public bool ToFirstBlood { get; init; }
+
     /// <summary>Runs when a fight ends, before the automatic save.</summary>
     public Action<CombatResult>? VictoryPreSaveHook { get; set; }
 
@@ -106,6 +109,12 @@ public class CombatEngine
             {
                 ShowRound(player, monsters, round, canFlee);
                 string action = (await terminal.GetInput(Loc.Get("combat.action_prompt"))).Trim().ToUpperInvariant();
+                // P without a potion is answered, and the player chooses again.
+                while (action == "P" && player.Healing <= 0)
+                {
+                    terminal.WriteLine(Loc.Get("potion.none"), "red");
+                    action = (await terminal.GetInput(Loc.Get("combat.action_prompt"))).Trim().ToUpperInvariant();
+                }
                 if (action == "F" && canFlee)
                 {
                     // The quicker the player against the quickest monster, the better the odds.
@@ -144,8 +153,8 @@ public class CombatEngine
                 player.HP = 0;
                 terminal.WriteLine(Loc.Get("combat.defeat"), "bright_red");
                 result.Outcome = CombatOutcome.PlayerDied;
-                // In Nightmare a defeat is death for good; otherwise the beaten wake at the Temple.
-                if (player.Difficulty == DifficultyMode.Nightmare && player is Player doomed) doomed.Die();
+                // In Nightmare a defeat is death for good (a lost duel only knocks the player down); otherwise the beaten wake at the Temple.
+                if (player.Difficulty == DifficultyMode.Nightmare && !ToFirstBlood && player is Player doomed) doomed.Die();
                 else result.ShouldReturnToTemple = true;
                 SyncCompanions(party);
                 return result;

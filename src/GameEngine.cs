@@ -54,6 +54,8 @@ public class GameEngine
         DifficultySystem.CurrentDifficulty = player.Difficulty;
         // Saved however play ends, the input running out included; a character dead for good leaves no save.
         try { await LocationManager.Instance.PlayAsync(player, terminal, (GameLocation)player.Location); }
+        // Online an execution ends play by this exception; it ends as a death for good does offline.
+        catch (Exception ex) when (ex.Message == "CHARACTER_EXECUTED") { }
         finally
         {
             if (IsPermadeath) await SaveSystem.Instance.Backend.DeleteGameData(SaveSystem.SaveKey(player));

@@ -14,7 +14,7 @@ public abstract partial class BaseLocation
         };
         stand.RecalculateStats();
         stand.HP = stand.MaxHP;
-        var result = await new CombatEngine(gms).PlayerVsPlayer(currentPlayer, stand);
+        var result = await new CombatEngine(gms) { ToFirstBlood = true }.PlayerVsPlayer(currentPlayer, stand);
         if (result.Outcome == CombatOutcome.Victory)
         {
             long exp = npc.Level * 40L;

@@ -47,8 +47,9 @@ public abstract partial class BaseLocation
     {
         if (item is Equipment gear)
         {
-            gms.WriteLine(currentPlayer.Equip(gear, currentPlayer) ? Loc.Get("inventory.equipped", ItemLabel(gear)) : Loc.Get("gear.cannot_wear", currentPlayer.DisplayName),
-                "bright_green");
+            bool worn = currentPlayer.Equip(gear, currentPlayer);
+            gms.WriteLine(worn ? Loc.Get("inventory.equipped", ItemLabel(gear)) : Loc.Get("gear.cannot_wear", currentPlayer.DisplayName),
+                worn ? "bright_green" : "red");
             return;
         }
         if (item.Type is not (ObjType.Food or ObjType.Drink or ObjType.Potion))
@@ -57,9 +58,10 @@ public abstract partial class BaseLocation
             return;
         }
         long heal = item.Type == ObjType.Potion ? PotionBonus.BaseHeal(currentPlayer, Random.Shared) : Math.Max(item.HP, currentPlayer.MaxHP / 10);
+        long before = currentPlayer.HP;
         currentPlayer.HP = Math.Min(currentPlayer.MaxHP, currentPlayer.HP + heal);
         currentPlayer.Inventory.Remove(item);
-        gms.WriteLine(Loc.Get("inventory.used", ItemLabel(item), heal), "bright_green");
+        gms.WriteLine(Loc.Get("inventory.used", ItemLabel(item), currentPlayer.HP - before), "bright_green");
     }
 
     /// <summary>The gear screens: see who wears what, put gear on or take it off, and look into the party's packs.</summary>
@@ -86,7 +88,10 @@ public abstract partial class BaseLocation
                     for (int i = 0; i < pack.Count; i++) WriteSRMenuOption((i + 1).ToString(), $"{ItemLabel(pack[i])} ({Loc.Get("gear.stats", pack[i].Attack, pack[i].Armor)})");
                     int e = await gms.GetValidNumber(Loc.Get("gear.which"), pack.Count);
                     if (e > 0 && !currentPlayer.Equip(pack[e - 1], currentPlayer))
+                    {
                         gms.WriteLine(Loc.Get("gear.cannot_wear", currentPlayer.DisplayName), "red");
+                        await Pacing.Wait(1000);
+                    }
                     break;
                 case "U":
                     var worn = currentPlayer.EquippedItems.Keys.OrderBy(k => k).ToList();
@@ -143,7 +148,7 @@ public abstract partial class BaseLocation
             gms.WriteLine("  " + Loc.Get("journal.train"), "bright_green");
         foreach (var q in currentPlayer.Quests.Where(q => q.Status == QuestStatus.Active))
             if (q.Objectives.FirstOrDefault(o => !o.IsComplete) is { } next)
-                gms.WriteLine("  " + Loc.Get("journal.next", q.Title, Loc.Get($"quests.kind_{next.Type.ToString().ToLowerInvariant()}", next.Target)), "white");
+                gms.WriteLine("  " + Loc.Get("journal.next", q.Title, next.GetDisplayDescription()), "white");
         foreach (var q in currentPlayer.Quests.Where(q => q.Status == QuestStatus.Completed))
             gms.WriteLine("  " + Loc.Get("journal.done", q.Title), "darkgray");
         if (currentPlayer.Quests.Count == 0) gms.WriteLine("  " + Loc.Get("journal.empty"), "gray");
