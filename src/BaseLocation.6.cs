@@ -187,6 +187,11 @@ public abstract partial class BaseLocation
             // Daily awakening screen, shown once when pending.
             await AwakeningScreens.ShowPending(terminal, currentPlayer);
 
+            // Online the day and the hour follow the real clock, and a day that has turned
+            // starts here, before its message.
+            if (DoorMode.IsOnlineMode)
+                DailySystemManager.Instance.FollowRealClock(currentPlayer);
+
             // Pending daily-reset message, surfaced once at the first safe point.
             if (DailySystemManager.Instance.PendingDailyResetDisplay)
             {

@@ -6,6 +6,8 @@ using UsurperRemake.Systems;
 public class NPC : Character
 {
     public bool IsDead { get; set; }
+    /// <summary>The game day the world's tick took this townsperson, who comes back; 0 otherwise.</summary>
+    public int DiedOnDay { get; set; }
     /// <summary>A scripted character (Seth Able) rather than a townsperson.</summary>
     public bool IsSpecialNPC { get; set; }
     public string SpecialScript { get; set; } = "";

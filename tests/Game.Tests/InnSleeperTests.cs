@@ -58,6 +58,8 @@ public class InnSleeperTests
         await NPCSpawnSystem.Instance.InitializeClassicNPCs();
         Assert.Empty(WorldSimulator.GetSleepingNPCsAt("inn"));
         DailySystemManager.Instance.MinuteOfDay = 23 * 60;
+        // online the hour is the real clock's: 23:00
+        DailySystemManager.UtcNow = () => DateTime.UtcNow.Date.AddHours(23);
         Assert.Contains("Pip Tumblewick", WorldSimulator.GetSleepingNPCsAt("inn"));
 
         var output = await TestSupport.Play(bob, GameLocation.TheInn, "K", "Pip Tumblewick", "A", "");

@@ -30,10 +30,11 @@ public abstract partial class BaseLocation
         await gms.PressAnyKey();
     }
 
-    /// <summary>A slain NPC: the purse taken, the murderer's name darkened, the family's grudge and the news.</summary>
+    /// <summary>A slain NPC, dead for good: the purse taken, the murderer's name darkened, the family's grudge and the news.</summary>
     protected void RecordMurder(NPC npc)
     {
         npc.IsDead = true;
+        NPCMarriageRegistry.Instance.OnNPCPermadied(npc.ID);
         currentPlayer.Gold += npc.Gold;
         gms.WriteLine(Loc.Get("base.attack_killed", npc.Name2, npc.Gold), "red");
         npc.Gold = 0;

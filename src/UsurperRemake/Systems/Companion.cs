@@ -18,7 +18,8 @@ public class Companion
     public int Level { get; set; }
     public long Experience { get; set; }
     public long HP { get; set; }
-    public long MaxHP => BaseStats.HP + Level * 10;
+    /// <summary>The companion's own hit points, as its page at the Inn shows them.</summary>
+    public long MaxHP => BaseStats.HP;
     public int Potions { get; set; }
     public const int MaxPotions = 3;
 

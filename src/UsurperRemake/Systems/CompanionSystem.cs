@@ -89,13 +89,14 @@ public class CompanionSystem
         }
     }
 
+    /// <summary>The companion's fighting copy, with the numbers its page at the Inn shows.</summary>
     private static Character ToCharacter(Companion c)
     {
         var s = c.BaseStats;
         var ch = new Character
         {
             Name1 = c.Name, Name2 = c.Name, Level = c.Level, IsCompanion = true, CompanionId = c.Id, Class = ClassFor(c),
-            BaseStrength = s.Attack + c.Level, BaseDefence = s.Defense + c.Level, BaseDexterity = s.Speed, BaseAgility = s.Speed,
+            BaseStrength = s.Attack, BaseDefence = s.Defense, BaseDexterity = s.Speed, BaseAgility = s.Speed,
             BaseIntelligence = s.MagicPower, BaseWisdom = s.HealingPower, BaseCharisma = 10,
             BaseConstitution = 10 + c.Level, BaseStamina = 10 + c.Level, BaseMaxHP = c.MaxHP, BaseMaxMana = s.MagicPower * 5,
             Healing = c.Potions,

@@ -3,6 +3,7 @@ namespace UsurperRemake.Systems;
 /// <summary>
 /// The game's calendar and clock. Offline, every action moves the clock on; the world ticks
 /// once an hour of game time, and a new day starts at midnight or when the player sleeps.
+/// Online, the clock is the real one.
 /// </summary>
 public class DailySystemManager
 {
@@ -24,6 +25,23 @@ public class DailySystemManager
 
     /// <summary>Weeks since Monday 5 January 1970, UTC: the same number for every online player.</summary>
     public static int WorldWeekAt(DateTime utc) => (int)((utc - new DateTime(1970, 1, 5, 0, 0, 0, DateTimeKind.Utc)).TotalDays / 7);
+
+    /// <summary>The real clock, UTC; a test sets its own.</summary>
+    internal static Func<DateTime> UtcNow { get; set; } = () => DateTime.UtcNow;
+
+    /// <summary>
+    /// Online the calendar is the real clock's, the same for every online player: the day counted
+    /// from the world week's first Monday (so its week is the world week), the hour UTC. When the
+    /// day has turned since the one the save holds, the new day starts, once.
+    /// </summary>
+    public void FollowRealClock(Character player)
+    {
+        var since = UtcNow() - new DateTime(1970, 1, 5, 0, 0, 0, DateTimeKind.Utc);
+        MinuteOfDay = since.Hours * 60 + since.Minutes;
+        if (since.Days <= CurrentDay) return;
+        CurrentDay = since.Days - 1;
+        StartNewDay(player);
+    }
 
     /// <summary>Morning, afternoon, evening or night, by the clock.</summary>
     public static string TimePeriod(int minuteOfDay) => (minuteOfDay / 60) switch

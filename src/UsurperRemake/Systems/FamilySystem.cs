@@ -32,9 +32,12 @@ public class FamilySystem
             NPCSpawnSystem.Instance.ActiveNPCs.Add(grown);
             GameEngine.PendingNotifications.Enqueue(Loc.Get("family.child_grown", grown.Name2));
         }
-        if (!player.IsMarried || Random.Next(100) >= BirthChance) return;
+        // The NPC's id comes from its name, so a child's name is one the town does not have yet.
+        var names = ChildNames.Select(n => n + " " + player.Name2)
+            .Where(n => NPCSpawnSystem.Instance.GetNPCByName(n) == null && Children.All(c => c.Name2 != n)).ToList();
+        if (!player.IsMarried || names.Count == 0 || Random.Next(100) >= BirthChance) return;
         var sex = Random.Next(2) == 0 ? CharacterSex.Male : CharacterSex.Female;
-        var child = new NPC(ChildNames[Random.Next(ChildNames.Length)] + " " + player.Name2, "child", player.Class, 1)
+        var child = new NPC(names[Random.Next(names.Count)], "child", player.Class, 1)
         {
             BornOnDay = today, Sex = sex, Race = player.Race, Parents = { player.Name2, player.SpouseName }, BaseMaxHP = 20, BaseStrength = 5, BaseDefence = 3,
         };

@@ -14,12 +14,24 @@ public class NewsSystem
 
     public void Newsy(string text) => Newsy(false, text);
 
-    /// <summary>Records a piece of news; an important one is also queued as a notice.</summary>
+    /// <summary>
+    /// Records a piece of news; an important one is also queued as a notice. Online it goes to
+    /// the shared news, which every online player reads, and comes back from there into this list.
+    /// </summary>
     public void Newsy(bool important, string text)
+    {
+        if (OnlineStateManager.IsActive)
+            OnlineStateManager.Instance.ShareNews(text);
+        else
+            Keep(text);
+        if (important) GameEngine.PendingNotifications.Enqueue(text);
+    }
+
+    /// <summary>Keeps an item in the player's own news, the oldest dropping out past the limit.</summary>
+    public void Keep(string text)
     {
         Items.Add(new NewsItem(DailySystemManager.Instance.CurrentDay, text));
         if (Items.Count > MaxItems) Items.RemoveAt(0);
-        if (important) GameEngine.PendingNotifications.Enqueue(text);
     }
 
     /// <summary>The newest items, newest first.</summary>

@@ -41,9 +41,15 @@ public class OnlineStateManager
     {
         if (backend == null) return;
         backend.SetPresence(OnlineKey, GameEngine.Instance.CurrentPlayer?.DisplayName ?? DoorMode.OnlineUsername, location);
-        foreach (var (id, text) in backend.GetNewsAfter(lastNewsId))
+        BringInNews();
+    }
+
+    /// <summary>The shared news posted since, kept in the player's news and not posted again: the shared news holds it already.</summary>
+    private void BringInNews()
+    {
+        foreach (var (id, text) in backend!.GetNewsAfter(lastNewsId))
         {
-            NewsSystem.Instance.Newsy(text);
+            NewsSystem.Instance.Keep(text);
             lastNewsId = id;
         }
     }
@@ -55,4 +61,11 @@ public class OnlineStateManager
 
     /// <summary>News every online player reads, the player too, from the next place they go.</summary>
     public void AddNews(string text, string category) => backend?.AddNews(text, category);
+
+    /// <summary>The player's own news: shared, and in the player's news at once, after what came in before it.</summary>
+    public void ShareNews(string text)
+    {
+        backend!.AddNews(text, "news");
+        BringInNews();
+    }
 }

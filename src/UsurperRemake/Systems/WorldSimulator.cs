@@ -3,7 +3,8 @@ namespace UsurperRemake.Systems;
 /// <summary>
 /// The town living on. Each tick townspeople go about their day somewhere else, grow closer
 /// to those they spend it with, pass on what they have heard of the player, marry, now and
-/// then die, and set themselves goals about the player; the news records the rest.
+/// then die (to come back some days on), and set themselves goals about the player; the news
+/// records the rest.
 /// </summary>
 public class WorldSimulator
 {
@@ -15,6 +16,8 @@ public class WorldSimulator
     public const int MarriageChance = 10;
     /// <summary>Chance, in tenths of a percent, that a townsperson dies in a tick.</summary>
     public const int DeathChancePerMille = 2;
+    /// <summary>Game days until a townsperson the world's tick took is back in town.</summary>
+    public const int ReturnDays = 3;
     /// <summary>How fond two townspeople must be of each other to marry.</summary>
     public const int MarriageBond = 60;
 
@@ -26,6 +29,14 @@ public class WorldSimulator
     public Task RunWorldSimulationTick()
     {
         var player = GameEngine.Instance.CurrentPlayer;
+        // No one takes the place of the dead, so those the tick took come back; the murdered do not.
+        foreach (var npc in NPCSpawnSystem.Instance.ActiveNPCs.Where(n => n.IsDead && n.DiedOnDay > 0
+            && DailySystemManager.Instance.CurrentDay - n.DiedOnDay >= ReturnDays))
+        {
+            npc.IsDead = false;
+            npc.DiedOnDay = 0;
+            npc.HP = npc.MaxHP;
+        }
         var town = NPCSpawnSystem.Instance.ActiveNPCs.Where(n => n.IsAlive && !n.IsDead && !n.IsSpecialNPC && !n.IsInConversation).ToList();
         foreach (var npc in town.Where(_ => Random.Next(100) < MoveChance))
             npc.CurrentLocation = TownPlaces[Random.Next(TownPlaces.Length)];
@@ -79,17 +90,20 @@ public class WorldSimulator
         });
     }
 
-    /// <summary>A townsperson dies: the marriage ends, the news tells it, and a friend of the player's leaves last words.</summary>
+    /// <summary>
+    /// A townsperson dies, for a while: the marriage ends, the news tells it, and a friend of the
+    /// player's leaves last words; in <see cref="ReturnDays"/> days they are back.
+    /// </summary>
     public void Die(NPC npc, Character? player)
     {
         npc.IsDead = true;
+        npc.DiedOnDay = DailySystemManager.Instance.CurrentDay;
         npc.HP = 0;
         if (npc.IsMarried)
         {
             if (NPCSpawnSystem.Instance.GetNPCByName(npc.SpouseName) is { } spouse) spouse.SpouseName = "";
             NPCMarriageRegistry.Instance.EndMarriage(npc.ID);
         }
-        NPCMarriageRegistry.Instance.OnNPCPermadied(npc.ID);
         NewsSystem.Instance.Newsy(Loc.Get("world.died", npc.Name2));
         if (player != null && RelationshipSystem.GetRelationshipStatus(npc, player) >= 30)
         {
