@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using UsurperRemake;
 using UsurperRemake.Systems;
+using UsurperRemake.Utils;
 using UsurperRemake.UI;
 using UsurperRemake.Locations;
 using UsurperRemake.Server;

@@ -1,6 +1,7 @@
 using UsurperRemake;
 using UsurperRemake.UI;
 using UsurperRemake.Systems;
+using UsurperRemake.Utils;
 using UsurperRemake.BBS;
 
 namespace UsurperRemake.Locations;

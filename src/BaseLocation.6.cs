@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using UsurperRemake.Systems;
+using UsurperRemake.Utils;
 using UsurperRemake.BBS;
 using UsurperRemake.Locations;
 using UsurperRemake.Server;

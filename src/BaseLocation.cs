@@ -1,4 +1,5 @@
 using UsurperRemake.Systems;
+using UsurperRemake.Utils;
 
 namespace UsurperRemake.Locations;
 

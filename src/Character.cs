@@ -263,11 +263,22 @@ public class Character
     /// </summary>
     public bool Equip(Equipment gear, Character owner)
     {
-        if (gear.ClassRestrictions.Count > 0 && !gear.ClassRestrictions.Contains(Class) || gear.MinLevel > Level) return false;
+        bool classMayWear = gear.ClassRestrictions.Count == 0 || gear.ClassRestrictions.Contains(Class);
+        if (!classMayWear || gear.MinLevel > Level)
+        {
+            return false;
+        }
         int slot = (int)gear.Type;
-        if (EquippedItems.ContainsKey(slot)) Unequip(slot, owner);
+        if (EquippedItems.ContainsKey(slot))
+        {
+            Unequip(slot, owner);
+        }
         owner.Inventory.Remove(gear);
-        if (gear.Id == 0) gear.Id = owner.DynamicEquipment.Select(e => e.Id).DefaultIfEmpty(0).Max() + 1;
+        // EquippedItems names gear by id, so new gear takes one the owner's gear does not use yet.
+        if (gear.Id == 0)
+        {
+            gear.Id = owner.DynamicEquipment.Select(e => e.Id).DefaultIfEmpty(0).Max() + 1;
+        }
         owner.DynamicEquipment.Add(gear);
         EquippedItems[slot] = gear.Id;
         RecalculateStats();

@@ -1,6 +1,7 @@
 using UsurperRemake;
 using UsurperRemake.Systems;
 using UsurperRemake.BBS;
+using UsurperRemake.Utils;
 
 namespace UsurperRemake.Locations;
 

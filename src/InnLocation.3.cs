@@ -1,6 +1,7 @@
 using UsurperRemake.Systems;
 using UsurperRemake.BBS;
 using UsurperRemake.UI;
+using UsurperRemake.Utils;
 
 namespace UsurperRemake.Locations;
 

@@ -2,6 +2,7 @@ using UsurperRemake;
 using UsurperRemake.BBS;
 using UsurperRemake.Items;
 using UsurperRemake.Systems;
+using UsurperRemake.Utils;
 using UsurperRemake.UI;
 using Spectre.Console;
 using System.Text.Json;

@@ -1,6 +1,7 @@
 using UsurperRemake;
 using UsurperRemake.BBS;
 using UsurperRemake.Systems;
+using UsurperRemake.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;

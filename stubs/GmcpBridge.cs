@@ -1,16 +1,12 @@
 // Stand-in for the multi-user server's GMCP bridge to web clients, which this program does
-// not contain. No web client is ever attached, so nothing is sent; a test may switch it on
-// and receive what would have been sent.
+// not contain. No web client is ever attached, so nothing is sent.
 namespace UsurperRemake.Server;
 
 public static class GmcpBridge
 {
     public static bool IsWebClientActive { get; internal set; }
 
-    /// <summary>Receives the payloads while a test has switched the bridge on.</summary>
-    internal static Action<string, object>? TestSink { get; set; }
-
-    public static void EmitWebClient(string package, object payload) => TestSink?.Invoke(package, payload);
+    public static void EmitWebClient(string package, object payload) { }
 
     public static void EmitVitalsIfChanged(Character player) { }
     public static void EmitStatusIfChanged(Character player) { }

@@ -118,7 +118,7 @@ public sealed class LoginGate
                 accounts.SetPassword(user, password);
             }
         }
-        else if (!accounts.CheckPassword(user, password))
+        else if (!accounts.PasswordMatches(user, password))
             return Refuse("Wrong name or password.");
         bool remember = type.Split(';').Contains(LoginTokenProtocol.RequestParam + "=1");
         return (user, "\r\nOK\r\n" + (remember ? IssueToken(user) : ""));

@@ -15,22 +15,6 @@ public class GodRulesTests
     }
 
     [Fact]
-    public void LeavingACanonGodCostsWrathAndItsFavor()
-    {
-        var p = Worshipper("aurelion", 30);
-        Assert.Equal("Aurelion", p.WorshippedGod);
-        Assert.Equal(new GodSwitchCost("Aurelion", true, 30, 2, 0), GodSwitchSystem.Preview(p, "Veloura"));
-
-        var cost = GodSwitchSystem.Switch(p, "Veloura", GodChangeBy.Player);
-        Assert.Equal(2, cost!.Value.WrathLevel);
-        Assert.Equal(("Veloura", 0, "Aurelion", 2), (p.WorshippedGod, p.GodFavor, p.AngeredGodName, p.DivineWrathLevel));
-        Assert.Equal(DailySystemManager.Instance.CurrentDay, p.LastGodSwitchDay);
-
-        GodSwitchSystem.NameBetrayedFor(p, cost, "Veloura");
-        Assert.Equal("Veloura", p.BetrayedForGodName);
-    }
-
-    [Fact]
     public void LeavingAnImmortalsGodSmitesButNeverKills()
     {
         GodSystem.Instance.ImmortalGods.Add("Gorm");

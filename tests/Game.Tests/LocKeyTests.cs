@@ -18,11 +18,8 @@ public class LocKeyTests
     public void EveryLiteralKeyInCompiledSourcesHasEnglishText()
     {
         var root = RepoRoot();
-        var removed = Regex.Matches(File.ReadAllText(Path.Combine(root, "Game.csproj")), "<Compile Remove=\"([^\"]+)\"")
-            .Select(m => Path.GetFullPath(Path.Combine(root, m.Groups[1].Value))).ToHashSet();
-        var files = new[] { "src", "stubs" }.Select(d => Path.Combine(root, d)).Where(Directory.Exists)
-            .SelectMany(d => Directory.GetFiles(d, "*.cs", SearchOption.AllDirectories))
-            .Where(f => !removed.Contains(Path.GetFullPath(f)));
+        var files = new[] { "src", "stubs" }.Select(d => Path.Combine(root, d))
+            .SelectMany(d => Directory.GetFiles(d, "*.cs", SearchOption.AllDirectories));
         var key = new Regex("\"([a-z][a-z0-9_]*(?:\\.[a-z0-9_]*[a-z0-9])+)\"");
         var notKeys = new HashSet<string> { "json", "txt", "log", "tmp", "db", "cs", "md", "sqlite", "example", "com", "org", "net" };
         var missing = files.SelectMany(f => File.ReadLines(f).Where(l => !l.TrimStart().StartsWith("//"))

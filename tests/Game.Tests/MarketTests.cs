@@ -33,7 +33,7 @@ public class MarketTests
         var bob = await TestSupport.AsOnline("bob", db);
         long bobGold = bob.Gold;
         bob.Inventory.Add(new Equipment { Name = "Ironwood Blade", Type = ObjType.Weapon, Attack = 12, Value = 200 });
-        await TestSupport.Play(bob, GameLocation.MainStreet, "/auction", "S", bob.Inventory.Count.ToString(), "300", "", "R");
+        await TestSupport.Play(bob, GameLocation.MainStreet, "/auction", "S", bob.Inventory.Count.ToString(), "300", "R");
         Assert.DoesNotContain(bob.Inventory, i => i.Name == "Ironwood Blade");
 
         var alice = await TestSupport.AsOnline("alice", db);

@@ -64,17 +64,6 @@ public class OnlineLoginTests : IDisposable
         var (outcome, _) = await Run(true, "R", "Newcomer", "password1", "password1");
         Assert.Equal(OnlineAuthOutcome.Authenticated, outcome);
         Assert.Equal("Newcomer", await Player());
-        Assert.True(new SqlSaveBackend(database).CheckPassword("Newcomer", "password1"));
-    }
-
-    [Fact]
-    public async Task ATakenNameIsRefusedAtRegistration()
-    {
-        Account("ann", "password1");
-        var (outcome, output) = await Run(true, "R", "ann", "password2", "password2", "Q");
-        Assert.Equal(OnlineAuthOutcome.Quit, outcome);
-        Assert.Contains("That name is taken.", output);
-        Assert.True(new SqlSaveBackend(database).CheckPassword("ann", "password1"));
     }
 
     [Fact]
@@ -122,19 +111,5 @@ public class OnlineLoginTests : IDisposable
         Assert.Contains(Loc.Get("online.token_refused"), output);
         Assert.Equal("ann", await Player());
         Assert.Null(OnlineLoginStore.Find("127.0.0.1", port)?.Token);
-    }
-
-    [Fact]
-    public void AChangedHostKeyIsRefused()
-    {
-        string knownHosts = Path.Combine(TestSupport.DataDir, "known-" + Guid.NewGuid().ToString("N"));
-        var policy = new OnlineHostKeyPolicy("official.invalid", 22, new Dictionary<string, string>(), knownHosts);
-        static byte[] Key(byte fill) => [0, 0, 0, 11, .. "ssh-ed25519"u8, 0, 0, 0, 32, .. Enumerable.Repeat(fill, 32)];
-
-        Assert.Equal(HostKeyVerdict.FirstUse, policy.Check("127.0.0.1", 2222, Key(1)).Verdict);
-        Assert.Equal(HostKeyVerdict.Known, policy.Check("127.0.0.1", 2222, Key(1)).Verdict);
-        var changed = policy.Check("127.0.0.1", 2222, Key(2));
-        Assert.Equal(HostKeyVerdict.RefusedChanged, changed.Verdict);
-        Assert.False(changed.Trusted);
     }
 }

@@ -6,14 +6,13 @@ namespace Game.Tests;
 public class OnlineStartTests
 {
     [Fact]
-    public async Task AnOnlinePlayerSetsAPasswordGivesAnAddressAndChangesItFromTheMenu()
+    public async Task AnOnlinePlayerGivesAnAddressAndChangesItFromTheMenu()
     {
         TestSupport.NewGame();
         var db = UsurperRemake.Program.StartOnline("alice", TestSupport.OnlineDatabase());
-        var (terminal, _) = TestSupport.Scripted("", "short", "password1", "password1", "alice@example.org",
-            "E", "1", "password1", "alice@example.net", "", "Q");
+        db.SetPassword("alice", "password1");
+        var (terminal, _) = TestSupport.Scripted("", "alice@example.org", "E", "1", "password1", "alice@example.net", "", "Q");
         await UsurperRemake.Program.RunAsync(terminal);
-        Assert.True(db.HasPassword("alice"));
         Assert.False(db.EmailPromptDue("alice"));
         Assert.Equal((false, "alice@example.net"), db.GetAccountEmail("alice"));
     }

@@ -11,10 +11,7 @@ public abstract partial class BaseLocation
     /// <summary>What comes before the gold cell: indent, number (4), target (20) and their spaces.</summary>
     private const int BountyGoldColumn = 28;
     private const int BountyGoldWidth = 13;
-    private const int MaxAuctionsPerSeller = 5;
     private const int DefaultAuctionHours = 24;
-    private const int MaxAuctionHours = 72;
-    private const long MaxAuctionPrice = 100_000_000;
 
     /// <summary>The board's column names; a screen reader gets them as a sentence, as it hears no alignment.</summary>
     private string BountyHeader() => IsScreenReader
@@ -78,17 +75,14 @@ public abstract partial class BaseLocation
         await Pacing.Wait(1500);
     }
 
-    /// <summary>Puts an item from the pack up for sale at a price, for some hours.</summary>
+    /// <summary>Puts an item from the pack up for sale at a price, for DefaultAuctionHours.</summary>
     private async Task SellOnAuction(SqlSaveBackend backend)
     {
         string key = SaveSystem.SaveKey(currentPlayer);
         var pack = currentPlayer.Inventory;
-        string? refusal = pack.Count == 0 ? Loc.Get("base.auction_nothing_to_sell")
-            : backend.GetMyAuctionListings(key).Count >= MaxAuctionsPerSeller ? Loc.Get("base.auction_max_listings", MaxAuctionsPerSeller)
-            : null;
-        if (refusal != null)
+        if (pack.Count == 0)
         {
-            gms.WriteLine(refusal, "red");
+            gms.WriteLine(Loc.Get("base.auction_nothing_to_sell"), "red");
             await Pacing.Wait(1500);
             return;
         }
@@ -101,29 +95,20 @@ public abstract partial class BaseLocation
         if (n == 0) return;
         var item = pack[n - 1];
 
-        var priceText = (await gms.GetInput(Loc.Get("base.auction_price_prompt", MaxAuctionPrice.ToString("N0")))).Trim();
-        var hoursText = long.TryParse(priceText, out long price) && price >= 1 && price <= MaxAuctionPrice
-            ? (await gms.GetInput(Loc.Get("base.auction_hours_prompt", MaxAuctionHours, DefaultAuctionHours))).Trim()
-            : null;
-        if (hoursText == null)
+        var priceText = (await gms.GetInput(Loc.Get("base.auction_price_prompt"))).Trim();
+        // Only a positive whole number of gold is a price.
+        if (!long.TryParse(priceText, out long price) || price < 1)
         {
-            gms.WriteLine(Loc.Get("base.auction_bad_price", MaxAuctionPrice.ToString("N0")), "red");
-            await Pacing.Wait(1500);
-            return;
-        }
-        int hours = hoursText.Length == 0 ? DefaultAuctionHours : int.TryParse(hoursText, out int h) ? h : 0;
-        if (hours < 1 || hours > MaxAuctionHours)
-        {
-            gms.WriteLine(Loc.Get("base.auction_bad_hours", MaxAuctionHours), "red");
+            gms.WriteLine(Loc.Get("base.auction_bad_price"), "red");
             await Pacing.Wait(1500);
             return;
         }
 
-        backend.ListAuction(key, currentPlayer.DisplayName, ItemLabel(item), ItemJson.Store(item), price, hours);
+        backend.ListAuction(key, currentPlayer.DisplayName, ItemLabel(item), ItemJson.Store(item), price, DefaultAuctionHours);
         pack.Remove(item);
         // Saved at once, so the item is never both listed and still in the saved pack.
         await GameEngine.Instance.SaveCurrentGame();
-        gms.WriteLine(Loc.Get("base.auction_listed", ItemLabel(item), price.ToString("N0"), hours), "bright_green");
+        gms.WriteLine(Loc.Get("base.auction_listed", ItemLabel(item), price.ToString("N0"), DefaultAuctionHours), "bright_green");
         await Pacing.Wait(1500);
     }
 

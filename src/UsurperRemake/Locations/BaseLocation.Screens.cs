@@ -261,26 +261,76 @@ public abstract partial class BaseLocation
         ("1", "screenreader"), ("2", "compact"), ("3", "autolevel"), ("4", "automap"), ("5", "art"), ("6", "potions"), ("7", "dates"),
     };
 
-    private string SettingValue(string name) => Loc.Get(name switch
+    /// <summary>A setting as the menu shows it: on or off, or for the dates the order they are written in.</summary>
+    private string SettingValue(string name)
     {
-        "screenreader" => currentPlayer.ScreenReaderMode, "compact" => currentPlayer.CompactMode, "autolevel" => currentPlayer.AutoLevelUp,
-        "automap" => currentPlayer.DungeonAutoMap, "art" => !currentPlayer.DisableArt, "potions" => GameConfig.ScaledPotionsEnabled,
-        _ => currentPlayer.DateFormatPreference == 1,
-    } ? (name == "dates" ? "prefs.dates_us" : "prefs.on") : (name == "dates" ? "prefs.dates_eu" : "prefs.off"));
+        bool on;
+        switch (name)
+        {
+            case "screenreader":
+                on = currentPlayer.ScreenReaderMode;
+                break;
+            case "compact":
+                on = currentPlayer.CompactMode;
+                break;
+            case "autolevel":
+                on = currentPlayer.AutoLevelUp;
+                break;
+            case "automap":
+                on = currentPlayer.DungeonAutoMap;
+                break;
+            case "art":
+                on = !currentPlayer.DisableArt;
+                break;
+            case "potions":
+                on = GameConfig.ScaledPotionsEnabled;
+                break;
+            default:
+                on = currentPlayer.DateFormatPreference == 1;
+                break;
+        }
+        if (name == "dates")
+        {
+            return Loc.Get(on ? "prefs.dates_us" : "prefs.dates_eu");
+        }
+        return Loc.Get(on ? "prefs.on" : "prefs.off");
+    }
 
     /// <summary>Sets one setting by name to on, off or (no value) the other way.</summary>
     private bool ApplySetting(string name, bool? on)
     {
         switch (name)
         {
-            case "screenreader": GameConfig.ScreenReaderMode = currentPlayer.ScreenReaderMode = on ?? !currentPlayer.ScreenReaderMode; break;
-            case "compact": GameConfig.CompactMode = currentPlayer.CompactMode = on ?? !currentPlayer.CompactMode; break;
-            case "autolevel": currentPlayer.AutoLevelUp = on ?? !currentPlayer.AutoLevelUp; break;
-            case "automap": currentPlayer.DungeonAutoMap = on ?? !currentPlayer.DungeonAutoMap; break;
-            case "art": currentPlayer.DisableArt = !(on ?? currentPlayer.DisableArt); GameConfig.DisableCharacterMonsterArt = currentPlayer.DisableArt; break;
-            case "potions": GameConfig.ScaledPotionsEnabled = currentPlayer.ScaledPotions = on ?? !GameConfig.ScaledPotionsEnabled; break;
-            case "dates": currentPlayer.DateFormatPreference = (on ?? currentPlayer.DateFormatPreference != 1) ? 1 : 0; break;
-            default: return false;
+            case "screenreader":
+                currentPlayer.ScreenReaderMode = on ?? !currentPlayer.ScreenReaderMode;
+                GameConfig.ScreenReaderMode = currentPlayer.ScreenReaderMode;
+                break;
+            case "compact":
+                currentPlayer.CompactMode = on ?? !currentPlayer.CompactMode;
+                GameConfig.CompactMode = currentPlayer.CompactMode;
+                break;
+            case "autolevel":
+                currentPlayer.AutoLevelUp = on ?? !currentPlayer.AutoLevelUp;
+                break;
+            case "automap":
+                currentPlayer.DungeonAutoMap = on ?? !currentPlayer.DungeonAutoMap;
+                break;
+            case "art":
+                // The menu speaks of art on; the character keeps whether it is off.
+                currentPlayer.DisableArt = !(on ?? currentPlayer.DisableArt);
+                GameConfig.DisableCharacterMonsterArt = currentPlayer.DisableArt;
+                break;
+            case "potions":
+                GameConfig.ScaledPotionsEnabled = on ?? !GameConfig.ScaledPotionsEnabled;
+                currentPlayer.ScaledPotions = GameConfig.ScaledPotionsEnabled;
+                break;
+            case "dates":
+                // On writes the month first (1), off the day first (0).
+                bool monthFirst = on ?? currentPlayer.DateFormatPreference != 1;
+                currentPlayer.DateFormatPreference = monthFirst ? 1 : 0;
+                break;
+            default:
+                return false;
         }
         return true;
     }

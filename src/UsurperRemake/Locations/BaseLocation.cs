@@ -1,6 +1,7 @@
 using UsurperRemake.BBS;
 using UsurperRemake.Items;
 using UsurperRemake.Systems;
+using UsurperRemake.Utils;
 using UsurperRemake.UI;
 using System.Linq;
 using System;

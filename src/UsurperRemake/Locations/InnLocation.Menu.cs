@@ -3,7 +3,7 @@ using UsurperRemake.Systems;
 
 namespace UsurperRemake.Locations;
 
-/// <summary>The Inn's keys, the drink at the bar, and the Inn's pieces that come with later work.</summary>
+/// <summary>The Inn's menu keys and its games: the drink at the bar, Seth Able, the drinking game, food, dice, strangers and the party.</summary>
 public partial class InnLocation
 {
     /// <summary>Price of a drink at the bar.</summary>

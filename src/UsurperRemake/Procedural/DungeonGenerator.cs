@@ -166,6 +166,7 @@ public static class DungeonGenerator
     {
         string description = Loc.Get(hidden ? "dungeon.exit_secret" : "dungeon.exit_passage");
         a.Exits[direction] = new RoomExit(b.Id, description) { IsHidden = hidden, IsRevealed = !hidden };
+        // Direction pairs opposites as 0/1 and 2/3, so ^ 1 gives the way back from b to a.
         b.Exits[(Direction)((int)direction ^ 1)] = new RoomExit(a.Id, description) { IsHidden = hidden, IsRevealed = !hidden };
     }
 

@@ -1,4 +1,5 @@
 using UsurperRemake.BBS;
+using UsurperRemake.Utils;
 using UsurperRemake.UI;
 using UsurperRemake;
 

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using UsurperRemake.BBS;
+using UsurperRemake.Utils;
 
 namespace UsurperRemake.Systems
 {

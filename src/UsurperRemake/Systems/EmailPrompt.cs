@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using UsurperRemake.BBS;
+using UsurperRemake.Utils;
 using UsurperRemake.Systems;
 
 namespace UsurperRemake.Systems

@@ -22,8 +22,7 @@ public static class Loc
     {
         if (!Texts.Value.TryGetValue(key, out var text)) return key;
         if (args == null || args.Length == 0) return text;
-        try { return string.Format(CultureInfo.InvariantCulture, text, args); }
-        catch (FormatException) { return text; }
+        return string.Format(CultureInfo.InvariantCulture, text, args);
     }
 
     public static string GetIn(string lang, string key, params object[] args) => Get(key, args);

@@ -5,6 +5,7 @@ using System.Text;
 using System.Threading.Tasks;
 using UsurperRemake.BBS;
 using UsurperRemake.Server;
+using UsurperRemake.Utils;
 using UsurperRemake.UI;
 
 namespace UsurperRemake.Systems;
@@ -603,10 +604,9 @@ internal sealed class OnlineAuthFlow
     /// <summary>Open a fresh session after a refused attempt; false when none could be had.</summary>
     private async Task<bool> ReconnectAsync()
     {
-        // The spent session is closed first; a dial that fails counts as no session.
+        // The spent session is closed before a fresh one is dialled.
         Transport.Dispose();
-        IOnlineAuthTransport fresh;
-        try { fresh = await reconnect(); } catch { fresh = null; }
+        var fresh = await reconnect();
         // Waits for a key so the failure just written stays readable before the flow ends.
         if (fresh == null) {
             await terminal.PressAnyKey(null);

@@ -78,8 +78,17 @@ public partial class SqlSaveBackend
 
     /// <summary>The seller's sales since he last looked, removed as they are handed over.</summary>
     public List<(string ItemName, long Price, string Buyer)> CollectAuctionProceeds(string sellerKey)
-        => Query("DELETE FROM auctions WHERE seller_key = $p0 AND status = 'sold' RETURNING item_name, price, buyer", sellerKey)
-            .Select(r => ((string)r[0]!, (long)r[1]!, (string?)r[2] ?? "")).ToList();
+    {
+        var sales = new List<(string ItemName, long Price, string Buyer)>();
+        foreach (var row in Query("DELETE FROM auctions WHERE seller_key = $p0 AND status = 'sold' RETURNING item_name, price, buyer", sellerKey))
+        {
+            string itemName = (string)row[0]!;
+            long price = Convert.ToInt64(row[1]);
+            string buyer = (string?)row[2] ?? "";
+            sales.Add((itemName, price, buyer));
+        }
+        return sales;
+    }
 
     private List<AuctionListing> Listings(string sql, object value)
         => Query(sql, value).Select(r => new AuctionListing((long)r[0]!, (string)r[1]!, (string)r[2]!, (string)r[3]!, (long)r[4]!,

@@ -41,8 +41,19 @@ public partial class SqlSaveBackend
 
     /// <summary>The account's mail, newest first.</summary>
     public List<(long Id, string From, string Text, bool Read, string SentAt)> GetMessages(string key)
-        => Query("SELECT id, from_name, text, is_read, created_at FROM messages WHERE to_user = $p0 ORDER BY id DESC", key)
-            .Select(r => ((long)r[0]!, (string)r[1]!, (string)r[2]!, (long)r[3]! != 0, (string)r[4]!)).ToList();
+    {
+        var messages = new List<(long Id, string From, string Text, bool Read, string SentAt)>();
+        foreach (var row in Query("SELECT id, from_name, text, is_read, created_at FROM messages WHERE to_user = $p0 ORDER BY id DESC", key))
+        {
+            long id = Convert.ToInt64(row[0]);
+            string from = (string)row[1]!;
+            string text = (string)row[2]!;
+            bool read = Convert.ToInt64(row[3]) != 0;
+            string sentAt = (string)row[4]!;
+            messages.Add((id, from, text, read, sentAt));
+        }
+        return messages;
+    }
 
     public void MarkMessageRead(long id) => Execute("UPDATE messages SET is_read = 1 WHERE id = $p0", id);
 
@@ -56,9 +67,24 @@ public partial class SqlSaveBackend
 
     /// <summary>Packages waiting for the account, oldest first; Returned marks its own ones sent back.</summary>
     public List<(long Id, string From, Item? Item, long Gold, bool Returned)> GetPackages(string key)
-        => Query("SELECT id, from_name, item, gold, returned FROM trade_packages WHERE to_user = $p0 ORDER BY id", key)
-            .Select(r => ((long)r[0]!, (string)r[1]!, r[2] is string json ? JsonSerializer.Deserialize<Item>(json, SaveSystem.JsonOptions) : null,
-                (long)r[3]!, (long)r[4]! != 0)).ToList();
+    {
+        var packages = new List<(long Id, string From, Item? Item, long Gold, bool Returned)>();
+        foreach (var row in Query("SELECT id, from_name, item, gold, returned FROM trade_packages WHERE to_user = $p0 ORDER BY id", key))
+        {
+            long id = Convert.ToInt64(row[0]);
+            string from = (string)row[1]!;
+            // A package of gold alone carries no item.
+            Item? item = null;
+            if (row[2] is string json)
+            {
+                item = JsonSerializer.Deserialize<Item>(json, SaveSystem.JsonOptions);
+            }
+            long gold = Convert.ToInt64(row[3]);
+            bool returned = Convert.ToInt64(row[4]) != 0;
+            packages.Add((id, from, item, gold, returned));
+        }
+        return packages;
+    }
 
     /// <summary>Removes a package addressed to the account; false when it is already gone.</summary>
     public bool TakePackage(long id, string key) => Execute("DELETE FROM trade_packages WHERE id = $p0 AND to_user = $p1", id, key) == 1;
@@ -95,7 +121,17 @@ public partial class SqlSaveBackend
     public (long Id, string Name, long HP, long MaxHP, string? DefeatedAt)? GetWorldBoss()
     {
         var rows = Query("SELECT id, name, hp, max_hp, defeated_at FROM world_boss ORDER BY id DESC LIMIT 1");
-        return rows.Count == 0 ? null : ((long)rows[0][0]!, (string)rows[0][1]!, (long)rows[0][2]!, (long)rows[0][3]!, (string?)rows[0][4]);
+        if (rows.Count == 0)
+        {
+            return null;
+        }
+        var row = rows[0];
+        long id = Convert.ToInt64(row[0]);
+        string name = (string)row[1]!;
+        long hp = Convert.ToInt64(row[2]);
+        long maxHP = Convert.ToInt64(row[3]);
+        string? defeatedAt = (string?)row[4];
+        return (id, name, hp, maxHP, defeatedAt);
     }
 
     /// <summary>A new boss, unless one is alive already (two processes may try at once).</summary>
@@ -118,9 +154,6 @@ public partial class SqlSaveBackend
         return (hp, hp == 0);
     }
 
-    public List<string> GetWorldBossFighters(long bossId)
-        => Query("SELECT username FROM world_boss_damage WHERE boss_id = $p0", bossId).Select(r => (string)r[0]!).ToList();
-
     /// <summary>
     /// The account's unclaimed shares of fallen bosses, each marked claimed as it is returned:
     /// the boss's name, the account's damage and everyone's.
@@ -129,7 +162,19 @@ public partial class SqlSaveBackend
     {
         var rows = Query("SELECT d.boss_id, b.name, d.damage, (SELECT SUM(t.damage) FROM world_boss_damage t WHERE t.boss_id = d.boss_id) " +
                          "FROM world_boss_damage d JOIN world_boss b ON b.id = d.boss_id WHERE d.username = $p0 AND d.claimed = 0 AND b.hp = 0", key);
-        return rows.Where(r => Execute("UPDATE world_boss_damage SET claimed = 1 WHERE boss_id = $p0 AND username = $p1 AND claimed = 0", r[0], key) == 1)
-            .Select(r => ((string)r[1]!, (long)r[2]!, (long)r[3]!)).ToList();
+        var shares = new List<(string Name, long Damage, long Total)>();
+        foreach (var row in rows)
+        {
+            // Another process of the same account may have claimed it meanwhile.
+            if (Execute("UPDATE world_boss_damage SET claimed = 1 WHERE boss_id = $p0 AND username = $p1 AND claimed = 0", row[0], key) != 1)
+            {
+                continue;
+            }
+            string name = (string)row[1]!;
+            long damage = Convert.ToInt64(row[2]);
+            long total = Convert.ToInt64(row[3]);
+            shares.Add((name, damage, total));
+        }
+        return shares;
     }
 }

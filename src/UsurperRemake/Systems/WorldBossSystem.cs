@@ -80,8 +80,6 @@ public class WorldBossSystem
             if (felled)
             {
                 terminal.WriteLine(Loc.Get("boss.slain", boss.Name), "bright_green");
-                foreach (var fighter in backend.GetWorldBossFighters(boss.Id).Where(f => !f.Equals(key, StringComparison.OrdinalIgnoreCase)))
-                    await backend.SendMessageToKeyLocalized(player.DisplayName, fighter, "world_boss", lang => Loc.GetIn(lang, "boss.mail_slain", boss.Name));
                 PayShares(player, terminal, backend, key);
             }
         }

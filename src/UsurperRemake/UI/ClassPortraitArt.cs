@@ -1,3 +1,4 @@
+using UsurperRemake.Utils;
 using static UsurperRemake.Systems.ClassicBbs.BbsAnsiArt;
 
 namespace UsurperRemake.UI
