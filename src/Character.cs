@@ -329,7 +329,7 @@ public class Character
     /// <summary>A fight ends any waiting in a room.</summary>
     public void UnhookFromCurrentDungeon() => IsWaiting = false;
 
-    /// <summary>A won dungeon fight: the kills count on the floor, which becomes the character's last.</summary>
+    /// <summary>A won dungeon fight: the kills count on the floor, and the floor becomes the character's last dungeon floor.</summary>
     public void FinishDungeonFight(DungeonFloor floor, int floorLevel, int kills)
     {
         floor.MonstersKilled += kills;
