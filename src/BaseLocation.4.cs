@@ -135,6 +135,7 @@ public abstract partial class BaseLocation
 
                 // A winner is neither sentenced nor imprisoned; the method then returns normally.
                 playerSurrendered = false;
+                await gms.PressAnyKey();
             }
             else
             {

@@ -154,7 +154,12 @@ public class CombatEngine
                 terminal.WriteLine(Loc.Get("combat.defeat"), "bright_red");
                 result.Outcome = CombatOutcome.PlayerDied;
                 // In Nightmare a defeat is death for good (a lost duel only knocks the player down); otherwise the beaten wake at the Temple.
-                if (player.Difficulty == DifficultyMode.Nightmare && !ToFirstBlood && player is Player doomed) doomed.Die();
+                if (player.Difficulty == DifficultyMode.Nightmare && !ToFirstBlood && player is Player doomed)
+                {
+                    doomed.Die();
+                    terminal.WriteLine(Loc.Get("base.press_key_exit"), "gray");
+                    await terminal.PressAnyKey();
+                }
                 else result.ShouldReturnToTemple = true;
                 SyncCompanions(party);
                 return result;

@@ -94,7 +94,7 @@ public class TerminalEmulator
         {
             var key = Console.ReadKey(true);
             if (key.Key == ConsoleKey.Enter) break;
-            if (key.Key == ConsoleKey.Backspace) { if (sb.Length > 0) sb.Length--; continue; }
+            if (key.Key == ConsoleKey.Backspace) { if (sb.Length > 0) { sb.Length--; output.Write("\b \b"); } continue; }
             sb.Append(key.KeyChar);
             output.Write('*');
         }

@@ -37,6 +37,41 @@ public class TownFaultTests
     }
 
     [Fact]
+    public async Task NewsMadeWhileAPlayerWasAwayIsReadOnceWhenTheyStart()
+    {
+        var db = TestSupport.OnlineDatabase();
+        await TestSupport.AsOnline("alice", db);
+        NewsSystem.Instance.Newsy("Alice was here.");
+        await SaveSystem.Instance.SaveGame(GameEngine.Instance.CurrentPlayer!);
+
+        var bob = await TestSupport.AsOnline("bob", db);
+        OnlineStateManager.Instance.UpdateLocation("Main Street");
+        Assert.Single(NewsSystem.Instance.Items, n => n.Text == "Alice was here.");
+        await SaveSystem.Instance.SaveGame(bob);
+
+        await TestSupport.AsOnline("alice", db);
+        OnlineStateManager.Instance.UpdateLocation("Main Street");
+        await TestSupport.AsOnline("bob", db);
+        OnlineStateManager.Instance.UpdateLocation("Main Street");
+        Assert.Single(NewsSystem.Instance.Items, n => n.Text == "Alice was here.");
+    }
+
+    [Fact]
+    public async Task OnlineANightInTheCellShortensTheSentenceButKeepsTheRealDay()
+    {
+        var alice = await TestSupport.AsOnline("alice", TestSupport.OnlineDatabase());
+        alice.DaysInPrison = 2;
+        DailySystemManager.UtcNow = () => Night;
+        DailySystemManager.Instance.FollowRealClock(alice);
+        int realDay = DailySystemManager.Instance.CurrentDay;
+
+        await TestSupport.Play(alice, GameLocation.Prison, "W");
+        Assert.Equal(1, alice.DaysInPrison);
+        Assert.Equal(realDay, DailySystemManager.Instance.CurrentDay);
+        DailySystemManager.UtcNow = () => DateTime.UtcNow;
+    }
+
+    [Fact]
     public async Task OnlineTheRealDayTurnsThePrayerAndTheRealNightBringsSleepers()
     {
         var alice = await TestSupport.AsOnline("alice", TestSupport.OnlineDatabase());
@@ -79,5 +114,21 @@ public class TownFaultTests
         Assert.All(town, n => Assert.True(!n.IsDead || DailySystemManager.Instance.CurrentDay - n.DiedOnDay < WorldSimulator.ReturnDays));
         var news = NewsSystem.Instance.Items.Select(n => n.Text).ToList();
         Assert.Contains(town, n => n.IsAlive && news.Contains(Loc.Get("world.died", n.Name2)));
+    }
+
+    [Fact]
+    public async Task ATownspersonWhoDiesIsNoLongerMarriedWhenTheyComeBack()
+    {
+        var player = TestSupport.NewGame();
+        await NPCSpawnSystem.Instance.InitializeClassicNPCs();
+        var brom = NPCSpawnSystem.Instance.GetNPCByName("Brom Ironhand")!;
+        var lisel = NPCSpawnSystem.Instance.GetNPCByName("Lisel Varn")!;
+        brom.Relationships[lisel.Name2] = lisel.Relationships[brom.Name2] = WorldSimulator.MarriageBond;
+        WorldSimulator.Instance.Random = new TestSupport.SequenceRandom(5);
+        await WorldSimulator.Instance.RunWorldSimulationTick();
+        Assert.Equal(lisel.Name2, brom.SpouseName);
+
+        WorldSimulator.Instance.Die(brom, player);
+        Assert.Equal(("", ""), (brom.SpouseName, lisel.SpouseName));
     }
 }

@@ -59,6 +59,7 @@ public abstract partial class BaseLocation
             await NavigateToLocation(GameLocation.Temple);
             return;
         }
+        if (result.Outcome == CombatOutcome.PlayerDied) return;
         if (result.Outcome != CombatOutcome.Victory)
         {
             gms.WriteLine(Loc.Get("base.attack_escaped", npc.Name2), "yellow");

@@ -201,8 +201,8 @@ public partial class DungeonLocation
     private async Task<bool> TryRecruitCompanionInDungeon(CompanionId id, Character player)
     {
         if (!await CompanionSystem.Instance.RecruitCompanion(id, player, gms)) return false;
-        var companion = CompanionSystem.Instance.GetCompanion(id)!;
-        if (companion.IsActive) await AddCompanionToParty(companion);
+        // RecruitCompanion has told of the join; an active companion walks on in the party at once.
+        if (CompanionSystem.Instance.GetCompanionsAsCharacters().FirstOrDefault(c => c.CompanionId == id) is { } mate) teammates.Add(mate);
         return true;
     }
 }

@@ -1,3 +1,4 @@
+using UsurperRemake.BBS;
 using UsurperRemake.Systems;
 
 namespace UsurperRemake.Locations;
@@ -51,11 +52,11 @@ public class PrisonLocation : BaseLocation
         return false;
     }
 
-    /// <summary>A night in the cell: the sentence is a day shorter and the morning comes.</summary>
+    /// <summary>A night in the cell: the sentence is a day shorter and the morning comes; online the real clock keeps the day.</summary>
     private async Task WaitADay()
     {
         currentPlayer.DaysInPrison = Math.Max(0, currentPlayer.DaysInPrison - 1);
-        await DailySystemManager.Instance.RestAndAdvanceToMorning(currentPlayer);
+        if (!DoorMode.IsOnlineMode) await DailySystemManager.Instance.RestAndAdvanceToMorning(currentPlayer);
         gms.WriteLine(Loc.Get("prison.day_passes", DailySystemManager.Instance.CurrentDay), "gray");
     }
 }

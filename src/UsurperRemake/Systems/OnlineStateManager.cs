@@ -17,13 +17,14 @@ public class OnlineStateManager
     public static readonly TimeSpan OnlineWindow = TimeSpan.FromMinutes(10);
 
     private SqlSaveBackend? backend;
-    private long lastNewsId;
 
-    /// <summary>Starts online mode for this process's player on the shared database; older news is not replayed.</summary>
+    /// <summary>The newest shared news the player holds; kept in the save, so what came while they were away is read next time.</summary>
+    public long LastNewsId { get; set; }
+
+    /// <summary>Starts online mode for this process's player on the shared database.</summary>
     public void Start(SqlSaveBackend database)
     {
         backend = database;
-        lastNewsId = database.GetNewsAfter(0).Select(n => n.Id).DefaultIfEmpty(0).Max();
         IsActive = true;
     }
 
@@ -47,10 +48,10 @@ public class OnlineStateManager
     /// <summary>The shared news posted since, kept in the player's news and not posted again: the shared news holds it already.</summary>
     private void BringInNews()
     {
-        foreach (var (id, text) in backend!.GetNewsAfter(lastNewsId))
+        foreach (var (id, text) in backend!.GetNewsAfter(LastNewsId))
         {
             NewsSystem.Instance.Keep(text);
-            lastNewsId = id;
+            LastNewsId = id;
         }
     }
 

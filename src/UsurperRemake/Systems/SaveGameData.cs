@@ -9,6 +9,8 @@ public class SaveGameData
     public int CurrentDay { get; set; } = 1;
     public int MinuteOfDay { get; set; } = 8 * 60;
     public List<NewsItem>? News { get; set; }
+    /// <summary>Online: the newest shared news already in <see cref="News"/>.</summary>
+    public long LastNewsId { get; set; }
     public StorySystemsData? StorySystems { get; set; }
     /// <summary>The townspeople as they are now; empty in a new world, which brings the classic ones.</summary>
     public List<NPC>? NPCs { get; set; }

@@ -34,6 +34,7 @@ public class SaveSystem
             CurrentDay = DailySystemManager.Instance.CurrentDay,
             MinuteOfDay = DailySystemManager.Instance.MinuteOfDay,
             News = NewsSystem.Instance.Items,
+            LastNewsId = OnlineStateManager.Instance.LastNewsId,
             NPCs = NPCSpawnSystem.Instance.ActiveNPCs,
             Marriages = NPCMarriageRegistry.Instance.GetAllMarriages(),
             GrowingChildren = FamilySystem.Instance.Children,
@@ -68,6 +69,7 @@ public class SaveSystem
         DailySystemManager.Instance.CurrentDay = data.CurrentDay;
         DailySystemManager.Instance.MinuteOfDay = data.MinuteOfDay;
         NewsSystem.Instance.Items = data.News ?? new();
+        OnlineStateManager.Instance.LastNewsId = data.LastNewsId;
         var story = data.StorySystems ?? new StorySystemsData { Companions = CompanionSystem.CreateRoster() };
         CompanionSystem.Instance.Companions = story.Companions;
         CompanionSystem.Instance.Departed = story.DepartedCompanions;

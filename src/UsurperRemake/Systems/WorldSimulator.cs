@@ -102,6 +102,7 @@ public class WorldSimulator
         if (npc.IsMarried)
         {
             if (NPCSpawnSystem.Instance.GetNPCByName(npc.SpouseName) is { } spouse) spouse.SpouseName = "";
+            npc.SpouseName = "";
             NPCMarriageRegistry.Instance.EndMarriage(npc.ID);
         }
         NewsSystem.Instance.Newsy(Loc.Get("world.died", npc.Name2));
