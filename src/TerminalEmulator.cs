@@ -161,7 +161,7 @@ public class TerminalEmulator
     {
         while (true)
         {
-            var text = (await GetInput(prompt + " ")).Trim();
+            var text = (await GetInput(prompt.TrimEnd() + " ")).Trim();
             if (text.Length == 0 || DoorMode.IsDisconnected) return 0;
             if (int.TryParse(text, out int n) && n >= 0 && n <= max) return n;
         }

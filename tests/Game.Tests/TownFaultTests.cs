@@ -115,20 +115,4 @@ public class TownFaultTests
         var news = NewsSystem.Instance.Items.Select(n => n.Text).ToList();
         Assert.Contains(town, n => n.IsAlive && news.Contains(Loc.Get("world.died", n.Name2)));
     }
-
-    [Fact]
-    public async Task ATownspersonWhoDiesIsNoLongerMarriedWhenTheyComeBack()
-    {
-        var player = TestSupport.NewGame();
-        await NPCSpawnSystem.Instance.InitializeClassicNPCs();
-        var brom = NPCSpawnSystem.Instance.GetNPCByName("Brom Ironhand")!;
-        var lisel = NPCSpawnSystem.Instance.GetNPCByName("Lisel Varn")!;
-        brom.Relationships[lisel.Name2] = lisel.Relationships[brom.Name2] = WorldSimulator.MarriageBond;
-        WorldSimulator.Instance.Random = new TestSupport.SequenceRandom(5);
-        await WorldSimulator.Instance.RunWorldSimulationTick();
-        Assert.Equal(lisel.Name2, brom.SpouseName);
-
-        WorldSimulator.Instance.Die(brom, player);
-        Assert.Equal(("", ""), (brom.SpouseName, lisel.SpouseName));
-    }
 }

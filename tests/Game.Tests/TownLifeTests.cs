@@ -56,7 +56,7 @@ public class TownLifeTests
     }
 
     [Fact]
-    public async Task FondTownspeopleMarryAndStayMarriedAfterSaveAndContinue()
+    public async Task FondTownspeopleMarryStayMarriedAfterSaveAndContinueUntilADeath()
     {
         var player = TestSupport.NewGame();
         await NPCSpawnSystem.Instance.InitializeClassicNPCs();
@@ -72,7 +72,12 @@ public class TownLifeTests
         await SaveSystem.Instance.SaveGame(player);
         SaveSystem.Restore(new SaveGameData());
         await SaveSystem.Instance.LoadGame(player.Name1);
-        Assert.Equal(lisel.Name2, NPCSpawnSystem.Instance.GetNPCByName("Brom Ironhand")!.SpouseName);
+        brom = NPCSpawnSystem.Instance.GetNPCByName("Brom Ironhand")!;
+        Assert.Equal(lisel.Name2, brom.SpouseName);
         Assert.Equal(lisel.ID, NPCMarriageRegistry.Instance.GetSpouseId(brom.ID));
+
+        // a death, even one the world takes back, ends the marriage on both sides
+        WorldSimulator.Instance.Die(brom, player);
+        Assert.Equal(("", ""), (brom.SpouseName, NPCSpawnSystem.Instance.GetNPCByName("Lisel Varn")!.SpouseName));
     }
 }
