@@ -140,6 +140,8 @@ public class TerminalEmulator
         WriteLine();
         Write(prompt ?? UsurperRemake.Systems.Loc.Get(PauseNeedsEnter ? "ui.press_enter" : "ui.press_any_key"), "gray");
         await GetKeyInput();
+        // The key is not echoed, so what follows starts a line of its own.
+        WriteLine();
     }
 
     /// <summary>Drops keys typed ahead on a live console.</summary>

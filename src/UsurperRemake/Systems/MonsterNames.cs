@@ -7,9 +7,9 @@ public static class MonsterNames
 
     public static string DisplayIn(string lang, Monster monster) => monster.Name;
 
-    /// <summary>"a Goblin" or "3 Goblins", with the caller's plural rule.</summary>
+    /// <summary>The name for a count, which the callers write before it: "Goblin" or "Goblins", with the caller's plural rule.</summary>
     public static string Count(int count, Monster sample, Func<string, string> plural)
-        => count == 1 ? GameConfig.ArticulateForLanguage(sample.Name, true) : $"{count} {plural(sample.Name)}";
+        => count == 1 ? sample.Name : plural(sample.Name);
 
     public static string Family(string familyName) => familyName;
 
