@@ -367,7 +367,7 @@ public abstract partial class BaseLocation
 
     /// <summary>True when a training visit crosses level 10 with training points left.</summary>
     internal static bool ReachedLevelTenWithPoints(int fromLevel, int toLevel, int trainingPoints) =>
-        fromLevel <= MinTurnsBetweenApproaches && toLevel >= MinTurnsBetweenApproaches && trainingPoints > 0;
+        fromLevel <= 10 && toLevel >= 10 && trainingPoints > 0;
 
     /// <summary>
     /// Process slash commands like /stats, /inventory, /settings, /help

@@ -92,7 +92,7 @@ public abstract partial class BaseLocation
                     Strength = 18 + guardLevel * 3,
                     Defence = 15 + guardLevel * 2,
                     WeapPow = 15 + guardLevel,
-                    ArmPow = MinTurnsBetweenApproaches + guardLevel * 2 / 3,
+                    ArmPow = 10 + guardLevel * 2 / 3,
                     WeaponName = "Halberd",
                     ArmorName = "Half-Plate",
                 };

@@ -329,9 +329,22 @@ public class Character
     /// <summary>A fight ends any waiting in a room.</summary>
     public void UnhookFromCurrentDungeon() => IsWaiting = false;
 
-    /// <summary>A won dungeon fight: the kills count on the floor, and the floor becomes the character's last dungeon floor.</summary>
+    /// <summary>
+    /// A won dungeon fight: the room the character stands in is cleared (a boss room's boss is
+    /// defeated, on the floor and in its saved state), the kills count on the floor, and the
+    /// floor becomes the character's last dungeon floor.
+    /// </summary>
     public void FinishDungeonFight(DungeonFloor floor, int floorLevel, int kills)
     {
+        if (floor.GetCurrentRoom() is { } room)
+        {
+            room.IsCleared = true;
+            if (room.IsBossRoom)
+            {
+                floor.BossDefeated = true;
+                if (DungeonFloorStates.TryGetValue(floorLevel, out var state)) state.BossDefeated = true;
+            }
+        }
         floor.MonstersKilled += kills;
         LastDungeonFloor = floorLevel;
     }

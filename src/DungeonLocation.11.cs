@@ -31,14 +31,14 @@ public partial class DungeonLocation : BaseLocation
 			{
 				encounterSystem.QueueScriptedEncounter(ScriptedEncounterType.PreFloor70);
 			}
+		}
 
-			// Check for pending scripted stranger encounters (entering dungeon)
-			var encounter = encounterSystem
-				.GetPendingScriptedEncounter("Dungeon", player);
-			if (encounter != null)
-			{
-				await DisplayScriptedStrangerEncounterInDungeon(encounter, player, term);
-			}
+		// Check for pending scripted stranger encounters (entering dungeon)
+		var encounter = StrangerEncounterSystem.Instance
+			.GetPendingScriptedEncounter("Dungeon", player);
+		if (encounter != null)
+		{
+			await DisplayScriptedStrangerEncounterInDungeon(encounter, player, term);
 		}
 
 		// Midgame lesson — fires at Lv40+ once 3+ stranger encounters have happened.

@@ -382,7 +382,10 @@ public partial class DungeonLocation : BaseLocation
             // fight is finished on the captured floor only for a victory with the player alive.
             player.UnhookFromCurrentDungeon();
             if (player.HP > 0 && cr.Outcome == CombatOutcome.Victory && fightFloor != null)
+            {
+                roomClearedAtVictory = true;
                 player.FinishDungeonFight(fightFloor, fightLevel, roomClearedAtVictory ? monsters.Count : 0);
+            }
         };
 
         // In an ambush the player acts first.

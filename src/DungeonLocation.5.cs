@@ -118,8 +118,8 @@ public partial class DungeonLocation : BaseLocation
             // Offline only: camping takes 120 game minutes.
             DailySystemManager.Instance.AdvanceGameTime(player, 120);
             int prevFatigue = player.Fatigue;
-            // Fatigue is lowered by FloorReachTopAllowance and never drops below 0.
-            player.Fatigue = Math.Max(0, player.Fatigue - FloorReachTopAllowance);
+            // Fatigue is lowered by 10 and never drops below 0.
+            player.Fatigue = Math.Max(0, player.Fatigue - 10);
             // The message appears only when some fatigue was actually removed.
             if (prevFatigue > 0 && player.Fatigue < prevFatigue)
             {

@@ -720,15 +720,23 @@ public partial class DungeonLocation
 
     private async Task AscendToSurface()
     {
-        // Above floor 1 only the level number drops. From floor 1 the player leaves the dungeon
-        // for Main Street instead.
+        // Above floor 1 the floor above is loaded, as on the way down. From floor 1 the player
+        // leaves the dungeon for Main Street instead.
         if (currentDungeonLevel > 1)
         {
+            var currentPlayer = GetCurrentPlayer();
+            var genResult = GenerateOrRestoreFloor(currentPlayer, currentDungeonLevel - 1);
+            currentFloor = genResult.Floor;
             currentDungeonLevel--;
+            hasCampedThisFloor = genResult.RestedOnThisFloor;
+            if (currentPlayer != null)
+            {
+                currentPlayer.CurrentLocation = $"Dungeon Floor {currentDungeonLevel}";
+                currentPlayer.LastDungeonFloor = currentDungeonLevel;
+            }
             gms.WriteLine(Loc.Get("dungeon.ascend_to", currentDungeonLevel), "green");
             EndAllWaits();
             // Track exploration achievement (dungeon floor reached)
-            var currentPlayer = GetCurrentPlayer();
             if (currentPlayer != null)
                 QuestSystem.OnDungeonFloorReached(currentPlayer, currentDungeonLevel);
         }

@@ -288,7 +288,10 @@ public partial class InnLocation : BaseLocation
         switch (input)
         {
             case "Q":
-                await HandlePersonalQuestInteraction(companion);
+                // Q is accepted even when the option was not listed, so the same conditions are
+                // checked again here.
+                if (companion.PersonalQuestStarted ? !companion.PersonalQuestCompleted : companion.LoyaltyLevel >= 50)
+                    await HandlePersonalQuestInteraction(companion);
                 break;
             case "R":
                 // R is accepted even when the option was not listed, so availability is checked

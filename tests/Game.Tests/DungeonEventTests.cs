@@ -27,6 +27,17 @@ public class DungeonEventTests
     }
 
     [Fact]
+    public async Task EveryStoryMeetingWaitingIsToldOnEnteringAnyFloor()
+    {
+        var player = TestSupport.NewGame();
+        StrangerEncounterSystem.Instance.QueueScriptedEncounter(ScriptedEncounterType.AfterFirstDeath);
+        StrangerEncounterSystem.Instance.QueueScriptedEncounter(ScriptedEncounterType.AfterCompanionDeath);
+        var output = await TestSupport.Play(player, GameLocation.Dungeons, "1", "", "1", "", "Q", "Y");
+        int second = output.IndexOf(Loc.Get("stranger.scripted.aftercompaniondeath").Split('\n')[0]);
+        Assert.InRange(second, 0, output.IndexOf(Loc.Get("dungeon.menu_enter")));
+    }
+
+    [Fact]
     public async Task AMerchantSellsAPotion()
     {
         var (player, _, _, path) = DungeonWalk.ReadyFor(r => r.EventType == DungeonEventType.Merchant);

@@ -24,6 +24,22 @@ public class DungeonTests
         return floor;
     }
 
+    /// <summary>Notes a probe of each save as it is written, and lets the next automatic save through at once.</summary>
+    private sealed class ProbedSaves(ISaveBackend inner, Func<SaveGameData, string> probe) : ISaveBackend
+    {
+        public List<string> Seen { get; } = new();
+        public Task<SaveGameData?> ReadGameData(string key) => inner.ReadGameData(key);
+        public Task DeleteGameData(string key) => inner.DeleteGameData(key);
+        public List<string> ListSaves() => inner.ListSaves();
+
+        public Task WriteGameData(string key, SaveGameData data)
+        {
+            Seen.Add(probe(data));
+            SaveSystem.Instance.ResetAutoSaveThrottle();
+            return inner.WriteGameData(key, data);
+        }
+    }
+
     [Fact]
     public void AFloorIsTheSameEveryTimeAndEveryRoomCanBeReached()
     {
@@ -50,10 +66,16 @@ public class DungeonTests
         var floor = SweptFirstFloor(player, target.Id);
         var path = DungeonWalk.PathTo(floor, target.Id);
         var fight = Enumerable.Repeat("A", 30);
+        // Each save as written: whether it holds the fight's experience, and the room cleared.
+        var saves = new ProbedSaves(SaveSystem.Instance.Backend, d => $"{d.Player!.Experience > 0}:" +
+            (d.Player.DungeonFloorStates[1].RoomStates.TryGetValue(target.Id, out var r) && r.IsCleared));
+        SaveSystem.Instance.Backend = saves;
         await TestSupport.Play(player, GameLocation.Dungeons, new[] { "", "E" }.Concat(path).Concat(fight).Concat(new[] { "Q", "Q", "Y" }).ToArray());
 
         Assert.True(player.Experience > 0);
         Assert.True(player.DungeonFloorStates[1].RoomStates[target.Id].IsCleared);
+        Assert.Contains("True:True", saves.Seen);
+        Assert.DoesNotContain("True:False", saves.Seen);
         var output = await TestSupport.Play(player, GameLocation.Dungeons, new[] { "", "E" }.Concat(path).Concat(new[] { "Q", "Q", "Y" }).ToArray());
         Assert.DoesNotContain(Loc.Get("combat.action_prompt"), output);
     }
