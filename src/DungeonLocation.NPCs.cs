@@ -14,7 +14,7 @@ using LocKey = UsurperRemake.Systems.Loc;
 namespace UsurperRemake.Locations;
 
 /// <summary>
-/// Dungeon NPCs methods extracted from DungeonLocation.cs
+/// Dungeon NPCs methods: floor story events and the party's teammates
 /// </summary>
 public partial class DungeonLocation
 {

@@ -9,7 +9,7 @@ using UsurperRemake.Items;
 namespace UsurperRemake.Locations;
 
 /// <summary>
-/// DungeonLocation partial: Masters (merchant UI/rare-item generation/witch doctor/floor navigation/companions)
+/// DungeonLocation partial: merchant trade (merchant UI/rare-item generation/witch doctor/floor navigation/companions)
 /// </summary>
 public partial class DungeonLocation
 {
