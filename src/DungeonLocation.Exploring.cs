@@ -477,7 +477,7 @@ public partial class DungeonLocation : BaseLocation
         // parts are written as a single row.
         if (rows.Count == 1 || string.Join(" ", rows) != plain)
         {
-            return new List<List<string>> { parts.Select(p => gny(p.Text, p.Color)).ToList() };
+            return new List<List<string>> { parts.Select(p => ColorText(p.Text, p.Color)).ToList() };
         }
 
         var styled = new List<List<string>>();
@@ -493,7 +493,7 @@ public partial class DungeonLocation : BaseLocation
                 // break is split and keeps its colour on both sides.
                 int from = Math.Max(pos, cursor);
                 int to = Math.Min(pos + text.Length, end);
-                if (from < to) line.Add(gny(plain[from..to], color));
+                if (from < to) line.Add(ColorText(plain[from..to], color));
                 pos += text.Length;
             }
             styled.Add(line);

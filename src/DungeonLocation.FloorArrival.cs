@@ -6,7 +6,8 @@ namespace UsurperRemake.Locations;
 
 public partial class DungeonLocation : BaseLocation
 {
-	private async Task MainLoop(Character player, TerminalEmulator term)
+	/// <summary>A floor's arrival events, run on entering the dungeon and on reaching each new floor.</summary>
+	private async Task CheckFloorStoryEvents(Character player, TerminalEmulator term)
 	{
 		// Check if this floor has a quest target to give the player a hint
 		var placedTarget = QuestSystem.FindPlacedTarget(player, currentDungeonLevel);

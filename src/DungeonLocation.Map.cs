@@ -100,8 +100,8 @@ public partial class DungeonLocation : BaseLocation
         terminal.ClearScreen();
 
         // Build a dict of room positions (grid coordinates)
-        var roomPositions2 = BuildRoomPositionMap();
-        if (roomPositions2.Count == 0)
+        var gridPositions = BuildRoomPositionMap();
+        if (gridPositions.Count == 0)
         {
             terminal.WriteLine(Loc.Get("dungeon.map_unavailable"), "gray");
             await terminal.PressAnyKey();
@@ -109,14 +109,14 @@ public partial class DungeonLocation : BaseLocation
         }
 
         // Find grid bounds
-        int minX = roomPositions2.Values.Min(p => p.x);
-        int maxX = roomPositions2.Values.Max(p => p.x);
-        int minY = roomPositions2.Values.Min(p => p.y);
-        int maxY = roomPositions2.Values.Max(p => p.y);
+        int minX = gridPositions.Values.Min(p => p.x);
+        int maxX = gridPositions.Values.Max(p => p.x);
+        int minY = gridPositions.Values.Min(p => p.y);
+        int maxY = gridPositions.Values.Max(p => p.y);
 
         // Create a reverse lookup: position -> room
         var posToRoom = new Dictionary<(int, int), DungeonRoom>();
-        foreach (var kvp in roomPositions2)
+        foreach (var kvp in gridPositions)
         {
             var room = currentFloor.Rooms.FirstOrDefault(r => r.Id == kvp.Key);
             if (room != null) posToRoom[kvp.Value] = room;
@@ -143,7 +143,7 @@ public partial class DungeonLocation : BaseLocation
         // Number of legend rows interleaved with the map rows
         const int legendEntryCount = 11;
         int legendIdx = 0;
-        int maxLegendRow = 50; // pad map rows so legend starts at consistent column
+        int legendColumn = 50; // pad map rows so legend starts at consistent column
 
         for (int y = minY; y <= maxY; y++)
         {
@@ -155,7 +155,7 @@ public partial class DungeonLocation : BaseLocation
                 {
                     // West connector (before the room, except first column)
                     if (x > minX && room.Exits.TryGetValue(Direction.West, out var westExit)
-                        && roomPositions2.TryGetValue(westExit.TargetRoomId, out var westPos)
+                        && gridPositions.TryGetValue(westExit.TargetRoomId, out var westPos)
                         && westPos == (x - 1, y) && room.IsExplored)
                     {
                         terminal.SetColor("darkgray");
@@ -186,7 +186,7 @@ public partial class DungeonLocation : BaseLocation
             // Legend entry for this row
             if (legendIdx < legendEntryCount)
             {
-                RenderLegendEntry(legendIdx, maxLegendRow);
+                RenderLegendEntry(legendIdx, legendColumn);
             }
             legendIdx++;
             terminal.WriteLine("");
@@ -201,7 +201,7 @@ public partial class DungeonLocation : BaseLocation
                     {
                         // South connector
                         if (room.Exits.TryGetValue(Direction.South, out var southExit)
-                            && roomPositions2.TryGetValue(southExit.TargetRoomId, out var southPos)
+                            && gridPositions.TryGetValue(southExit.TargetRoomId, out var southPos)
                             && southPos == (x, y + 1) && room.IsExplored)
                         {
                             terminal.SetColor("darkgray");
@@ -223,7 +223,7 @@ public partial class DungeonLocation : BaseLocation
                 // Legend for connector row too
                 if (legendIdx < legendEntryCount)
                 {
-                    RenderLegendEntry(legendIdx, maxLegendRow);
+                    RenderLegendEntry(legendIdx, legendColumn);
                 }
                 legendIdx++;
                 terminal.WriteLine("");
@@ -256,7 +256,7 @@ public partial class DungeonLocation : BaseLocation
         terminal.WriteLine("");
 
         // Push a structured map snapshot to connected web clients
-        EmitWebMap(roomPositions2, exploredCount, totalCount, clearedCount);
+        EmitWebMap(gridPositions, exploredCount, totalCount, clearedCount);
 
         // Navigation instructions
         terminal.WriteLine("");

@@ -393,11 +393,11 @@ public partial class DungeonLocation
 	gms.WriteLine(UsurperRemake.Systems.Loc.Get("dungeon.riddle_truth"));
 
 	// Give a random uncollected fragment
-	var allFragments = Enum.GetValues<WaveFragment>().Where(f => !OceanPhilosophySystem.Instance.CollectedFragments.Contains(f)).ToList();
+	var uncollectedFragments = Enum.GetValues<WaveFragment>().Where(f => !OceanPhilosophySystem.Instance.CollectedFragments.Contains(f)).ToList();
 	// Once every fragment is collected, the message above still shows but nothing is granted.
-	if (allFragments.Count > 0)
+	if (uncollectedFragments.Count > 0)
 	{
-	var fragment = allFragments[dungeonRandom.Next(allFragments.Count)];
+	var fragment = uncollectedFragments[dungeonRandom.Next(uncollectedFragments.Count)];
 	OceanPhilosophySystem.Instance.CollectFragment(fragment);
 	gms.WriteLine(UsurperRemake.Systems.Loc.Get("dungeon.ocean_wisdom"), "bright_magenta");
 	}

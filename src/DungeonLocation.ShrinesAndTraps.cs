@@ -384,12 +384,12 @@ public partial class DungeonLocation : BaseLocation
                 gms.WriteLine(Loc.Get("dungeon.trap_poison_darts"), "white");
                 int dartDamage = currentDungeonLevel * 2 + dungeonRandom.Next(8);
                 dartDamage = ApplyTrapResistBuff(player, dartDamage);
-                bool toadResist = TrapMitigationCheck(player, player.Constitution, "ui.stat_constitution");
-                if (toadResist)
+                bool dartResisted = TrapMitigationCheck(player, player.Constitution, "ui.stat_constitution");
+                if (dartResisted)
                     dartDamage /= 2;
                 player.HP = Math.Max(1, player.HP - dartDamage);  // Trap damage is mitigated; the player is at least conscious
                 // If the constitution check already succeeded, TryResistPoison is not called.
-                if (toadResist || player.TryResistPoison())
+                if (dartResisted || player.TryResistPoison())
                 {
                     gms.WriteLine(Loc.Get("dungeon.toad_resist_poison"), "bright_green");
                 }

@@ -148,14 +148,12 @@ public partial class DungeonLocation : BaseLocation
         gms.WriteLine("");
 
         // Different notes based on dungeon level
-        string[] notesKeys;
+        string[] notes;
         // Depth bands are: floors below 30 are shallow, 30 to 59 are middle, and 60 and above are
         // deep.
         if (currentDungeonLevel < 30)
         {
-            // These arrays hold text that is already localized, not keys, so the random pick below
-            // writes them out directly.
-            notesKeys = new[] {
+            notes = new[] {
                 UsurperRemake.Systems.Loc.Get("dungeon.journal_shallow_1"),
                 UsurperRemake.Systems.Loc.Get("dungeon.journal_shallow_2"),
                 UsurperRemake.Systems.Loc.Get("dungeon.journal_shallow_3"),
@@ -164,7 +162,7 @@ public partial class DungeonLocation : BaseLocation
         }
         else if (currentDungeonLevel < 60)
         {
-            notesKeys = new[] {
+            notes = new[] {
                 UsurperRemake.Systems.Loc.Get("dungeon.journal_middle_1"),
                 UsurperRemake.Systems.Loc.Get("dungeon.journal_middle_2"),
                 UsurperRemake.Systems.Loc.Get("dungeon.journal_middle_3"),
@@ -173,7 +171,7 @@ public partial class DungeonLocation : BaseLocation
         }
         else
         {
-            notesKeys = new[] {
+            notes = new[] {
                 UsurperRemake.Systems.Loc.Get("dungeon.journal_deep_1"),
                 UsurperRemake.Systems.Loc.Get("dungeon.journal_deep_2"),
                 UsurperRemake.Systems.Loc.Get("dungeon.journal_deep_3"),
@@ -182,7 +180,7 @@ public partial class DungeonLocation : BaseLocation
         }
 
         gms.SetColor("cyan");
-        var journalNote = notesKeys[dungeonRandom.Next(notesKeys.Length)];
+        var journalNote = notes[dungeonRandom.Next(notes.Length)];
         gms.WriteLine(journalNote);
         gms.WriteLine("");
 
@@ -322,13 +320,13 @@ public partial class DungeonLocation : BaseLocation
         await UsurperRemake.Pacing.Wait(1500);
         
         // Contextual whispers based on character state
-        var playerContextual = GetCurrentPlayer();
-        string[] whisperKeys;
+        var player = GetCurrentPlayer();
+        string[] whispers;
         // Low health is checked first, so a player below a third of MaxHP hears the weary whispers
         // even on floors 80 and deeper.
-        if (playerContextual.HP < playerContextual.MaxHP / 3)
+        if (player.HP < player.MaxHP / 3)
         {
-            whisperKeys = new[] {
+            whispers = new[] {
                 UsurperRemake.Systems.Loc.Get("dungeon.whisper_weary_1"),
                 UsurperRemake.Systems.Loc.Get("dungeon.whisper_weary_2"),
                 UsurperRemake.Systems.Loc.Get("dungeon.whisper_weary_3")
@@ -336,7 +334,7 @@ public partial class DungeonLocation : BaseLocation
         }
         else if (currentDungeonLevel >= 80)
         {
-            whisperKeys = new[] {
+            whispers = new[] {
                 UsurperRemake.Systems.Loc.Get("dungeon.whisper_deep_1"),
                 UsurperRemake.Systems.Loc.Get("dungeon.whisper_deep_2"),
                 UsurperRemake.Systems.Loc.Get("dungeon.whisper_deep_3")
@@ -344,7 +342,7 @@ public partial class DungeonLocation : BaseLocation
         }
         else
         {
-            whisperKeys = new[] {
+            whispers = new[] {
                 UsurperRemake.Systems.Loc.Get("dungeon.whisper_1"),
                 UsurperRemake.Systems.Loc.Get("dungeon.whisper_2"),
                 UsurperRemake.Systems.Loc.Get("dungeon.whisper_3"),
@@ -354,12 +352,11 @@ public partial class DungeonLocation : BaseLocation
         }
         
         gms.SetColor("dark_gray");
-        var whisper = whisperKeys[dungeonRandom.Next(whisperKeys.Length)];
+        var whisper = whispers[dungeonRandom.Next(whispers.Length)];
         gms.WriteLine(whisper);
         gms.WriteLine("");
         
         // Grant some wisdom/hints
-        var player = GetCurrentPlayer();
         // Linear in depth, unlike the level^1.5 rewards elsewhere: floor 20 gives 1000 XP.
         long hintXP = currentDungeonLevel * 50;
         player.Experience += hintXP;

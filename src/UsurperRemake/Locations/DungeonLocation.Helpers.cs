@@ -36,7 +36,7 @@ public partial class DungeonLocation
     private static string GetFloorFlavorText(DungeonTheme theme) => Loc.Get(ThemeFlavorKeys[(int)theme]);
 
     /// <summary>Text in a colour, as escape codes; plain for screen readers.</summary>
-    private static string gny(string text, string? color)
+    private static string ColorText(string text, string? color)
         => color == null || GameConfig.ScreenReaderMode ? text : TerminalEmulator.AnsiFor(color) + text + UsurperRemake.Utils.AnsiColors.Reset;
 
     // ---- The party: grouped players hear the news and share the spoils ----
@@ -240,9 +240,6 @@ public partial class DungeonLocation
         int before = currentPlayer.Mental;
         MentalUi.ReportGain(gms, currentPlayer, before, MentalSystem.Change(currentPlayer, amount));
     }
-
-    /// <summary>A floor's arrival events: the same hook that runs on entering the dungeon.</summary>
-    private Task CheckFloorStoryEvents(Character player, TerminalEmulator term) => MainLoop(player, term);
 
     private async Task ShowStoryMoment(TerminalEmulator term, string title, string[] lines, string color)
     {

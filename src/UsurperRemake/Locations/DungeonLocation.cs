@@ -89,7 +89,7 @@ public partial class DungeonLocation : BaseLocation
         SyncNPCTeammatesToGameEngine();
         SyncCollectedSealsWithClearedFloors(player);
         QuestSystem.OnDungeonFloorReached(player, currentDungeonLevel);
-        await MainLoop(player, term);
+        await CheckFloorStoryEvents(player, term);
         await base.EnterLocation(player, term);
     }
 
