@@ -645,7 +645,7 @@ public partial class DungeonLocation : BaseLocation
         long totalMonsterStr = monsters.Sum(m => m.Strength);
         // The average level is truncated. An empty monster list makes Average throw
         // InvalidOperationException.
-        int avgMonsterLevel = (int)monsters.Average(m => (double)m.Level);
+        int avgMonsterLevel = (int)monsters.Average(m => m.Level);
 
         // Calculate player combat power estimate
         long playerPower = player.Strength + player.WeapPow + (player.Level * 5);
@@ -654,12 +654,12 @@ public partial class DungeonLocation : BaseLocation
         long monsterPower = totalMonsterStr + (avgMonsterLevel * 5);
 
         // Compute difficulty ratio (>1 means player is stronger)
-        float powerRatio = monsterPower > 0 ? (float)playerPower / (float)monsterPower : 2.0f;
+        float powerRatio = monsterPower > 0 ? (float)playerPower / monsterPower : 2.0f;
         // Zero monster power counts as a ratio of 2.0 and zero player MaxHP as 1.0, so neither
         // divides by zero. Example: Strength 50 + WeapPow 30 + level 10 × 5 = 130 against two
         // level-8 monsters with Strength 20 each (40 + 40 = 80) gives 1.625. With 60 monster HP
         // against MaxHP 100, hpRatio is 0.6, which rates as Easy.
-        float hpRatio = player.MaxHP > 0 ? (float)totalMonsterHP / (float)player.MaxHP : 1.0f;
+        float hpRatio = player.MaxHP > 0 ? (float)totalMonsterHP / player.MaxHP : 1.0f;
 
         // Determine difficulty label, color, and XP hint.
         string difficultyText;

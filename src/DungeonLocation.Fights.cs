@@ -219,8 +219,7 @@ public partial class DungeonLocation : BaseLocation
             if (await TryOldGodBossEncounter(player, room)) return;
             // v0.57.5: Check if an Old God is sealed on this floor
             // Use currentDungeonLevel (the actual dungeon entry floor), NOT room.Level.
-            int effectiveFloor1 = currentDungeonLevel;
-            OldGodType? sealedGod = effectiveFloor1 switch
+            OldGodType? sealedGod = currentDungeonLevel switch
             {
                 25 => OldGodType.Maelketh,
                 40 => OldGodType.Veloura,
@@ -340,11 +339,8 @@ public partial class DungeonLocation : BaseLocation
         // Broadcast dungeon encounter to other online players
         var monsterSummaryGroups = monsters
             .GroupBy(m => m.Name)
-            .Select(g => ((int)g.Count(), g.First()))
+            .Select(g => (g.Count(), g.First()))
             .ToList();
-        // Copied to a local so the broadcast builder, which takes a language, does not hold the
-        // room.
-        bool isBossRoom = room.IsBossRoom;
         BroadcastDungeonEvent(lang => {
             var parts = monsterSummaryGroups.Select(g => {
                 if (g.Item1 > 1)
@@ -352,7 +348,7 @@ public partial class DungeonLocation : BaseLocation
                 return MonsterNames.Display(g.Item2, lang);
             });
             string summary = string.Join(", ", parts);
-            return isBossRoom
+            return room.IsBossRoom
                 ? Loc.GetIn(lang, "dungeon.bc_boss", summary)
                 : Loc.GetIn(lang, "dungeon.bc_encounter", summary);
         });
@@ -384,7 +380,7 @@ public partial class DungeonLocation : BaseLocation
             if (player.HP > 0 && cr.Outcome == CombatOutcome.Victory && fightFloor != null)
             {
                 roomClearedAtVictory = true;
-                player.FinishDungeonFight(fightFloor, fightLevel, roomClearedAtVictory ? monsters.Count : 0);
+                player.FinishDungeonFight(fightFloor, fightLevel, monsters.Count);
             }
         };
 
@@ -555,8 +551,7 @@ public partial class DungeonLocation : BaseLocation
         boss.Phrase = GetBossPhrase(theme);
         boss.CanSpeak = true;
         // Re-resolve in the reader's language at display time
-        var bossTheme = theme;
-        boss.PhraseInLanguage = () => GetBossPhrase(bossTheme);
+        boss.PhraseInLanguage = () => GetBossPhrase(theme);
     }
 
     private static string GetBossPhrase(DungeonTheme theme)

@@ -172,10 +172,8 @@ public partial class DungeonLocation : BaseLocation
                         terminal.Write("  "); // 2 spaces for start alignment
                     }
 
-                    char mc = GetRoomMapChar(room);
-                    string mColor = GetRoomMapColor(room);
-                    terminal.SetColor(mColor);
-                    terminal.Write(mc.ToString());
+                    terminal.SetColor(GetRoomMapColor(room));
+                    terminal.Write(GetRoomMapChar(room).ToString());
                 }
                 else
                 {

@@ -675,14 +675,13 @@ public partial class DungeonLocation
 	// counts as solved.
 	int questionsNeeded = Math.Min(2, puzzle.Solution.Count);
 	var askedPositions = new HashSet<int>();
-	var random = Random.Shared;
 
 	for (int q = 0; q < questionsNeeded; q++)
 	{
 	int pos;
 	// Redraws until an unused position turns up. This ends because questionsNeeded never exceeds
 	// the sequence length.
-	do { pos = random.Next(puzzle.Solution.Count); } while (askedPositions.Contains(pos));
+	do { pos = Random.Shared.Next(puzzle.Solution.Count); } while (askedPositions.Contains(pos));
 	askedPositions.Add(pos);
 
 	gms.WriteLine(UsurperRemake.Systems.Loc.Get("dungeon.memory_what_symbol", pos + 1), "white");

@@ -67,7 +67,7 @@ public partial class DungeonLocation
             gms.SetColor("darkgray"); gms.Write("  ["); gms.SetColor("yellow"); gms.Write("4"); gms.SetColor("darkgray"); gms.Write("] "); gms.SetColor("white");
             // Clamped at zero so a stock above MaxPotions shows the full message instead of a
             // negative total.
-            int potionsToBuy = (int)Math.Max(0, player.MaxPotions - player.Healing);
+            int potionsToBuy = Math.Max(0, player.MaxPotions - player.Healing);
             gms.WriteLine(potionsToBuy > 0 ? Loc.Get("dungeon.merchant_buy_max", potionPrice * potionsToBuy) : Loc.Get("dungeon.merchant_buy_max_full"));
 
             gms.WriteLine("");
@@ -89,13 +89,12 @@ public partial class DungeonLocation
                     : $"{MerchantItemName(item)} ({item.Price:N0}g) - {item.Description}";
                 // The prefix "  [A] " takes six columns, so wrapping starts once text plus prefix
                 // passes 79. Continuation lines get six spaces to line up under the text.
-                var wrappedItemLines = UIHelper.VisibleLength(itemLine) + 6 > 79
+                var itemLines = UIHelper.VisibleLength(itemLine) + 6 > 79
                     ? UIHelper.WordWrap(itemLine, 79, 6)
                     : new List<string>
                         {
                             itemLine,
                         };
-                var itemLines = wrappedItemLines;
                 gms.WriteLine(itemLines[0]);
                 foreach (var continuation in itemLines.Skip(1))
                     gms.WriteLine("      " + continuation);
@@ -192,7 +191,7 @@ public partial class DungeonLocation
 
                 case "4":
                     // Buy all missing potions
-                    int missing = (int)Math.Max(0, player.MaxPotions - player.Healing);
+                    int missing = Math.Max(0, player.MaxPotions - player.Healing);
                     if (missing <= 0)
                     {
                         gms.SetColor("yellow");

@@ -330,7 +330,7 @@ public partial class DungeonLocation
                 term.Write($" ({companionData?.CombatRole}) ");
                 // Green only when HP is above half of MaxHP, rounded down. Example: MaxHP 101
                 // gives 50, so 51 HP shows green and 50 shows yellow.
-                term.SetColor(companion.HP > (long)companion.MaxHP / 2 ? "green" : "yellow");
+                term.SetColor(companion.HP > companion.MaxHP / 2 ? "green" : "yellow");
                 term.WriteLine($"{LocKey.Get("combat.bar_hp")}: {companion.HP}/{companion.MaxHP}");
             }
             term.WriteLine("");
@@ -399,10 +399,10 @@ public partial class DungeonLocation
             }
 
             // Find the NPC in active NPCs (alive ones only)
-            var aliveNpc = spawnSystem.ActiveNPCs?.FirstOrDefault(n => n.ID == npcId && n.IsAlive);
+            var npc = spawnSystem.ActiveNPCs?.FirstOrDefault(n => n.ID == npcId && n.IsAlive);
             // An ID with no entry in ActiveNPCs at all is passed over without any message. Only an
             // NPC that is found but not alive is reported as dead.
-            if (aliveNpc == null)
+            if (npc == null)
             {
                 // Check if dead and get display name for notification
                 var deadNpc = spawnSystem.ActiveNPCs?.FirstOrDefault(n => n.ID == npcId);
@@ -412,8 +412,6 @@ public partial class DungeonLocation
                 }
                 continue;
             }
-
-            var npc = aliveNpc;
 
             // Skip if NPC is already in the party (prevent duplicates)
             if (teammates.Any(t => t is NPC existingNpc && existingNpc.ID == npcId))

@@ -572,12 +572,12 @@ public partial class DungeonLocation
                 gms.WriteLine(Loc.Get("dungeon.damsel_thanks"), "cyan");
                 // At level 3: 900..1399 gold. Chivalry is 30..79.
                 long reward = currentDungeonLevel * 300 + dungeonRandom.Next(500);
-                long chivalry = dungeonRandom.Next(50) + 30;
+                int chivalry = dungeonRandom.Next(50) + 30;
                 gms.WriteLine(Loc.Get("dungeon.damsel_reward", reward), "yellow");
                 gms.WriteLine(Loc.Get("dungeon.chivalry_increase", chivalry), "white");
                 currentPlayer.Gold += reward;
                 // true raises chivalry; the reason key identifies the source of the change.
-                AlignmentSystem.Instance.ChangeAlignment(currentPlayer, (int)chivalry, true, "dungeon.damsel_rescue");
+                AlignmentSystem.Instance.ChangeAlignment(currentPlayer, chivalry, true, "dungeon.damsel_rescue");
             }
         }
         else if (choice.ToUpper() == "J")
@@ -589,10 +589,10 @@ public partial class DungeonLocation
 
         // 50..249 gold; darkness is 50..124 and is applied with false, the dark side.
         long goldStolen = dungeonRandom.Next(200) + 50;
-            long darkness = dungeonRandom.Next(75) + 50;
+            int darkness = dungeonRandom.Next(75) + 50;
             
             currentPlayer.Gold += goldStolen;
-            AlignmentSystem.Instance.ChangeAlignment(currentPlayer, (int)darkness, false, "dungeon.damsel_ruffian");
+            AlignmentSystem.Instance.ChangeAlignment(currentPlayer, darkness, false, "dungeon.damsel_ruffian");
             
             gms.WriteLine(Loc.Get("dungeon.damsel_steal", goldStolen), "yellow");
             gms.WriteLine(Loc.Get("dungeon.darkness_increase", darkness), "magenta");
@@ -644,13 +644,13 @@ public partial class DungeonLocation
                 
                 // At level 2: 1000..1999 gold. Chivalry is 20..59.
                 long reward = currentDungeonLevel * 500 + dungeonRandom.Next(1000);
-                long chivalry = dungeonRandom.Next(40) + 20;
+                int chivalry = dungeonRandom.Next(40) + 20;
                 
                 gms.WriteLine(Loc.Get("dungeon.wounded_reward", reward), "yellow");
                 gms.WriteLine(Loc.Get("dungeon.chivalry_increase", chivalry), "white");
                 
                 currentPlayer.Gold += reward;
-                AlignmentSystem.Instance.ChangeAlignment(currentPlayer, (int)chivalry, true, "dungeon.wounded_heal");
+                AlignmentSystem.Instance.ChangeAlignment(currentPlayer, chivalry, true, "dungeon.wounded_heal");
             }
             else
             {
@@ -677,13 +677,13 @@ public partial class DungeonLocation
             
             // 100..599 gold regardless of dungeon level; darkness is 60..139.
             long stolen = dungeonRandom.Next(500) + 100;
-            long evil = dungeonRandom.Next(80) + 60;
+            int evil = dungeonRandom.Next(80) + 60;
             
             gms.WriteLine(Loc.Get("dungeon.wounded_rob_gold", stolen), "yellow");
             gms.WriteLine(Loc.Get("dungeon.darkness_increase", evil), "magenta");
             
             currentPlayer.Gold += stolen;
-            AlignmentSystem.Instance.ChangeAlignment(currentPlayer, (int)evil, false, "dungeon.wounded_rob");
+            AlignmentSystem.Instance.ChangeAlignment(currentPlayer, evil, false, "dungeon.wounded_rob");
             
             gms.WriteLine(Loc.Get("dungeon.wounded_dies_cursing"), "gray");
         }

@@ -295,7 +295,7 @@ public partial class DungeonLocation : BaseLocation
             // Healing potions fill first, up to MaxPotions. The rest overflows to mana. Example:
             // MaxPotions 20, Healing 19, 2 found gives 1 healing and 1 mana. Math.Max keeps the
             // room from going negative when Healing is above the cap.
-            int canAddHealing = player.MaxPotions - (int)player.Healing;
+            int canAddHealing = player.MaxPotions - player.Healing;
             int healingToAdd = Math.Min(potionsFound, Math.Max(0, canAddHealing));
             int manaToAdd = potionsFound - healingToAdd;
 
@@ -310,7 +310,7 @@ public partial class DungeonLocation : BaseLocation
             // nowhere is dropped.
             if (manaToAdd > 0 && player.IsManaClass)
             {
-                int canAddMana = player.MaxManaPotions - (int)player.ManaPotions;
+                int canAddMana = player.MaxManaPotions - player.ManaPotions;
                 int actualMana = Math.Min(manaToAdd, Math.Max(0, canAddMana));
                 if (actualMana > 0)
                 {

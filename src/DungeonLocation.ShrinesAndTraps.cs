@@ -117,14 +117,14 @@ public partial class DungeonLocation : BaseLocation
 
             // Floor 5 gives 1000 to 1499 gold.
             long loot = currentDungeonLevel * 200 + dungeonRandom.Next(500);
-            // Ranges from 30 to 79, so the int cast in ChangeAlignment never truncates.
-            long darknessAdd = dungeonRandom.Next(50) + 30;
+            // Ranges from 30 to 79.
+            int darknessAdd = dungeonRandom.Next(50) + 30;
 
             gms.WriteLine(Loc.Get("dungeon.shrine_desecrate_gold", loot), "yellow");
             gms.WriteLine(Loc.Get("dungeon.darkness_increase", darknessAdd), "magenta");
 
             player.Gold += loot;
-            AlignmentSystem.Instance.ChangeAlignment(player, (int)darknessAdd, false, "dungeon.shrine_desecrate");
+            AlignmentSystem.Instance.ChangeAlignment(player, darknessAdd, false, "dungeon.shrine_desecrate");
             // Loot and alignment are applied before the spirit roll. A lost or fled spirit fight
             // does not take them back.
             ShareEventRewardsWithGroup(player, loot, 0, "dungeon.reward_src_desecrated_shrine");
@@ -544,9 +544,9 @@ public partial class DungeonLocation : BaseLocation
 
         // Generate random number of potions - roguelike style
         int potionsFound = dungeonRandom.Next(1, 6);
-        int healSlotsAvailable = player.MaxPotions - (int)player.Healing;
+        int healSlotsAvailable = player.MaxPotions - player.Healing;
         // Classes without mana get 0 mana slots, so every extra potion is left behind.
-        int manaSlotsAvailable = player.IsManaClass ? player.MaxManaPotions - (int)player.ManaPotions : 0;
+        int manaSlotsAvailable = player.IsManaClass ? player.MaxManaPotions - player.ManaPotions : 0;
 
         if (healSlotsAvailable <= 0 && manaSlotsAvailable <= 0)
         {
@@ -624,7 +624,7 @@ public partial class DungeonLocation : BaseLocation
             var result = await combatEngine.PlayerVsMonster(player, merchant, teammates: teammates, offerMonkEncounter: true, isDungeonFight: false);
 
             // A temple return skips the alignment change and the final PressAnyKey below.
-            if ((result.ShouldReturnToTemple))
+            if (result.ShouldReturnToTemple)
             {
                 gms.SetColor("yellow");
                 gms.WriteLine(Loc.Get("dungeon.awaken_temple"));
@@ -633,7 +633,7 @@ public partial class DungeonLocation : BaseLocation
                 return;
             }
 
-            if ((result.Outcome == CombatOutcome.Victory))
+            if (result.Outcome == CombatOutcome.Victory)
             {
                 long loot = currentDungeonLevel * 100 + dungeonRandom.Next(200);
                 // Only living entries with IsGroupedPlayer share the loot. Other teammates get

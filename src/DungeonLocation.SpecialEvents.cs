@@ -21,7 +21,7 @@ public partial class DungeonLocation : BaseLocation
             case 0:
                 // The upper bound is exclusive, so the gain is 50 to 549.
                 var goodKarma = dungeonRandom.Next(50, 550);
-                AlignmentSystem.Instance.ChangeAlignment(player, (int)goodKarma, true, "dungeon.scroll_blessing");
+                AlignmentSystem.Instance.ChangeAlignment(player, goodKarma, true, "dungeon.scroll_blessing");
                 gms.SetColor("bright_yellow");
                 gms.WriteLine(UsurperRemake.Systems.Loc.Get("dungeon.scroll_divine_light"));
                 gms.WriteLine(UsurperRemake.Systems.Loc.Get("dungeon.scroll_chivalry_gain", goodKarma));
@@ -214,7 +214,7 @@ public partial class DungeonLocation : BaseLocation
                 // MaxPotions; the Max(0) keeps a stock already above the cap from giving a
                 // negative amount.
                 int roll = dungeonRandom.Next(1, 4);
-                int healingRoom = currentPlayer.MaxPotions - (int)currentPlayer.Healing;
+                int healingRoom = currentPlayer.MaxPotions - currentPlayer.Healing;
                 int healingGained = Math.Min(roll, Math.Max(0, healingRoom));
                 // Whatever the healing stock could not take is offered to mana. For example,
                 // MaxPotions 10, Healing 9 and a roll of 3 give 1 healing and leave 2 for mana.
@@ -228,7 +228,7 @@ public partial class DungeonLocation : BaseLocation
                 }
                 if (manaSlotsLeft > 0 && currentPlayer.IsManaClass)
                 {
-                    int manaRoom = currentPlayer.MaxManaPotions - (int)currentPlayer.ManaPotions;
+                    int manaRoom = currentPlayer.MaxManaPotions - currentPlayer.ManaPotions;
                     int manaGained = Math.Min(manaSlotsLeft, Math.Max(0, manaRoom));
                     if (manaGained > 0)
                     {
