@@ -217,7 +217,7 @@ public partial class DungeonLocation : BaseLocation
             }
             // A true result means the encounter was fully handled here.
             if (await TryOldGodBossEncounter(player, room)) return;
-            // v0.57.5: Check if an Old God is sealed on this floor
+            // Check if an Old God is sealed on this floor
             // Use currentDungeonLevel (the actual dungeon entry floor), NOT room.Level.
             OldGodType? sealedGod = currentDungeonLevel switch
             {
@@ -236,7 +236,7 @@ public partial class DungeonLocation : BaseLocation
             if (sealedGod.HasValue)
             {
                 var godState = StoryProgressionSystem.Instance.OldGodStates.GetValueOrDefault(sealedGod.Value);
-                // v0.57.7: Treat Defeated, Saved, Allied and Consumed gods as resolved.
+                // Treat Defeated, Saved, Allied and Consumed gods as resolved.
                 // Allied/Consumed gods will never seal again, so the chamber should be empty on re-entry.
                 if (godState != null && (godState.Status == GodStatus.Defeated ||
                                          godState.Status == GodStatus.Saved ||
@@ -253,8 +253,8 @@ public partial class DungeonLocation : BaseLocation
                     return;
                 }
 
-                // v0.51.0: Don't auto-trigger Old God encounters in dungeons.
-                // Old Gods are now sealed in their chambers and must be met there.
+                // Don't auto-trigger Old God encounters in dungeons.
+                // Old Gods are sealed in their chambers and must be met there.
                 gms.SetColor("dark_magenta");
                 gms.WriteLine(Loc.Get("dungeon.ancient_presence_sealed"));
                 gms.WriteLine(Loc.Get("dungeon.prove_yourself_hint"), "gray");
@@ -278,7 +278,7 @@ public partial class DungeonLocation : BaseLocation
         // -2) = 1, and floor 20 gives 12 to 15.
         if (currentDungeonLevel >= 6 && !room.IsBossRoom && dungeonRandom.NextDouble() < 0.15f)
         {
-            // v0.57.8: Straggler encounter — a weaker monster, 5-8 levels below the floor
+            // Straggler encounter — a weaker monster, 5-8 levels below the floor
             monsterLevel = Math.Max(1, currentDungeonLevel - dungeonRandom.Next(5, 9));
             gms.SetColor("gray");
             gms.WriteLine(Loc.Get("dungeon.straggler_appears"));

@@ -19,7 +19,7 @@ namespace UsurperRemake.Locations;
 public partial class DungeonLocation
 {
     /// <summary>
-    /// Scene 13: Floor-triggered story moments
+    /// Floor-triggered story moments
     /// </summary>
     private async Task TriggerFloorStoryEvent(Character player, TerminalEmulator term)
     {

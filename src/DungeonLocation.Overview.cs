@@ -505,7 +505,7 @@ public partial class DungeonLocation : BaseLocation
         int level = player?.Level ?? 1;
 
         // Low-level players are told to explore first, regardless of seal count.
-        if (level < FloorReachTopAllowance)
+        if (level < 10)
         {
             return Loc.Get("dungeon.objective_explore");
         }
@@ -665,9 +665,7 @@ public partial class DungeonLocation : BaseLocation
 
         // Show fragments count
         int fragmentCount = ocean.CollectedFragments.Count;
-        // The constant that gates the explore objective in GetCurrentObjective is reused here as
-        // the fragment total, so changing it moves both.
-        int totalFragments = FloorReachTopAllowance;
+        int totalFragments = OceanPhilosophySystem.FragmentData.Count;
         gms.SetColor("gray");
         gms.WriteLine(Loc.Get("dungeon.wave_fragments", fragmentCount, totalFragments));
 

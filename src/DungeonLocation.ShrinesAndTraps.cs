@@ -178,7 +178,7 @@ public partial class DungeonLocation : BaseLocation
         if (lyris == null || lyris.IsRecruited || lyris.IsDead || player.Level < lyris.RecruitLevel)
             return false;
 
-        // 1.10.1 (LYR-2): she left of her own accord — the dungeon doesn't pull
+        // She left of her own accord — the dungeon doesn't pull
         // her back. Let the delver find the shrine dark instead.
         if (cs.IsDeparted(CompanionId.Lyris))
             return false;
@@ -370,7 +370,7 @@ public partial class DungeonLocation : BaseLocation
         {
             case 0:
                 gms.WriteLine(Loc.Get("dungeon.trap_floor_gives_way"), "white");
-                int fallDamage = currentDungeonLevel * 3 + dungeonRandom.Next(FloorReachTopAllowance);
+                int fallDamage = currentDungeonLevel * 3 + dungeonRandom.Next(10);
                 // The buff is applied before the stat check halves the damage. 40 damage with a
                 // 0.25 buff becomes 30, then 15 after a successful check.
                 fallDamage = ApplyTrapResistBuff(player, fallDamage);
@@ -661,7 +661,7 @@ public partial class DungeonLocation : BaseLocation
                         teammate.Gold += sharePerPerson;
                         teammate.Healing = Math.Min(teammate.MaxPotions, teammate.Healing + 3);
                         // Each teammate takes the same alignment hit as the leader
-                        AlignmentSystem.Instance.ChangeAlignment(teammate, FloorReachTopAllowance, false, "dungeon.merchant_rob_group");
+                        AlignmentSystem.Instance.ChangeAlignment(teammate, 10, false, "dungeon.merchant_rob_group");
                         // Passes the new gold total after the share is added.
                         teammate.Statistics?.RecordGoldChange(teammate.Gold);
 
@@ -687,7 +687,7 @@ public partial class DungeonLocation : BaseLocation
 
             // Applies whether the fight was won or not, as long as it did not end in a temple
             // return.
-            AlignmentSystem.Instance.ChangeAlignment(player, FloorReachTopAllowance, false, "dungeon.merchant_rob_leader");
+            AlignmentSystem.Instance.ChangeAlignment(player, 10, false, "dungeon.merchant_rob_leader");
             gms.SetColor("red");
             gms.WriteLine(Loc.Get("dungeon.merchant_darkness"));
         }

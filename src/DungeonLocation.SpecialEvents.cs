@@ -268,15 +268,15 @@ public partial class DungeonLocation : BaseLocation
                     currentDungeonLevel * 3,
                     0,
                     UsurperRemake.Systems.Loc.Get("dungeon.cry.join_me"),
-                    false,  // isUnique
-                    false,  // isBoss
+                    false,  // isUndead
+                    false,  // isEvil
                     UsurperRemake.Systems.Loc.Get("dungeon.gear.rusty_blade"),  // weapon
                     UsurperRemake.Systems.Loc.Get("dungeon.gear.tattered_armor"),  // armor
-                    false,  // hasSpellAbilities
-                    false,  // isMiniBoss
-                    currentDungeonLevel * 4,   // strength
-                    currentDungeonLevel * 2,   // defence
-                    currentDungeonLevel * 2    // stamina
+                    false,  // hasMagic
+                    false,  // hasDefBonus
+                    currentDungeonLevel * 4,   // gold
+                    currentDungeonLevel * 2,   // experience
+                    currentDungeonLevel * 2    // armPow
                 );
                 // Level is set again after creation so the monster's level matches the floor.
                 undeadMonster.Level = currentDungeonLevel;
@@ -494,18 +494,17 @@ public partial class DungeonLocation : BaseLocation
                     currentDungeonLevel * 5,
                     0,
                     UsurperRemake.Systems.Loc.Get("dungeon.cry.not_be_here"),
-                    false,  // isUnique
-                    false,  // isBoss
+                    false,  // isUndead
+                    false,  // isEvil
                     UsurperRemake.Systems.Loc.Get("dungeon.gear.void_blade"),  // weapon
                     UsurperRemake.Systems.Loc.Get("dungeon.gear.dimensional_armor"),  // armor
-                    true,   // hasSpellAbilities
-                    false,  // isMiniBoss
+                    true,   // hasMagic
+                    false,  // hasDefBonus
                     currentDungeonLevel * 6,
                     currentDungeonLevel * 4,
                     currentDungeonLevel * 3
                 );
-                // The guardian is five levels above the floor. IsMiniBoss is set here even though
-                // the factory argument was false.
+                // The guardian is five levels above the floor, and a mini-boss.
                 boss.Level = currentDungeonLevel + 5;
                 boss.IsMiniBoss = true;
 
@@ -628,8 +627,8 @@ public partial class DungeonLocation : BaseLocation
             var strScale = 0.8f + duelist.TimesEncountered * 0.05f; // grows with familiarity
             strScale = Math.Min(strScale, 1.2f);
             
-            // The duelist's stats mirror the player's, scaled. The defence-position value uses a
-            // fixed 0.8 of Wisdom, not the scale.
+            // The duelist's stats mirror the player's, scaled. The experience-position value uses
+            // a fixed 0.8 of Wisdom, not the scale.
             var duelistMonster = Monster.CreateMonster(
                 duelistLevel,
                 duelist.Name,
@@ -637,12 +636,12 @@ public partial class DungeonLocation : BaseLocation
                 (long)(player.Strength * strScale),
                 0,
                 duelist.GetBattleCry(),
-                false,  // isUnique
-                false,  // isBoss
+                false,  // isUndead
+                false,  // isEvil
                 ShownDuelistWeapon(duelist.Weapon),
                 UsurperRemake.Systems.Loc.Get("dungeon.gear.duelist_garb"),
-                false,  // hasSpellAbilities
-                false,  // isMiniBoss
+                false,  // hasMagic
+                false,  // hasDefBonus
                 (long)(player.Dexterity * strScale),
                 (long)(player.Wisdom * 0.8),
                 0
@@ -801,12 +800,12 @@ public partial class DungeonLocation : BaseLocation
                 (long)(player.Strength * 1.3),
                 0,
                 UsurperRemake.Systems.Loc.Get("dungeon.cry.die_enraged"),
-                false,  // isUnique
-                false,  // isBoss
+                false,  // isUndead
+                false,  // isEvil
                 ShownDuelistWeapon(duelist.Weapon),
                 UsurperRemake.Systems.Loc.Get("dungeon.gear.duelist_garb"),
-                false,  // hasSpellAbilities
-                false,  // isMiniBoss
+                false,  // hasMagic
+                false,  // hasDefBonus
                 player.Dexterity,
                 player.Wisdom,
                 0

@@ -12,7 +12,7 @@ namespace UsurperRemake.Locations;
 public partial class DungeonLocation : BaseLocation
 {
     /// <summary>Floors where an old god waits, and floors where a seal lies.</summary>
-    private static readonly int[] OldGodFloors = { 25, 40, 55, 70, 85, 95, 100 };
+    internal static readonly int[] OldGodFloors = { 25, 40, 55, 70, 85, 95, 100 };
     internal static readonly int[] SealFloors = { 15, 30, 45, 60, 80, 99 };
     /// <summary>Floors with a hidden, stronger guardian.</summary>
     internal static readonly int[] SecretBossFloors = { 20, 50, 75, 90 };

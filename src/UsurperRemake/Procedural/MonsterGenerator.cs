@@ -1,3 +1,4 @@
+using UsurperRemake.Locations;
 using UsurperRemake.Systems;
 
 namespace UsurperRemake.Procedural;
@@ -20,8 +21,7 @@ public static class MonsterGenerator
     /// <summary>Monsters grow fiercer on the floors leading to an old god's prison: up to +50% within five floors.</summary>
     public static double OldGodApproachScale(int floor)
     {
-        int[] godFloors = { 25, 40, 55, 70, 85, 95, 100 };
-        int distance = godFloors.Where(g => g >= floor).Select(g => g - floor).DefaultIfEmpty(99).Min();
+        int distance = DungeonLocation.OldGodFloors.Where(g => g >= floor).Select(g => g - floor).DefaultIfEmpty(99).Min();
         return distance <= 5 ? 1.0 + (5 - distance) * 0.1 : 1.0;
     }
 
