@@ -73,7 +73,7 @@ public partial class DungeonLocation : BaseLocation
 		var sealOnFloor = SevenSealsSystem.Instance.GetSealForFloor(currentDungeonLevel);
 		// This list only decides which messages print. The seal state below follows
 		// GetSealForFloor alone.
-		bool sealFloor = new[] { 15, 30, 45, 60, 80, 99 }.Contains(currentDungeonLevel);
+		bool sealFloor = SealFloors.Contains(currentDungeonLevel);
 		var storyForSeal = StoryProgressionSystem.Instance;
 
 		if (sealFloor)

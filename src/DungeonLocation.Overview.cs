@@ -123,7 +123,7 @@ public partial class DungeonLocation : BaseLocation
     {
         Character player = currentPlayer;
         // Level 100 is the cap, so no next-level requirement is looked up beyond it.
-        if (player == null || player.Level >= 100) return;
+        if (player == null || player.Level >= LevelMasterLocation.MaxLevel) return;
         // XP is compared against the requirement for the next level, so a player at level 10 is
         // checked against level 11's threshold.
         long nextLevelXP = GameConfig.GetExperienceForLevel(player.Level + 1);
