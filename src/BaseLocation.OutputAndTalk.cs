@@ -343,13 +343,13 @@ public abstract partial class BaseLocation
 
         while (true)
         {
-            // Ceiling division with MinTurnsBetweenApproaches as the page size: with a page size
+            // Ceiling division with PickListPageSize as the page size: with a page size
             // of 10, 23 rows give (23 + 9) / 10 = 3 pages. Max keeps at least one page.
-            int totalPages = Math.Max(1, (shown.Count + MinTurnsBetweenApproaches - 1) / MinTurnsBetweenApproaches);
+            int totalPages = Math.Max(1, (shown.Count + PickListPageSize - 1) / PickListPageSize);
             // Clamped on every pass because `shown` can shrink after narrowing, which would leave
             // the old index past the last page.
             pageIndex = Math.Clamp(pageIndex, 0, totalPages - 1);
-            var pageItems = shown.Skip(pageIndex * MinTurnsBetweenApproaches).Take(MinTurnsBetweenApproaches).ToList();
+            var pageItems = shown.Skip(pageIndex * PickListPageSize).Take(PickListPageSize).ToList();
 
             gms.ClearScreen();
             WriteSectionHeader(Loc.Get(titleKey, titleArgs), "bright_cyan");
@@ -364,7 +364,7 @@ public abstract partial class BaseLocation
             {
                 // Numbers continue across pages: with a page size of 10, the first row of the
                 // second page is 11.
-                int number = pageIndex * MinTurnsBetweenApproaches + i + 1;
+                int number = pageIndex * PickListPageSize + i + 1;
                 gms.SetColor(rowColor?.Invoke(pageItems[i]) ?? "white");
                 gms.WriteLine(IsScreenReader
                     ? $"  {number}. {rowFormatter(pageItems[i])}"
@@ -375,8 +375,8 @@ public abstract partial class BaseLocation
             {
                 gms.SetColor("darkgray");
                 gms.WriteLine(Loc.Get("team.recruit_page_footer",
-                    pageIndex * MinTurnsBetweenApproaches + 1,
-                    pageIndex * MinTurnsBetweenApproaches + pageItems.Count,
+                    pageIndex * PickListPageSize + 1,
+                    pageIndex * PickListPageSize + pageItems.Count,
                     shown.Count, pageIndex + 1, totalPages));
             }
             // Show that 0 cancels, in the same form as the numbered rows.

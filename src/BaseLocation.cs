@@ -13,8 +13,8 @@ public abstract partial class BaseLocation
     /// </summary>
     protected TerminalEmulator gms;
     protected Character currentPlayer;  // Store passed-in player reference to avoid LocationManager reference issues
-    /// <summary>Minimum game turns at your level before an NPC can Approach you</summary>
-    private const int MinTurnsBetweenApproaches = 10;
+    /// <summary>Rows per page of PickFromList.</summary>
+    private const int PickListPageSize = 10;
     // When a location needs to redraw on next pass (e.g. exited Modify Character)
     protected bool _skipNextRedraw;
     private bool _locationEntryDisplayed; // Track if we've displayed for current entry

@@ -280,10 +280,10 @@ public partial class InnLocation : BaseLocation
         }
 
         // If someone has died
-        var recentDeaths = UsurperRemake.Systems.NPCSpawnSystem.Instance?.ActiveNPCs?.FirstOrDefault(n => n.IsDead);
+        var deadNpc = UsurperRemake.Systems.NPCSpawnSystem.Instance?.ActiveNPCs?.FirstOrDefault(n => n.IsDead);
         // This is the first dead NPC in ActiveNPCs order.
-        if (recentDeaths != null)
-            return Loc.Get("inn.bartender_rumor_death", recentDeaths.Name2);
+        if (deadNpc != null)
+            return Loc.Get("inn.bartender_rumor_death", deadNpc.Name2);
 
         // Generic wisdom
         var generic = new[] {
@@ -373,7 +373,7 @@ public partial class InnLocation : BaseLocation
         if (npc.NPCFaction != null)
         {
             // Faction values other than these three get the same text as having no faction.
-            var teamStr = npc.NPCFaction switch
+            var factionText = npc.NPCFaction switch
             {
                 UsurperRemake.Systems.Faction.TheCrown => Loc.Get("inn.bartender_ask_faction_crown"),
                 UsurperRemake.Systems.Faction.TheShadows => Loc.Get("inn.bartender_ask_faction_shadows"),
@@ -381,7 +381,7 @@ public partial class InnLocation : BaseLocation
                 _ => Loc.Get("inn.bartender_ask_no_faction"),
             };
             gms.SetColor("cyan");
-            gms.WriteLine($"  {teamStr}");
+            gms.WriteLine($"  {factionText}");
         }
         else
         {

@@ -149,11 +149,11 @@ public partial class InnLocation : BaseLocation
             int targetLevel = data?.Player?.Level ?? 1;
             if (Math.Abs(targetLevel - myLevel) <= 5)
             {
-                int guardCount2 = 0;
+                int guardCount = 0;
                 // Malformed or empty guard JSON counts as zero guards. Only the count is used
                 // here, for the label.
-                try { guardCount2 = System.Text.Json.JsonSerializer.Deserialize<List<object>>(sp.GuardsJson)?.Count ?? 0; } catch { }
-                var guardInfo = guardCount2 > 0 ? $" [{Loc.Get(guardCount2 == 1 ? "inn.sleeper_guard" : "inn.sleeper_guards", guardCount2)}]" : "";
+                try { guardCount = System.Text.Json.JsonSerializer.Deserialize<List<object>>(sp.GuardsJson)?.Count ?? 0; } catch { }
+                var guardInfo = guardCount > 0 ? $" [{Loc.Get(guardCount == 1 ? "inn.sleeper_guard" : "inn.sleeper_guards", guardCount)}]" : "";
                 var playerLabel = $"{sp.Username} ({Loc.Get("inn.sleeper_level", targetLevel)}){guardInfo} [{Loc.Get("inn.sleeping_player")}]";
                 foreach (var row in SleeperRows(targets.Count + 1, playerLabel))
                     terminal.WriteLine(row, "red");
@@ -317,12 +317,12 @@ public partial class InnLocation : BaseLocation
             var (stolenItemName, stolenItemFamily) = await StealRandomItem(backend, target.Username, victimSave);
 
             // Half the captured gold, truncated, e.g. 999 gold yields 499.
-            long goldFromGold = (long)(victimGold * 0.5f);
-            if (goldFromGold > 0)
+            long goldStolen = (long)(victimGold * 0.5f);
+            if (goldStolen > 0)
             {
-                currentPlayer!.Gold += goldFromGold;
-                await backend.DeductGoldFromPlayer(target.Username, goldFromGold);
-                terminal.WriteLine(Loc.Get("inn.atk_steal_gold", goldFromGold.ToString("N0")), "yellow");
+                currentPlayer!.Gold += goldStolen;
+                await backend.DeductGoldFromPlayer(target.Username, goldStolen);
+                terminal.WriteLine(Loc.Get("inn.atk_steal_gold", goldStolen.ToString("N0")), "yellow");
             }
 
             if (stolenItemName != null)
@@ -344,7 +344,7 @@ public partial class InnLocation : BaseLocation
                 Msg = currentPlayer.Name2,
                 W = "player",
                 O = "attacker_won",
-                G = goldFromGold,
+                G = goldStolen,
                 I = (object?)stolenItemName,
                 X = xpLoss,
             });
@@ -353,7 +353,7 @@ public partial class InnLocation : BaseLocation
             // Notify victim — localized per their own language
             var murderer = currentPlayer.Name2;
             await backend.SendMessageToKeyLocalized(murderer, target.Username, "sleep_attack",
-                lang => SleepMurderMail(lang, murderer, goldFromGold, stolenItemName, stolenItemFamily));
+                lang => SleepMurderMail(lang, murderer, goldStolen, stolenItemName, stolenItemFamily));
 
             terminal.SetColor("dark_red");
             terminal.WriteLine(Loc.Get("inn.atk_leave_body", target.Username));

@@ -579,12 +579,12 @@ public partial class InnLocation : BaseLocation
         // Rest for the night (offline only)
         if (!BBS.DoorMode.IsOnlineMode && currentPlayer != null)
         {
-            string restKey = DailySystemManager.CanRestForNight(currentPlayer)
+            string restLabel = DailySystemManager.CanRestForNight(currentPlayer)
                 ? Loc.Get("inn.bbs_sleep")
                 : Loc.Get("inn.bbs_wait");
             // Offline, R shares a row with Z. Online, R sits alone in the else branch. Either way,
             // R is always shown.
-            ShowBBSMenuRow(("Z", "bright_yellow", restKey), ("R", "bright_yellow", Loc.Get("inn.return")));
+            ShowBBSMenuRow(("Z", "bright_yellow", restLabel), ("R", "bright_yellow", Loc.Get("inn.return")));
         }
         else
         {

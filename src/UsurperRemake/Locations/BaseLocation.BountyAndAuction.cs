@@ -439,7 +439,7 @@ namespace UsurperRemake.Locations
             {
                 var npc = npcsHere[i];
                 var relationStatus = RelationshipSystem.GetRelationshipStatus(currentPlayer, npc);
-                var (nameColor, relDisplay, relEmoji) = GetRelationshipDisplayInfo(relationStatus);
+                var (nameColor, relDisplay, relationExtra) = GetRelationshipDisplayInfo(relationStatus);
 
                 gms.SetColor("white");
                 gms.Write("  [");
@@ -457,8 +457,8 @@ namespace UsurperRemake.Locations
                 gms.Write(" [");
                 gms.SetColor(nameColor);
                 gms.Write($"{relDisplay}");
-                if (!string.IsNullOrEmpty(relEmoji))
-                    gms.Write($" {relEmoji}");
+                if (!string.IsNullOrEmpty(relationExtra))
+                    gms.Write($" {relationExtra}");
                 gms.SetColor("gray");
                 gms.WriteLine("]");
             }
