@@ -67,7 +67,7 @@ public abstract partial class BaseLocation
         };
         // No progress percentage is shown at level 100 or above, because no next-level threshold
         // is queried there.
-        if (currentPlayer.Level < 100)
+        if (currentPlayer.Level < LevelMasterLocation.MaxLevel)
         {
             long currentExp = currentPlayer.Experience;
             long nextLevelExp = GameConfig.GetExperienceForLevel(currentPlayer.Level + 1);

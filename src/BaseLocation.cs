@@ -19,7 +19,7 @@ public abstract partial class BaseLocation
     protected bool _skipNextRedraw;
     private bool _locationEntryDisplayed; // Track if we've displayed for current entry
     private const int MaxRowWidth = 79;       // shop box: ║ + " " + 75 + " " + ║; auction box subtracts one more
-    private const int AuctionItemWidth = 22;  // bid rows: number(3)+tag(5)+≤15 truncated weapon name
+    private const int AuctionItemWidth = 22;  // the auction list's item column
     private const int AuctionSellerWidth = 13;
     /// <summary>
     /// Test seam: when set, locations that persist gear (the Armor/Weapon Shops, Armory)

@@ -21,7 +21,7 @@ public partial class InnLocation : BaseLocation
         WriteBoxHeader(UsurperRemake.Systems.Loc.Get("inn.select_companions"), "cyan", 78);
         terminal.WriteLine("");
         terminal.SetColor("gray");
-        terminal.WriteLine(UsurperRemake.Systems.Loc.Get("inn.companion_limit", 4));
+        terminal.WriteLine(UsurperRemake.Systems.Loc.Get("inn.companion_limit", CompanionSystem.MaxActive));
         terminal.WriteLine(UsurperRemake.Systems.Loc.Get("inn.companion_warning"));
         terminal.WriteLine("");
         terminal.SetColor("yellow");
@@ -75,7 +75,7 @@ public partial class InnLocation : BaseLocation
                 // The cap is checked before each add, so only the first four valid numbers count.
                 // Duplicate numbers are not filtered out: "1 1" adds the same id twice and fills
                 // two of the four slots.
-                if (selectedIds.Count < 4) // Max companions
+                if (selectedIds.Count < CompanionSystem.MaxActive)
                 {
                     selectedIds.Add(allCompanions[idx - 1].Id);
                 }

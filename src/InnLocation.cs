@@ -357,7 +357,7 @@ public partial class InnLocation : BaseLocation
             // Screen-reader path: single-column menu with the same keys and order.
             gms.WriteLine(Loc.Get("inn.activities"));
             gms.WriteLine("");
-            WriteSRMenuOption("D", Loc.Get("inn.drink") + " (5 " + Loc.Get("status.gold_label") + ")");
+            WriteSRMenuOption("D", Loc.Get("inn.drink") + $" ({DrinkPrice} " + Loc.Get("status.gold_label") + ")");
             WriteSRMenuOption("B", Loc.Get("inn.bartender"));
             WriteSRMenuOption("T", Loc.Get("inn.talk"));
             WriteSRMenuOption("F", Loc.Get("inn.fight_seth"));
@@ -391,7 +391,7 @@ public partial class InnLocation : BaseLocation
                 // The cost is the player's level times 75, truncated to a whole number. For
                 // example, level 7 costs 525 and level 20 costs 1500. This line needs a current
                 // player.
-                long logoutCost = (long)(currentPlayer.Level * 75f);
+                long logoutCost = (long)(currentPlayer.Level * RoomCostPerLevel);
                 WriteSRMenuOption("N", Loc.Get("inn.rent_room_logout", logoutCost));
                 WriteSRMenuOption("K", Loc.Get("inn.attack_sleeper"));
             }
@@ -428,7 +428,7 @@ public partial class InnLocation : BaseLocation
             gms.SetColor("darkgray"); gms.Write("["); gms.SetColor("bright_yellow"); gms.Write(key2); gms.SetColor("darkgray"); gms.Write("] "); gms.SetColor("white"); gms.WriteLine(label2);
         }
 
-        InnMenuRow("D", Loc.Get("inn.drink") + " (5 " + Loc.Get("status.gold_label") + ")",   "B", Loc.Get("inn.bartender"));
+        InnMenuRow("D", Loc.Get("inn.drink") + $" ({DrinkPrice} " + Loc.Get("status.gold_label") + ")",   "B", Loc.Get("inn.bartender"));
         InnMenuRow("T", Loc.Get("inn.talk"),                                                  "F", Loc.Get("inn.fight_seth"));
         InnMenuRow("G", Loc.Get("inn.drinking_game"),                                         "U", Loc.Get("inn.gossip"));
         InnMenuRow("E", Loc.Get("inn.rest"),                                                  "O", Loc.Get("inn.order_food"));
@@ -468,7 +468,7 @@ public partial class InnLocation : BaseLocation
         // BBS login/logout mode options
         if (BBS.DoorMode.IsOnlineMode)
         {
-            long logoutCost = (long)(currentPlayer.Level * 75f);
+            long logoutCost = (long)(currentPlayer.Level * RoomCostPerLevel);
             // Write rather than WriteLine, so the K option stays on the same line after four
             // spaces.
             gms.SetColor("darkgray"); gms.Write("["); gms.SetColor("bright_yellow"); gms.Write("N"); gms.SetColor("darkgray"); gms.Write("] "); gms.SetColor("bright_green"); gms.Write(Loc.Get("inn.rent_room_logout", logoutCost) + "    ");
@@ -570,7 +570,7 @@ public partial class InnLocation : BaseLocation
         {
             // Same cost rule as the other menus: level times 75, truncated. For example, level 12
             // costs 900.
-            long logoutCost = (long)(currentPlayer.Level * 75f);
+            long logoutCost = (long)(currentPlayer.Level * RoomCostPerLevel);
             ShowBBSMenuRow(
                 ("N", "bright_yellow", Loc.Get("inn.bbs_room", logoutCost)),
                 ("K", "bright_yellow", Loc.Get("inn.bbs_attack_sleeper")));

@@ -548,14 +548,14 @@ namespace UsurperRemake.Locations
                 gms.SetColor("white");
                 // Names are cut to 21 characters and padded to 22, leaving at least one space
                 // before the stats column.
-                gms.Write($"{Truncate(listing.ItemName, 21),-22} ");
+                gms.Write($"{Truncate(listing.ItemName, 21),-AuctionItemWidth} ");
                 gms.SetColor("cyan");
                 gms.Write($"{statsStr,-16} ");
                 gms.SetColor("bright_green");
                 gms.Write($"{listing.Price:N0}g".PadLeft(10));
                 gms.Write(" ");
                 gms.SetColor(isOwn ? "cyan" : "gray");
-                gms.Write($"{Truncate(listing.Seller, 12),-13} ");
+                gms.Write($"{Truncate(listing.Seller, 12),-AuctionSellerWidth} ");
                 gms.SetColor("darkgray");
                 gms.WriteLine(timeStr);
             }

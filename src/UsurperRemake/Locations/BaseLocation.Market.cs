@@ -30,8 +30,8 @@ public abstract partial class BaseLocation
     /// <summary>The listing table's column names, aligned with BrowseAuctions' rows; a sentence for a screen reader.</summary>
     private string AuctionListHeader() => IsScreenReader
         ? Loc.Get("base.auction_columns_sr")
-        : $"  {"#",-4} {Cell(Loc.Get("base.auction_col_item"), 22)} {Cell(Loc.Get("base.auction_col_stats"), 16)} " +
-          $"{Loc.Get("base.auction_col_price"),10} {Cell(Loc.Get("base.auction_col_seller"), 13)} {Loc.Get("base.auction_col_time")}";
+        : $"  {"#",-4} {Cell(Loc.Get("base.auction_col_item"), AuctionItemWidth)} {Cell(Loc.Get("base.auction_col_stats"), 16)} " +
+          $"{Loc.Get("base.auction_col_price"),10} {Cell(Loc.Get("base.auction_col_seller"), AuctionSellerWidth)} {Loc.Get("base.auction_col_time")}";
 
     /// <summary>One listing up close; anyone but its seller may buy it.</summary>
     private async Task ShowAuctionItemDetails(AuctionListing listing, Item item, string username, SqlSaveBackend backend)
