@@ -31,7 +31,7 @@ public abstract partial class BaseLocation
     /// <summary>Server-filter wishlist floor: candidates at or above this are always "useful".</summary>
     private const int UsefulGearFloor = 1_000_000;
     /// <summary>
-    /// Location → establishment-id map for the closed-by-decree guard (C14). Only
+    /// Location → establishment-id map for the closed-by-decree guard. Only
     /// establishment types are listed: Castle/MainStreet/Dungeon are open to gladiators, Inn
     /// is fugitive safe-ground, Church/Temple have re-open providers the decree could
     /// overwrite, and Prison runs its own system.
@@ -53,7 +53,7 @@ public abstract partial class BaseLocation
         [typeof(GregRoomLocation)] = "GregRoom",
     };
 
-    /// <summary>Server-affordances stage 1: is the player connecting through the BBS
+    /// <summary>Is the player connecting through the BBS
     /// door (as opposed to the standalone console app)? Used to gate door-only gestures
     /// like repaint triggers. Centralized here so the gates added across this file all
     /// read the same signal, matching the inline checks elsewhere in the class.</summary>
@@ -90,7 +90,7 @@ public abstract partial class BaseLocation
     protected void RequestRedisplay() => _locationEntryDisplayed = false;
 
     /// <summary>
-    /// Pure others-in-room filter for the location box's co-presence line (C20 U1). Shared
+    /// Pure others-in-room filter for the location box's co-presence line. Shared
     /// single source of truth with the VM board: same room, minus self, gated by
     /// RoomRegistry.ShowsCoPresence so baseless ("else") locations never advertise a pane/line
     /// their surface won't render. Location comparison is exact-match ordinal — the caller
@@ -116,19 +116,19 @@ public abstract partial class BaseLocation
     }
     
     /// <summary>
-    /// UL2: Emit GMCP Char.Vitals for the connected session after a state change.
+    /// Emit GMCP Char.Vitals for the connected session after a state change.
     /// </summary>
     private void EmitGmcpVitals(Character player) =>
         UsurperRemake.Server.GmcpBridge.EmitVitalsIfChanged(player);
 
     /// <summary>
-    /// UL2: Emit GMCP Char.Status for the connected session.
+    /// Emit GMCP Char.Status for the connected session.
     /// </summary>
     private void EmitGmcpStatus(Character player) =>
         UsurperRemake.Server.GmcpBridge.EmitStatusIfChanged(player);
 
     /// <summary>
-    /// B4a-1: Greedy first-fit paging for shop/armory/clothing/armor-shop item lists.
+    /// Greedy first-fit paging for shop/armory/clothing/armor-shop item lists.
     /// Each page starts at startsAt[k]; whole rows are packed against the line budget
     /// (when set) with the per-page row cap. A single row taller than the budget still
     /// gets a page of its own. Pagination counters at display sites derive from the
@@ -167,7 +167,7 @@ public abstract partial class BaseLocation
     }
 
     /// <summary>
-    /// B4a-1: The shop row budget, computed at the point of display from what's already
+    /// The shop row budget, computed at the point of display from what's already
     /// on screen — a BBS terminal's real height is only known once its size is detected,
     /// often after setup, so this can't be stored at setup time. Returns null outside a
     /// door session. The +4 tail is the prompt at the bottom; the result is at least 5
@@ -290,7 +290,7 @@ public abstract partial class BaseLocation
         // Trigger quest system location visit
         QuestSystem.OnLocationVisited(player, LocationId);
 
-        // Sync local Character flags with NPC world state (resolves Remakes 13 & 14)
+        // Sync local Character flags with NPC world state
         SyncPlayerWorldState(player);
 
         // Immortals are confined to the Pantheon.
@@ -306,7 +306,7 @@ public abstract partial class BaseLocation
             throw new LocationExitException(GameLocation.Pantheon);
         }
 
-        // C14: King closed this establishment by decree — refuse entry so the
+        // King closed this establishment by decree — refuse entry so the
         // building goes visually dark.
         if (IsClosedByRoyalDecree())
         {
@@ -372,7 +372,7 @@ public abstract partial class BaseLocation
     }
     
     /// <summary>
-    /// Show pending news directly in-game (C8).
+    /// Show pending news directly in-game.
     /// </summary>
     private async Task ShowPendingGameNotifications(TerminalEmulator term)
     {
@@ -398,7 +398,7 @@ public abstract partial class BaseLocation
     }
     
     /// <summary>
-    /// Whether this location is an establishment the King can close by decree (C14).
+    /// Whether this location is an establishment the King can close by decree.
     /// </summary>
     private bool IsClosedByRoyalDecree()
     {
@@ -417,7 +417,7 @@ public abstract partial class BaseLocation
 
     /// <summary>
     /// Sync player's local Character flags with NPC.IsDead / NPC.IsActive.
-    /// Resolves Remakes 13 (King flag) and 14 (CTurf flag).
+    /// Covers the King flag and the CTurf flag.
     /// Called on every EnterLocation so no stale state survives between visits.
     /// </summary>
     private void SyncPlayerWorldState(Character player)
@@ -562,7 +562,7 @@ public abstract partial class BaseLocation
     }
 
     /// <summary>
-    /// Implicit reputation (§2.8): when NPCs who formed moderate impressions of the player
+    /// Implicit reputation: when NPCs who formed moderate impressions of the player
     /// reconvene at this location, surface their shared mood as a one-line whisper.
     /// Only fires when 2+ NPCs here have strong feelings — normal visits pass silently.
     /// </summary>
@@ -798,10 +798,10 @@ public abstract partial class BaseLocation
         gms.WriteLine($"  " + Loc.Get($"stranger.disguise.{encounter.Disguise}.desc"));
         gms.WriteLine("");
         
-        // Brief pause for dramatic effect (server pacing — was 1500ms)
+        // Brief pause for dramatic effect
         await UsurperRemake.Pacing.Wait(1500);
         
-        // Quick dialogue display (server pacing — was 800ms per line)
+        // Quick dialogue display
         var lines = encounter.Dialogue.Split('\n');
         foreach (var line in lines)
         {
@@ -819,7 +819,7 @@ public abstract partial class BaseLocation
         // as Silent with no receptivity change.
         int receptivityChange = 0;
         
-        // Check if encounter has scripted response options (new system)
+        // Check if encounter has scripted response options
         if (encounter.ResponseOptions != null && encounter.ResponseOptions.Count > 0)
         {
             // Use scripted response options

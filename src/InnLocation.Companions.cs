@@ -7,7 +7,6 @@ namespace UsurperRemake.Locations;
 
 /// <summary>
 /// "The Knife Edge" - Ancient Inn
-/// Enhanced with IGM-Style Modern UI
 /// </summary>
 public partial class InnLocation : BaseLocation
 {

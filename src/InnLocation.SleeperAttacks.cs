@@ -10,7 +10,7 @@ using System.Text.Json;
 namespace UsurperRemake.Locations;
 
 /// <summary>
-/// Inn location for Usurper - refactored to use BaseLocation for standardized output
+/// Inn location for Usurper
 /// </summary>
 public partial class InnLocation : BaseLocation
 {
