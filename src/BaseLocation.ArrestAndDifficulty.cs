@@ -83,7 +83,7 @@ public abstract partial class BaseLocation
                 long guardHp = (long)(100 * guardLevel + Math.Pow(guardLevel, 1.4) * 25);
                 // guardLevel * 2 / 3 is integer arithmetic applied left to right: guardLevel 10
                 // gives 20 / 3 = 6.
-                var royalGuard = new Monster
+                guardMonsters[i] = new Monster
                 {
                     Name = MonsterNames.FromKey("base.royal_guard"),
                     Level = guardLevel,
@@ -96,7 +96,6 @@ public abstract partial class BaseLocation
                     WeaponName = "Halberd",
                     ArmorName = "Half-Plate",
                 };
-                guardMonsters[i] = royalGuard;
             }
 
             // Only raised for the duration of this fight; the finally block below lowers it.

@@ -648,9 +648,6 @@ public abstract partial class BaseLocation
         // Blank row
         HelpRow(new[] { new ChromeRun("bright_cyan", "║"), new ChromeRun("", new string(' ', 78)), new ChromeRun("bright_cyan", "║") });
 
-        // This is fetched for the help rows but not used in the lines below.
-        string or = Loc.Get("base.or");
-
         // Info commands
         HelpCmdRow3("/stats", "%", Loc.Get("base.help_stats"));
         HelpCmdRow3("/inventory", "*", Loc.Get("base.help_inventory"));

@@ -602,7 +602,7 @@ public abstract partial class BaseLocation
                 }
             }
 
-            RelationshipSystem.UpdateRelationship(currentPlayer, (Character)npc, 1, 1);
+            RelationshipSystem.UpdateRelationship(currentPlayer, npc, 1, 1);
             // Captured before ApplyFriendTalk is called on the next line, so the value handed to
             // ReportGain is the pre-talk Mental.
             int mentalBefore = currentPlayer.Mental;
@@ -618,7 +618,6 @@ public abstract partial class BaseLocation
 
     private string[] GenerateNPCChat(NPC npc)
     {
-        var random = Random.Shared;
         var chats = new List<string[]>();
 
         switch (npc.Class)
@@ -656,7 +655,7 @@ public abstract partial class BaseLocation
         }
 
         // One whole set is chosen uniformly. Evil sets hold three lines; the others hold two.
-        return chats[random.Next(chats.Count)];
+        return chats[Random.Shared.Next(chats.Count)];
     }
 
     private async Task AskForRumors(NPC npc)
@@ -666,10 +665,9 @@ public abstract partial class BaseLocation
         gms.WriteLine("  " + Loc.Get("base.ask_rumors_to", npc.Name2));
         gms.WriteLine("");
 
-        var random = Random.Shared;
         var rumors = GetRumors();
         // A uniform pick from a fresh array of 15 rumors, built on every call.
-        var rumor = rumors[random.Next(rumors.Length)];
+        var rumor = rumors[Random.Shared.Next(rumors.Length)];
 
         gms.SetColor("yellow");
         gms.WriteLine("  " + Loc.Get("base.npc_whispers", npc.Name2));

@@ -793,9 +793,9 @@ public abstract partial class BaseLocation
         gms.SetColor("white");
         // Both strings are looked up under a key built from the disguise's name, so every disguise
         // value needs .name and .desc entries.
-        gms.WriteLine($"  " + Loc.Get($"stranger.disguise.{encounter.Disguise}.name"));
+        gms.WriteLine("  " + Loc.Get($"stranger.disguise.{encounter.Disguise}.name"));
         gms.SetColor("gray");
-        gms.WriteLine($"  " + Loc.Get($"stranger.disguise.{encounter.Disguise}.desc"));
+        gms.WriteLine("  " + Loc.Get($"stranger.disguise.{encounter.Disguise}.desc"));
         gms.WriteLine("");
         
         // Brief pause for dramatic effect
@@ -806,7 +806,7 @@ public abstract partial class BaseLocation
         foreach (var line in lines)
         {
             gms.SetColor("bright_magenta");
-            gms.WriteLine($"  " + line);
+            gms.WriteLine("  " + line);
             await UsurperRemake.Pacing.Wait(800);
         }
         
@@ -824,7 +824,7 @@ public abstract partial class BaseLocation
         {
             // Use scripted response options
             gms.SetColor("cyan");
-            gms.WriteLine($"" + Loc.Get("base.how_respond") + "");
+            gms.WriteLine(Loc.Get("base.how_respond"));
             gms.WriteLine("");
 
             foreach (var option in encounter.ResponseOptions)
@@ -865,7 +865,7 @@ public abstract partial class BaseLocation
                 foreach (var replyLine in selectedOption.StrangerReply)
                 {
                     gms.SetColor("magenta");
-                    gms.WriteLine($"  " + replyLine);
+                    gms.WriteLine("  " + replyLine);
                     await UsurperRemake.Pacing.Wait(800);
                 }
                 gms.WriteLine("");
@@ -877,7 +877,7 @@ public abstract partial class BaseLocation
             var options = UsurperRemake.Systems.StrangerEncounterSystem.Instance.GetResponseOptions(encounter, currentPlayer);
 
             gms.SetColor("cyan");
-            gms.WriteLine($"" + Loc.Get("base.how_respond") + "");
+            gms.WriteLine(Loc.Get("base.how_respond"));
             gms.WriteLine("");
 
             foreach (var (key, display, reply) in options)
@@ -902,7 +902,7 @@ public abstract partial class BaseLocation
             {
                 gms.WriteLine("");
                 gms.SetColor("magenta");
-                gms.WriteLine($"  " + selectedOption.Item3);
+                gms.WriteLine("  " + selectedOption.Item3);
                 gms.WriteLine("");
             }
         }

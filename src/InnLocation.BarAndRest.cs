@@ -69,8 +69,7 @@ public partial class InnLocation : BaseLocation
                         // as one sentence, for example "The king" becomes "the king".
                         if (clean.Length > 0 && char.IsUpper(clean[0]))
                         {
-                            var lower = char.ToLower(clean[0]);
-                            clean = lower + clean.Substring(1);
+                            clean = char.ToLower(clean[0]) + clean.Substring(1);
                         }
                         gms.WriteLine($"{clean}\"");
                         gms.WriteLine("");

@@ -364,7 +364,7 @@ public partial class InnLocation : BaseLocation
     private async Task HandlePersonalQuestInteraction(UsurperRemake.Systems.Companion companion)
     {
         terminal.ClearScreen();
-        WriteSectionHeader($"{companion.LocQuestName}", "bright_magenta");
+        WriteSectionHeader(companion.LocQuestName, "bright_magenta");
         terminal.WriteLine("");
 
         // Any quest that has already started falls into the else branch, including a completed

@@ -59,7 +59,7 @@ public partial class InnLocation : BaseLocation
             // made. A null description gives an empty head and no continuation lines.
             var rest = take < words.Length
                 ? string.Join(" ", words.Skip(take))
-                : (string?)null;
+                : null;
             var cont = rest != null
                 ? UIHelper.WordWrap(rest, Width - ContinuationIndent, 0)
                 : new List<string>();

@@ -456,7 +456,7 @@ namespace UsurperRemake.Locations
 
                 gms.Write(" [");
                 gms.SetColor(nameColor);
-                gms.Write($"{relDisplay}");
+                gms.Write(relDisplay);
                 if (!string.IsNullOrEmpty(relationExtra))
                     gms.Write($" {relationExtra}");
                 gms.SetColor("gray");
