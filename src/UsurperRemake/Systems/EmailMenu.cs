@@ -20,9 +20,9 @@ namespace UsurperRemake.Systems
             terminal.WriteLine(GameConfig.ScreenReaderMode ? Loc.Get("email.title") : Loc.Get("email.title_visual"));
             terminal.WriteLine("");
 
-            // Item2 holds the address. Null means none on file, and that decides whether option 2
+            // The address. Null means none on file, and that decides whether option 2
             // is offered.
-            string email = db.GetAccountEmail(username).Item2;
+            string email = db.GetAccountEmail(username).Email;
             if (email != null)
             {
                 terminal.WriteLine(Loc.Get("email.current", AccountEmail.Mask(email)), "white");

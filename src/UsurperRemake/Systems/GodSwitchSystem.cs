@@ -57,10 +57,10 @@ public static class GodSwitchSystem
     /// </summary>
     public static GodSwitchCost Preview(Character c, string newGod, GodSystem? gods = null)
     {
-        var oldGodNullable = c is null ? null : GodRegistry.GetWorshippedGod(c, gods);
+        var worshipped = c is null ? null : GodRegistry.GetWorshippedGod(c, gods);
 
         // No character or no worshipped god costs nothing, and LeavesAGod is then false.
-        if (c is null || oldGodNullable is not { } oldGodInfo)
+        if (c is null || worshipped is not { } oldGodInfo)
         {
             return new GodSwitchCost("", false, 0, 0, 0L);
         }

@@ -146,9 +146,9 @@ internal sealed class OnlineAuthFlow
             if (choice == "L") {
                 terminal.WriteLine("");
                 terminal.SetColor("bright_white");
-                string unPrompt = string.IsNullOrEmpty(savedName)
+                string usernamePrompt = string.IsNullOrEmpty(savedName)
                     ? $"  {Loc.Get("online.username_prompt")}" : $"  {Loc.Get("online.username_prompt")}[{savedName}] ";
-                username = (await terminal.GetInput(unPrompt)).Trim();
+                username = (await terminal.GetInput(usernamePrompt)).Trim();
                 if (string.IsNullOrEmpty(username)) {
                     // Blank input falls back to the saved name. Without one, the menu is shown
                     // again.
@@ -163,9 +163,9 @@ internal sealed class OnlineAuthFlow
             } else if (choice == "R") {
                 terminal.WriteLine("");
                 terminal.SetColor("bright_green");
-                string regUnPrompt = string.IsNullOrEmpty(savedName)
+                string newUsernamePrompt = string.IsNullOrEmpty(savedName)
                     ? $"  {Loc.Get("online.choose_username")}" : $"  {Loc.Get("online.choose_username")}[{savedName}] ";
-                username = (await terminal.GetInput(regUnPrompt)).Trim();
+                username = (await terminal.GetInput(newUsernamePrompt)).Trim();
                 if (string.IsNullOrEmpty(username)) {
                     if (string.IsNullOrEmpty(savedName)) continue;
                     username = savedName;
@@ -578,10 +578,10 @@ internal sealed class OnlineAuthFlow
             if (line.StartsWith("ERR:", StringComparison.Ordinal)) {
                 // The qualifier says the token was refused, so the client forgets only that.
                 bool refused = line.StartsWith("ERR:[token=refused] ".TrimEnd(), StringComparison.Ordinal);
-                string txt = refused
+                string errText = refused
                     ? line.Substring("ERR:[token=refused] ".TrimEnd().Length).Trim()
                     : line.Substring(4).Trim();
-                return new OnlineAuthReply { Kind = OnlineAuthReply.ReplyKind.Err, ErrText = txt,
+                return new OnlineAuthReply { Kind = OnlineAuthReply.ReplyKind.Err, ErrText = errText,
                     TokenRefused = refused, Length = text.Length };
             }
             // Any other pre-auth text: keep looking.

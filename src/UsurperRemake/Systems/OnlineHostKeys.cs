@@ -57,7 +57,7 @@ sealed class OnlineHostKeyPolicy
     /// host on any other port goes through known_hosts like any server.
     /// </summary>
     internal bool IsOfficial(string host, int port)
-        => port == OfficialPort && OnlineLoginStore.HostKey(host) == OnlineLoginStore.HostKey(OfficialHost);
+        => port == OfficialPort && OnlineLoginStore.NormalizeHost(host) == OnlineLoginStore.NormalizeHost(OfficialHost);
 
     /// <summary>
     /// Decide a presented host key. An unreadable known_hosts is treated as
@@ -69,7 +69,7 @@ sealed class OnlineHostKeyPolicy
         string sha256 = HostKeyFingerprint.Sha256(hostKeyBlob);
         // The check carries the normalised host, so Entry and the log lines spell it as the
         // known_hosts entry does.
-        string hostKey = OnlineLoginStore.HostKey(host);
+        string normalizedHost = OnlineLoginStore.NormalizeHost(host);
 
         // The official host never reads or writes the known_hosts file. Deleting a line there
         // cannot turn a pin mismatch into a first use.
@@ -79,9 +79,9 @@ sealed class OnlineHostKeyPolicy
             // type is then refused; there is no fallback to the known_hosts record.
             Pins.TryGetValue(type, out string expected);
             if (expected != null && string.Equals(expected, sha256, StringComparison.Ordinal))
-                return new HostKeyCheck(hostKey, port, HostKeyVerdict.Pinned, type, sha256, type, expected, KnownHostsPath);
-            Refused(hostKey, port, type, sha256, expected == null ? null : type, expected);
-            return new HostKeyCheck(hostKey, port, HostKeyVerdict.RefusedOfficial,
+                return new HostKeyCheck(normalizedHost, port, HostKeyVerdict.Pinned, type, sha256, type, expected, KnownHostsPath);
+            Refused(normalizedHost, port, type, sha256, expected == null ? null : type, expected);
+            return new HostKeyCheck(normalizedHost, port, HostKeyVerdict.RefusedOfficial,
                 type, sha256, expected == null ? null : type, expected, KnownHostsPath);
         }
 
@@ -92,19 +92,19 @@ sealed class OnlineHostKeyPolicy
             // and is checked as a first use again next time.
             if (OnlineKnownHosts.Add(KnownHostsPath, host, port, type, sha256))
                 DebugLogger.Instance.LogInfo("ONLINE_PLAY",
-                    $"Host key remembered for {hostKey}:{port}: {type} {sha256}");
-            return new HostKeyCheck(hostKey, port, HostKeyVerdict.FirstUse,
+                    $"Host key remembered for {normalizedHost}:{port}: {type} {sha256}");
+            return new HostKeyCheck(normalizedHost, port, HostKeyVerdict.FirstUse,
                 type, sha256, null, null, KnownHostsPath);
         }
 
         // Type and fingerprint must both match. A server that now offers another key type is
         // RefusedChanged, just like a new key of the recorded type.
         if (recorded.Value.Type == type && recorded.Value.Sha256 == sha256)
-            return new HostKeyCheck(hostKey, port, HostKeyVerdict.Known,
+            return new HostKeyCheck(normalizedHost, port, HostKeyVerdict.Known,
                 type, sha256, type, sha256, KnownHostsPath);
 
-        Refused(hostKey, port, type, sha256, recorded.Value.Type, recorded.Value.Sha256);
-        return new HostKeyCheck(hostKey, port, HostKeyVerdict.RefusedChanged,
+        Refused(normalizedHost, port, type, sha256, recorded.Value.Type, recorded.Value.Sha256);
+        return new HostKeyCheck(normalizedHost, port, HostKeyVerdict.RefusedChanged,
             type, sha256, recorded.Value.Type, recorded.Value.Sha256, KnownHostsPath);
     }
 

@@ -17,7 +17,7 @@ static class OnlineKnownHosts
 
     /// <summary>[host]:port, lower-cased host, ssh-keyscan's own entry form.</summary>
     internal static string EntryName(string host, int port)
-        => $"[{OnlineLoginStore.HostKey(host)}]:{port}";
+        => $"[{OnlineLoginStore.NormalizeHost(host)}]:{port}";
 
     /// <summary>The recorded (type, sha256) for a gate, or null if unknown.</summary>
     internal static (string Type, string Sha256)? Find(string path, string host, int port)

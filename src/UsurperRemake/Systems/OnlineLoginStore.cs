@@ -49,7 +49,7 @@ sealed class LegacyOnlineLogin
     public bool NeverAskToSave { get; init; }
 
     public bool IsFor(string server, int port)
-        => OnlineLoginStore.HostKey(Server) == OnlineLoginStore.HostKey(server) && Port == port;
+        => OnlineLoginStore.NormalizeHost(Server) == OnlineLoginStore.NormalizeHost(server) && Port == port;
 }
 
 /// <summary>
@@ -81,8 +81,8 @@ static class OnlineLoginStore
     /// </summary>
     internal static bool Refused => DoorModeCheck();
 
-    /// <summary>Case-insensitive host key; port stays a number, never in a hash.</summary>
-    internal static string HostKey(string? server) => (server ?? "").Trim().ToLowerInvariant();
+    /// <summary>The host, case-insensitive, as logins are looked up; port stays a number, never in a hash.</summary>
+    internal static string NormalizeHost(string? server) => (server ?? "").Trim().ToLowerInvariant();
 
     /// <summary>
     /// The file as it is, never the aggregate account record: Load,
@@ -157,8 +157,8 @@ static class OnlineLoginStore
     public static OnlineLoginEntry? Find(string server, int port) => Find(Load(), server, port);
     public static OnlineLoginEntry? Find(OnlineLoginFile file, string server, int port)
     {
-        string host = HostKey(server);
-        return file.Logins.FirstOrDefault(e => HostKey(e.Server) == host && e.Port == port);
+        string host = NormalizeHost(server);
+        return file.Logins.FirstOrDefault(e => NormalizeHost(e.Server) == host && e.Port == port);
     }
 
     /// <summary>
@@ -169,12 +169,12 @@ static class OnlineLoginStore
         if (Refused)
             return;
         var file = Load();
-        // The server is stored normalised, so the saved value and later HostKey comparisons agree.
-        var entry = Find(file, server, port) ?? new OnlineLoginEntry { Server = HostKey(server), Port = port };
+        // The server is stored normalised, so the saved value and later NormalizeHost comparisons agree.
+        var entry = Find(file, server, port) ?? new OnlineLoginEntry { Server = NormalizeHost(server), Port = port };
         // Removal is by reference. The entry came from Find on this same list, and a freshly made
         // one is simply not present.
         file.Logins.Remove(entry); // most recently used first, and never two of one key
-        entry.Server = HostKey(server);
+        entry.Server = NormalizeHost(server);
         entry.Port = port;
         apply(entry);
         file.Logins.Insert(0, entry);
@@ -273,7 +273,7 @@ static class OnlineLoginStore
             return null;
         }
 
-        // A JSON null server becomes "", which HostKey treats as an empty host.
+        // A JSON null server becomes "", which NormalizeHost treats as an empty host.
         return new LegacyOnlineLogin { Server = old.Server ?? "", Port = old.Port, Username = old.Username, Password = password, NeverAskToSave = old.NeverAskToSave };
     }
 
