@@ -136,9 +136,9 @@ namespace UsurperRemake.Systems
                 terminal.WriteLine($"  {key}. {label}");
                 return;
             }
-            terminal.SetColor("darkgray"); terminal.Write("  [", (string?)null);
-            terminal.SetColor("bright_yellow"); terminal.Write(key, (string?)null);
-            terminal.SetColor("darkgray"); terminal.Write("] ", (string?)null);
+            terminal.SetColor("darkgray"); terminal.Write("  [", null);
+            terminal.SetColor("bright_yellow"); terminal.Write(key, null);
+            terminal.SetColor("darkgray"); terminal.Write("] ", null);
             terminal.SetColor("white"); terminal.WriteLine(label);
         }
     }

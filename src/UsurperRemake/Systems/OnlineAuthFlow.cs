@@ -133,8 +133,7 @@ internal sealed class OnlineAuthFlow
             terminal.WriteLine("");
 
             terminal.SetColor("bright_white");
-            var choiceInput = await terminal.GetInput($"  {Loc.Get("ui.choice")}");
-            string choice = choiceInput.Trim().ToUpper();
+            string choice = (await terminal.GetInput($"  {Loc.Get("ui.choice")}")).Trim().ToUpper();
 
             // A blank choice quits, just like Q.
             if (choice == "Q" || string.IsNullOrEmpty(choice))
