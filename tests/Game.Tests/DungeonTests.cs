@@ -43,7 +43,7 @@ public class DungeonTests
     [Fact]
     public void AFloorIsTheSameEveryTimeAndEveryRoomCanBeReached()
     {
-        for (int level = 1; level <= 100; level += 33)
+        for (int level = 1; level <= GameConfig.MaxDungeonLevel; level += 33)
         {
             var floor = DungeonGenerator.GenerateFloor(level);
             Assert.Equal(Layout(floor), Layout(DungeonGenerator.GenerateFloor(level)));

@@ -73,7 +73,7 @@ internal static class LoginTokenProtocol
         string sel = token[..dot];
         string ver = token[(dot + 1)..];
         // A valid token is exactly 76 characters: 32 hex, a dot, and 43 verifier characters.
-        if (sel.Length != SelectorBytes * 2 || ver.Length != VerifierLength) return false;
+        if (sel.Length != SelectorLength || ver.Length != VerifierLength) return false;
 
         // Lowercase hex only — the issued form — so a token has exactly one spelling.
         foreach (char c in sel)
@@ -155,9 +155,9 @@ internal static class LoginTokenProtocol
         var sb = new StringBuilder();
         foreach (char c in connectionType ?? "")
         {
-            // The 16-character cap reuses SelectorBytes. Disallowed characters are dropped and do
-            // not count toward it, so "web;v=2" becomes "webv2".
-            if (sb.Length >= SelectorBytes) break;
+            // The cap is 16 characters. Disallowed characters are dropped and do not count toward
+            // it, so "web;v=2" becomes "webv2".
+            if (sb.Length >= 16) break;
             if ((c is >= '0' and <= '9') || (c is >= 'A' and <= 'Z') || (c is >= 'a' and <= 'z') || c == '_' || c == '-')
                 sb.Append(c);
         }

@@ -482,7 +482,7 @@ internal sealed class OnlineAuthFlow
         var text = new StringBuilder();
         try {
             Transport.Drain();
-            Transport.Write("AUTH:CAPS\n");
+            Transport.Write(LoginTokenProtocol.CapsLine + "\n");
 
             var deadline = DateTime.UtcNow + ProbeTimeout;
             // Both phases share one ProbeTimeout deadline. This first phase waits for the menu's
@@ -565,7 +565,7 @@ internal sealed class OnlineAuthFlow
             // Blank lines after OK are also swallowed. For example, "Hi\nOK\r\n\r\nMenu" gives
             // Leftover "Menu". With nothing behind the verdict, Leftover is null rather than
             // empty.
-            if (line == "OK") {
+            if (line == LoginTokenProtocol.OkLine) {
                 while (next < text.Length && (text[next] == '\r' || text[next] == '\n'))
                     next++;
                 return new OnlineAuthReply {
@@ -574,12 +574,12 @@ internal sealed class OnlineAuthFlow
                     Length = text.Length
                 };
             }
-            if (line.StartsWith("ERR:", StringComparison.Ordinal)) {
+            if (line.StartsWith(LoginTokenProtocol.ErrPrefix, StringComparison.Ordinal)) {
                 // The qualifier says the token was refused, so the client forgets only that.
-                bool refused = line.StartsWith("ERR:[token=refused] ".TrimEnd(), StringComparison.Ordinal);
+                bool refused = line.StartsWith(LoginTokenProtocol.TokenRefusedPrefix.TrimEnd(), StringComparison.Ordinal);
                 string errText = refused
-                    ? line.Substring("ERR:[token=refused] ".TrimEnd().Length).Trim()
-                    : line.Substring(4).Trim();
+                    ? line.Substring(LoginTokenProtocol.TokenRefusedPrefix.TrimEnd().Length).Trim()
+                    : line.Substring(LoginTokenProtocol.ErrPrefix.Length).Trim();
                 return new OnlineAuthReply { Kind = OnlineAuthReply.ReplyKind.Err, ErrText = errText,
                     TokenRefused = refused, Length = text.Length };
             }
