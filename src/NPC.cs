@@ -43,7 +43,7 @@ public class NPC : Character
         AI = CharacterAI.Computer;
     }
 
-    /// <summary>How this NPC feels about a character: -1 (hostile) to 1 (warm).</summary>
+    /// <summary>How this NPC feels about a character, as the word its texts are keyed by: hostile, friendly or neutral.</summary>
     private string Mood(Character? other)
     {
         if (other == null) return "neutral";

@@ -7,11 +7,6 @@ public class GroupSystem
 {
     public static GroupSystem? Instance => null;
 
-    public class DungeonGroup
-    {
-        public int CurrentFloor { get; set; }
-    }
-
     public DungeonGroup? GetGroupFor(string username) => null;
 
     public static PlayerSession? GetSession(string username) =>

@@ -5,7 +5,7 @@ using Xunit;
 namespace Game.Tests;
 
 /// <summary>The town's news, days and people as they go on: online news, the real clock, deaths and returns.</summary>
-public class TownFaultTests
+public class TownNewsAndDaysTests
 {
     /// <summary>Online, 23:30 UTC on a day in March.</summary>
     private static readonly DateTime Night = new(2026, 3, 4, 23, 30, 0, DateTimeKind.Utc);

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Game.Tests;
 
-public class PlayFaultTests
+public class DuelAndExecutionTests
 {
     [Fact]
     public async Task ALostDuelOnNightmareOnlyKnocksThePlayerDown()
